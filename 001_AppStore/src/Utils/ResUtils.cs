@@ -1,0 +1,122 @@
+using Microsoft.Win32;
+
+namespace AppStore.Utils;
+
+internal class ResUtils
+{
+    private static readonly string APPKEY = "AppStore";
+
+    public static string GetVersion()
+    {
+        return PubDef.VERSION;
+    }
+
+    /// <summary>
+    /// Opens HKCU\SOFTWARE\AppStore for writing, creating it when absent; returns null only if
+    /// creation fails. The caller owns and must close the returned key.
+    /// </summary>
+    private static RegistryKey GetTheAppKey()
+    {
+        RegistryKey currentUser = Registry.CurrentUser;
+        RegistryKey registryKey = currentUser.OpenSubKey("SOFTWARE", writable: true);
+        string[] subKeyNames = registryKey.GetSubKeyNames();
+        if (subKeyNames != null)
+        {
+            string[] array = subKeyNames;
+            foreach (string text in array)
+            {
+                // Name matching here is case sensitive while registry names are not, so a
+                // differently cased key is not found and CreateSubKey opens it anyway.
+                if (text.Equals(APPKEY))
+                {
+                    return registryKey.OpenSubKey(text, writable: true);
+                }
+            }
+        }
+        try
+        {
+            return registryKey.CreateSubKey(APPKEY);
+        }
+        catch
+        {
+            return null;
+        }
+    }
+
+    public static string GetTheAppValue(string key)
+    {
+        RegistryKey theAppKey = GetTheAppKey();
+        if (theAppKey == null)
+        {
+            return null;
+        }
+        object value = theAppKey.GetValue(key);
+        theAppKey.Close();
+        // Values of any non-string registry kind are reported as absent.
+        if (value != null && value is string)
+        {
+            return (string)value;
+        }
+        return null;
+    }
+
+    public static void SaveTheAppValue(string key, string value)
+    {
+        RegistryKey theAppKey = GetTheAppKey();
+        if (theAppKey != null)
+        {
+            theAppKey.SetValue(key, value, RegistryValueKind.String);
+            theAppKey.Close();
+        }
+    }
+
+    public static bool GetTheLianTypeIf()
+    {
+        // Returns true only when DorsalinThemeID under HKLM\SOFTWARE\BRIVERIA\DorsalinTheme equals "6A",
+        // ignoring case.
+        RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\DorsalinTheme");
+        if (registryKey == null)
+        {
+            return false;
+        }
+        string text = registryKey.GetValue("DorsalinThemeID") as string;
+        if (text != null && "6A".Equals(text, System.StringComparison.InvariantCultureIgnoreCase))
+        {
+            return true;
+        }
+        return false;
+    }
+
+    public static bool GetDorsalinIf()
+    {
+        RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\DorsalinTest");
+        if (registryKey == null)
+        {
+            return false;
+        }
+        // Reads the key's default value; any value other than "True" in any case, or a missing
+        // key, gives false.
+        string text = registryKey.GetValue("") as string;
+        if (text != null && "True".Equals(text, System.StringComparison.InvariantCultureIgnoreCase))
+        {
+            return true;
+        }
+        return false;
+    }
+
+    public static bool GetRogIf()
+    {
+        RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\RogTest");
+        if (registryKey == null)
+        {
+            return false;
+        }
+        // Same rule as GetDorsalinIf, but for the RogTest key.
+        string text = registryKey.GetValue("") as string;
+        if (text != null && "True".Equals(text, System.StringComparison.InvariantCultureIgnoreCase))
+        {
+            return true;
+        }
+        return false;
+    }
+}

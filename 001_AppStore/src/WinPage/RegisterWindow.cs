@@ -1,0 +1,655 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using AppStore.NetWork;
+using AppStore.Utils;
+
+namespace AppStore.WinPage
+{
+	public class RegisterWindow : Window, IComponentConnector
+	{
+		private DispatcherTimer CodeTimer;
+
+		private int CodeInterval;
+
+		private bool PasswordShow;
+
+		private bool RePasswordShow;
+
+		public bool LoginByOut;
+
+		internal TextBlock TitleLabel;
+
+		internal StackPanel RegTitle;
+
+		internal StackPanel PassTitle;
+
+		internal TextBox MobileInput;
+
+		internal TextBox CodeInput;
+
+		internal Button CodeSendBtn;
+
+		internal TextBlock CodeSendTime;
+
+		internal PasswordBox PasswordSecInput;
+
+		internal TextBox PasswordInput;
+
+		internal Image PassShowBtn;
+
+		internal TextBlock PasswordInputTip;
+
+		internal PasswordBox RePasswordSecInput;
+
+		internal TextBox RePasswordInput;
+
+		internal Image RePassShowBtn;
+
+		internal TextBlock RePasswordInputTip;
+
+		internal StackPanel ResAgree;
+
+		internal CheckBox AgreeCheck;
+
+		internal TextBlock BooksNormal;
+
+		internal Run UsrBookClick;
+
+		internal Run PriClick;
+
+		internal Run BookClick;
+
+		internal TextBlock BooksAi;
+
+		internal Run UsrBookClick1;
+
+		internal Run PriClick1;
+
+		internal Run BookClick1;
+
+		internal Run AiBookClick1;
+
+		internal Run AiBookClickDot1;
+
+		internal Run AiPriClick1;
+
+		internal Button SetBtn;
+
+		internal Button RegisterBtn;
+
+		internal Button CloseBtn;
+
+		private bool _contentLoaded;
+
+		public void ShowToast(string info)
+		{
+			ToastWindow toastWindow = new ToastWindow
+			{
+				Owner = this
+			};
+			toastWindow.Show();
+			toastWindow.ShowToast(info);
+		}
+
+		public RegisterWindow()
+		{
+			InitializeComponent();
+			if (PubDef.THESET == 1)
+			{
+				base.Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/briveria.ico"));
+			}
+			else if (PubDef.THESET == 3)
+			{
+				base.Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/rog.ico"));
+			}
+		}
+
+		public void SetThePassMode()
+		{
+			RegisterBtn.Visibility = Visibility.Hidden;
+			SetBtn.Visibility = Visibility.Visible;
+			RegTitle.Visibility = Visibility.Hidden;
+			PassTitle.Visibility = Visibility.Visible;
+			ResAgree.Visibility = Visibility.Hidden;
+		}
+
+		private void Grid_MouseMove(object sender, MouseEventArgs e)
+		{
+			if (e.LeftButton == MouseButtonState.Pressed)
+			{
+				DragMove();
+			}
+		}
+
+		private void SendSmsBtn(string mobile)
+		{
+			if (CodeTimer != null)
+			{
+				CodeTimer.Stop();
+			}
+			CodeTimer = new DispatcherTimer();
+			CodeTimer.Interval = new TimeSpan(0, 0, 1);
+			CodeTimer.Tick += CodeTimerHander;
+			CodeTimer.IsEnabled = true;
+			CodeInterval = 60;
+			CodeSendBtn.Visibility = Visibility.Hidden;
+			CodeSendTime.Visibility = Visibility.Visible;
+			CodeSendTime.Text = "重新发送(" + CodeInterval + "S)";
+			UserNet.SendSms(mobile, 0);
+		}
+
+		public void CodeTimerHander(object sender, EventArgs e)
+		{
+			if (CodeInterval == 0)
+			{
+				CodeTimer.Stop();
+				CodeTimer = null;
+				CodeSendBtn.Visibility = Visibility.Visible;
+				CodeSendTime.Visibility = Visibility.Hidden;
+			}
+			else
+			{
+				CodeInterval--;
+				CodeSendTime.Text = "重新发送(" + CodeInterval + "S)";
+			}
+		}
+
+		private void CheckInputReady(string from)
+		{
+			RegisterBtn.IsEnabled = true;
+			SetBtn.IsEnabled = true;
+			string text = MobileInput.Text;
+			if (text == null || text.Length == 0)
+			{
+				RegisterBtn.IsEnabled = false;
+				SetBtn.IsEnabled = false;
+			}
+			string text2 = CodeInput.Text;
+			if (text2 == null || text2.Length == 0)
+			{
+				RegisterBtn.IsEnabled = false;
+				SetBtn.IsEnabled = false;
+			}
+			if (!AgreeCheck.IsChecked.GetValueOrDefault())
+			{
+				RegisterBtn.IsEnabled = false;
+			}
+			if (from.Equals("AgreeCheck") || from.Equals("CodeInput") || from.Equals("MobileInput"))
+			{
+				return;
+			}
+			string text3 = "";
+			if (PasswordInput.Visibility == Visibility.Visible)
+			{
+				text3 = PasswordInput.Text;
+				if (text3 == null || text3.Length == 0 || text3.Length < 6 || text3.Length > 16)
+				{
+					RegisterBtn.IsEnabled = false;
+					SetBtn.IsEnabled = false;
+					PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
+				}
+				else
+				{
+					PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(153, 153, 153));
+				}
+			}
+			if (PasswordSecInput.Visibility == Visibility.Visible)
+			{
+				text3 = PasswordSecInput.Password;
+				if (text3 == null || text3.Length == 0 || text3.Length < 6 || text3.Length > 16)
+				{
+					RegisterBtn.IsEnabled = false;
+					SetBtn.IsEnabled = false;
+					PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
+				}
+				else
+				{
+					PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(153, 153, 153));
+				}
+			}
+			string text4 = "";
+			if (RePasswordInput.Visibility == Visibility.Visible)
+			{
+				text4 = RePasswordInput.Text;
+				if (text4 == null || text4.Length == 0 || text4.Length < 6 || text4.Length > 16 || !text4.Equals(text3))
+				{
+					RegisterBtn.IsEnabled = false;
+					SetBtn.IsEnabled = false;
+					RePasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
+				}
+				else
+				{
+					RePasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(153, 153, 153));
+				}
+			}
+			if (RePasswordSecInput.Visibility == Visibility.Visible)
+			{
+				text4 = RePasswordSecInput.Password;
+				if (text4 == null || text4.Length == 0 || text4.Length < 6 || text4.Length > 16 || !text4.Equals(text3))
+				{
+					RegisterBtn.IsEnabled = false;
+					SetBtn.IsEnabled = false;
+					RePasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
+				}
+				else
+				{
+					RePasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(153, 153, 153));
+				}
+			}
+		}
+
+		private void MobileInput_TextChanged(object sender, TextChangedEventArgs e)
+		{
+			CheckInputReady("MobileInput");
+		}
+
+		private void CodeInput_TextChanged(object sender, TextChangedEventArgs e)
+		{
+			CheckInputReady("CodeInput");
+		}
+
+		private void PasswordInput_TextChanged(object sender, TextChangedEventArgs e)
+		{
+			CheckInputReady("PasswordInput");
+		}
+
+		private void RePasswordInput_TextChanged(object sender, TextChangedEventArgs e)
+		{
+			CheckInputReady("RePasswordInput");
+		}
+
+		private void AgreeCheck_Checked(object sender, RoutedEventArgs e)
+		{
+			CheckInputReady("AgreeCheck");
+			AgreeCheck.IsEnabled = false;
+		}
+
+		private void BookClick_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			Process.Start(NetWorks.AUserPriUrl);
+		}
+
+		private void PriClick_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			Process.Start(NetWorks.PriUrl);
+		}
+
+		private string CheckInputPreBtn()
+		{
+			string text = "";
+			if (PasswordInput.Visibility == Visibility.Visible)
+			{
+				text = PasswordInput.Text;
+			}
+			if (PasswordSecInput.Visibility == Visibility.Visible)
+			{
+				text = PasswordSecInput.Password;
+			}
+			if (text.Length < 6 || text.Length > 16)
+			{
+				PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
+				return null;
+			}
+			string text2 = "";
+			if (RePasswordInput.Visibility == Visibility.Visible)
+			{
+				text2 = RePasswordInput.Text;
+			}
+			if (RePasswordSecInput.Visibility == Visibility.Visible)
+			{
+				text2 = RePasswordSecInput.Password;
+			}
+			if (!text2.Equals(text))
+			{
+				RePasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
+				return null;
+			}
+			return text;
+		}
+
+		private void RegisterBtn_Click(object sender, RoutedEventArgs e)
+		{
+			string text = CheckInputPreBtn();
+			if (text == null)
+			{
+				return;
+			}
+			UserInfo userInfo = UserNet.Register(MobileInput.Text, CodeInput.Text, text);
+			if (userInfo != null)
+			{
+				if (LoginByOut)
+				{
+					new LoginWindow
+					{
+						LoginByOut = LoginByOut,
+						Owner = base.Owner,
+						WindowStartupLocation = WindowStartupLocation.CenterScreen
+					}.Show();
+					Close();
+					return;
+				}
+				UserUtils.UserInfo = userInfo;
+				UserUtils.SaveLogginInfoByCache(new LogginInfo
+				{
+					mobile = MobileInput.Text,
+					password = text,
+					LoginSet = 0
+				});
+				UserSetWindow userSetWindow = new UserSetWindow();
+				foreach (Window window in System.Windows.Application.Current.Windows)
+				{
+					if (window is MainWindow)
+					{
+						userSetWindow.Owner = window;
+					}
+				}
+				userSetWindow.Show();
+				Close();
+			}
+		}
+
+		private void SetBtn_Click(object sender, RoutedEventArgs e)
+		{
+			string text = CheckInputPreBtn();
+			if (text != null && UserNet.ForgetPwd(MobileInput.Text, CodeInput.Text, text) != null)
+			{
+				foreach (Window window in System.Windows.Application.Current.Windows)
+				{
+					if (window is MainWindow)
+					{
+						((MainWindow)window).ResetPasswordSuc();
+					}
+				}
+				Close();
+			}
+		}
+
+		private void PassShowBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			string text = ((PubDef.CORLOR_SET == 0) ? "App" : "Lian");
+			PasswordShow = !PasswordShow;
+			if (PasswordShow)
+			{
+				PassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/" + text + "/icon_eye_open.png"));
+				PasswordInput.Visibility = Visibility.Visible;
+				PasswordSecInput.Visibility = Visibility.Hidden;
+				PasswordInput.Focus();
+				PasswordInput.Text = PasswordSecInput.Password;
+				PasswordInput.SelectionStart = PasswordInput.Text.Length;
+			}
+			else
+			{
+				PassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/icon_eye_close.png"));
+				PasswordInput.Visibility = Visibility.Hidden;
+				PasswordSecInput.Visibility = Visibility.Visible;
+				PasswordSecInput.Focus();
+				PasswordSecInput.Password = PasswordInput.Text;
+				PasswordSecInput.GetType().GetMethod("Select", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(PasswordSecInput, new object[2]
+				{
+					PasswordSecInput.Password.Length,
+					0
+				});
+			}
+		}
+
+		private void RePassShowBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			string text = ((PubDef.CORLOR_SET == 0) ? "App" : "Lian");
+			RePasswordShow = !RePasswordShow;
+			if (RePasswordShow)
+			{
+				RePassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/" + text + "/icon_eye_open.png"));
+				RePasswordInput.Visibility = Visibility.Visible;
+				RePasswordSecInput.Visibility = Visibility.Hidden;
+				RePasswordInput.Focus();
+				RePasswordInput.Text = RePasswordSecInput.Password;
+				RePasswordInput.SelectionStart = RePasswordInput.Text.Length;
+			}
+			else
+			{
+				RePassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/icon_eye_close.png"));
+				RePasswordInput.Visibility = Visibility.Hidden;
+				RePasswordSecInput.Visibility = Visibility.Visible;
+				RePasswordSecInput.Focus();
+				RePasswordSecInput.Password = RePasswordInput.Text;
+				RePasswordSecInput.GetType().GetMethod("Select", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(RePasswordSecInput, new object[2]
+				{
+					RePasswordSecInput.Password.Length,
+					0
+				});
+			}
+		}
+
+		private void PasswordSecInput_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			if (PasswordSecInput.Password.Length == 0)
+			{
+				PasswordSecInput.SetValue(Control.BackgroundProperty, System.Windows.Application.Current.Resources["PasswordHintText"]);
+			}
+			else
+			{
+				PasswordSecInput.Background = null;
+			}
+			CheckInputReady("PasswordSecInput");
+		}
+
+		private void RePasswordSecInput_PasswordChanged(object sender, RoutedEventArgs e)
+		{
+			if (RePasswordSecInput.Password.Length == 0)
+			{
+				RePasswordSecInput.SetValue(Control.BackgroundProperty, System.Windows.Application.Current.Resources["PasswordHintText"]);
+			}
+			else
+			{
+				RePasswordSecInput.Background = null;
+			}
+			CheckInputReady("RePasswordSecInput");
+		}
+
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			bool flag = AiPcPlugs.CheckAiPcShow();
+			BooksNormal.Visibility = ((!flag) ? Visibility.Visible : Visibility.Collapsed);
+			BooksAi.Visibility = (flag ? Visibility.Visible : Visibility.Collapsed);
+			base.Topmost = LoginByOut;
+			if (LoginByOut)
+			{
+				System.Windows.Application.Current.MainWindow = this;
+			}
+		}
+
+		private void CloseBtn_Click(object sender, RoutedEventArgs e)
+		{
+			LoginWindow loginWindow = new LoginWindow
+			{
+				LoginByOut = LoginByOut,
+				Owner = base.Owner
+			};
+			if (LoginByOut)
+			{
+				loginWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+			}
+			loginWindow.Show();
+			Close();
+		}
+
+		private void CodeSendBtn_Click(object sender, RoutedEventArgs e)
+		{
+			string text = MobileInput.Text;
+			if (text != null && text.Length != 0)
+			{
+				SendSmsBtn(text);
+			}
+		}
+
+		private void UsrBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		{
+			Process.Start(NetWorks.BookUrl);
+		}
+
+		private void AiBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		{
+			Process.Start(NetWorks.AiBookUrl);
+		}
+
+		private void AiPriClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		{
+			Process.Start(NetWorks.AiPriUrl);
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		public void InitializeComponent()
+		{
+			if (!_contentLoaded)
+			{
+				_contentLoaded = true;
+				Uri resourceLocator = new Uri("/MelvoTo;component/winpage/registerwindow.xaml", UriKind.Relative);
+				System.Windows.Application.LoadComponent(this, resourceLocator);
+			}
+		}
+
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		[DebuggerNonUserCode]
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+		{
+			switch (connectionId)
+			{
+			case 1:
+				((RegisterWindow)target).Loaded += Window_Loaded;
+				break;
+			case 2:
+				((Grid)target).MouseMove += Grid_MouseMove;
+				break;
+			case 3:
+				TitleLabel = (TextBlock)target;
+				break;
+			case 4:
+				RegTitle = (StackPanel)target;
+				break;
+			case 5:
+				PassTitle = (StackPanel)target;
+				break;
+			case 6:
+				MobileInput = (TextBox)target;
+				MobileInput.TextChanged += MobileInput_TextChanged;
+				break;
+			case 7:
+				CodeInput = (TextBox)target;
+				CodeInput.TextChanged += CodeInput_TextChanged;
+				break;
+			case 8:
+				CodeSendBtn = (Button)target;
+				CodeSendBtn.Click += CodeSendBtn_Click;
+				break;
+			case 9:
+				CodeSendTime = (TextBlock)target;
+				break;
+			case 10:
+				PasswordSecInput = (PasswordBox)target;
+				PasswordSecInput.PasswordChanged += PasswordSecInput_PasswordChanged;
+				break;
+			case 11:
+				PasswordInput = (TextBox)target;
+				PasswordInput.TextChanged += PasswordInput_TextChanged;
+				break;
+			case 12:
+				PassShowBtn = (Image)target;
+				PassShowBtn.MouseLeftButtonUp += PassShowBtn_MouseLeftButtonUp;
+				break;
+			case 13:
+				PasswordInputTip = (TextBlock)target;
+				break;
+			case 14:
+				RePasswordSecInput = (PasswordBox)target;
+				RePasswordSecInput.PasswordChanged += RePasswordSecInput_PasswordChanged;
+				break;
+			case 15:
+				RePasswordInput = (TextBox)target;
+				RePasswordInput.TextChanged += RePasswordInput_TextChanged;
+				break;
+			case 16:
+				RePassShowBtn = (Image)target;
+				RePassShowBtn.MouseLeftButtonUp += RePassShowBtn_MouseLeftButtonUp;
+				break;
+			case 17:
+				RePasswordInputTip = (TextBlock)target;
+				break;
+			case 18:
+				ResAgree = (StackPanel)target;
+				break;
+			case 19:
+				AgreeCheck = (CheckBox)target;
+				AgreeCheck.Checked += AgreeCheck_Checked;
+				break;
+			case 20:
+				BooksNormal = (TextBlock)target;
+				break;
+			case 21:
+				UsrBookClick = (Run)target;
+				UsrBookClick.MouseLeftButtonDown += UsrBookClick_MouseLeftButtonDown;
+				break;
+			case 22:
+				PriClick = (Run)target;
+				PriClick.MouseLeftButtonUp += PriClick_MouseLeftButtonUp;
+				break;
+			case 23:
+				BookClick = (Run)target;
+				BookClick.MouseLeftButtonUp += BookClick_MouseLeftButtonUp;
+				break;
+			case 24:
+				BooksAi = (TextBlock)target;
+				break;
+			case 25:
+				UsrBookClick1 = (Run)target;
+				UsrBookClick1.MouseLeftButtonDown += UsrBookClick_MouseLeftButtonDown;
+				break;
+			case 26:
+				PriClick1 = (Run)target;
+				PriClick1.MouseLeftButtonUp += PriClick_MouseLeftButtonUp;
+				break;
+			case 27:
+				BookClick1 = (Run)target;
+				BookClick1.MouseLeftButtonUp += BookClick_MouseLeftButtonUp;
+				break;
+			case 28:
+				AiBookClick1 = (Run)target;
+				AiBookClick1.MouseLeftButtonDown += AiBookClick_MouseLeftButtonDown;
+				break;
+			case 29:
+				AiBookClickDot1 = (Run)target;
+				break;
+			case 30:
+				AiPriClick1 = (Run)target;
+				AiPriClick1.MouseLeftButtonDown += AiPriClick_MouseLeftButtonDown;
+				break;
+			case 31:
+				SetBtn = (Button)target;
+				SetBtn.Click += SetBtn_Click;
+				break;
+			case 32:
+				RegisterBtn = (Button)target;
+				RegisterBtn.Click += RegisterBtn_Click;
+				break;
+			case 33:
+				CloseBtn = (Button)target;
+				CloseBtn.Click += CloseBtn_Click;
+				break;
+			default:
+				_contentLoaded = true;
+				break;
+			}
+		}
+	}
+}

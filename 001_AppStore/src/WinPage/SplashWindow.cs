@@ -1,0 +1,193 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows;
+using System.Windows.Markup;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using AppStore.Properties;
+using AppStore.Utils;
+using Microsoft.Web.WebView2.Core;
+
+namespace AppStore.WinPage
+{
+	public class SplashWindow : Window, IComponentConnector
+	{
+		public bool NeedInsWeb;
+
+		private bool _contentLoaded;
+
+		public SplashWindow()
+		{
+			InitializeComponent();
+			System.Windows.Application.Current.MainWindow = this;
+			if (PubDef.THESET == 1)
+			{
+				base.Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/briveria.ico"));
+			}
+			else if (PubDef.THESET == 3)
+			{
+				base.Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/rog.ico"));
+			}
+		}
+
+		private void Window_Loaded(object sender, RoutedEventArgs e)
+		{
+			if (Files.CheckDiskEmp(200L))
+			{
+				System.Windows.Application.Current.MainWindow = this;
+				ToastWindow toastWindow = new ToastWindow();
+				toastWindow.Show();
+				toastWindow.ShowToastTop("系统盘空间不足，无法正常启动");
+				Close();
+			}
+			else
+			{
+				System.Windows.Application.Current.MainWindow = this;
+				CheckWebAndNextPre();
+			}
+		}
+
+		private void CheckWebAndNextPre()
+		{
+			if (string.IsNullOrEmpty(Settings.Default.Agreen))
+			{
+				PemissionWindow pemissionWindow = new PemissionWindow();
+				pemissionWindow.Show();
+				Close();
+			}
+			else
+			{
+				CheckWebAndNext();
+			}
+		}
+
+		private void CheckWebAndNext()
+		{
+			if (!CheckWebView() || NeedInsWeb)
+			{
+				System.Windows.MessageBox.Show("检测到您的电脑缺少程序运行必需组件或组件版本低，请按提示安装组件");
+				new Thread((ThreadStart)delegate
+				{
+					Thread.Sleep(100);
+					Process.Start(new ProcessStartInfo(Directory.GetCurrentDirectory() + "\\MicrosoftEdgeWebview2Setup.exe")
+					{
+						Verb = "runas"
+					}).WaitForExit();
+					while (!CheckWebView())
+					{
+						Thread.Sleep(3000);
+					}
+					StartMainPage(true);
+				})
+				{
+					Name = "DownloadWebView",
+					IsBackground = true
+				}.Start();
+			}
+			else
+			{
+				StartMainPage(false);
+			}
+		}
+
+		private static bool CheckWebView()
+		{
+			try
+			{
+				string availableBrowserVersionString = CoreWebView2Environment.GetAvailableBrowserVersionString();
+				Files.SavelogsR("BrowserVersionString===>" + availableBrowserVersionString);
+				if (string.IsNullOrWhiteSpace(availableBrowserVersionString))
+				{
+					return false;
+				}
+				string[] array = availableBrowserVersionString.Split('.');
+				if (array.Length != 0)
+				{
+					return int.Parse(array[0]) >= 100;
+				}
+			}
+			catch (Exception ex)
+			{
+				Files.SavelogsR("BrowserVersionString===>" + ex.Message);
+				return false;
+			}
+			return false;
+		}
+
+		private static void DownloadWebView()
+		{
+			try
+			{
+				Process.Start("https://go.microsoft.com/fwlink/p/?LinkId=2124703");
+			}
+			catch
+			{
+			}
+		}
+
+		private static void InstallWebView()
+		{
+			string text = AppDomain.CurrentDomain.BaseDirectory + "check";
+			using Process process = new Process();
+			process.StartInfo.UseShellExecute = false;
+			process.StartInfo.FileName = text + "\\MicrosoftEdgeWebview2Setup.exe";
+			try
+			{
+				process.Start();
+			}
+			catch
+			{
+			}
+		}
+
+		private void StartMainPage(bool setUp)
+		{
+			if (ProMsg.CheckAndSendMsg((string)FindResource("AppName"), 10086, ""))
+			{
+				Close();
+				return;
+			}
+			System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+			{
+				MainWindow mainWindow = new MainWindow();
+				if (setUp)
+				{
+					mainWindow.HasUpdateWeb = true;
+				}
+				mainWindow.Show();
+				Close();
+			}));
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		public void InitializeComponent()
+		{
+			if (!_contentLoaded)
+			{
+				_contentLoaded = true;
+				Uri resourceLocator = new Uri("/MelvoTo;component/winpage/splashwindow.xaml", UriKind.Relative);
+				System.Windows.Application.LoadComponent(this, resourceLocator);
+			}
+		}
+
+		[DebuggerNonUserCode]
+		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+		[EditorBrowsable(EditorBrowsableState.Never)]
+		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+		{
+			if (connectionId == 1)
+			{
+				((SplashWindow)target).Loaded += Window_Loaded;
+			}
+			else
+			{
+				_contentLoaded = true;
+			}
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Windows.Input;
+
+namespace MaterialDesignDemo.Domain
+{
+    public class AnotherCommandImplementation : ICommand
+    {
+        private readonly Action<object> _execute;
+        private readonly Func<object, bool> _canExecute;
+
+        public AnotherCommandImplementation(Action<object> execute)
+            : this(execute, null)
+        {
+        }
+
+        public AnotherCommandImplementation(Action<object> execute, Func<object, bool> canExecute)
+        {
+            if (execute == null)
+                throw new ArgumentNullException("execute");
+            _execute = execute;
+            _canExecute = canExecute ?? (x => true);
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute(parameter);
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { CommandManager.RequerySuggested += value; }
+            remove { CommandManager.RequerySuggested -= value; }
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute(parameter);
+        }
+
+        public void Refresh()
+        {
+            CommandManager.InvalidateRequerySuggested();
+        }
+    }
+}
