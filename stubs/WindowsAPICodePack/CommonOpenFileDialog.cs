@@ -1,0 +1,42 @@
+// Stand-in for Microsoft.WindowsAPICodePack.Dialogs (not served): the folder picker the AppStore's
+// settings page calls, doing the real work with WPF's own folder dialog.
+using Microsoft.Win32;
+
+namespace Microsoft.WindowsAPICodePack.Dialogs
+{
+    public enum CommonFileDialogResult
+    {
+        None = 0,
+        Ok = 1,
+        Cancel = 2
+    }
+
+    public class CommonOpenFileDialog
+    {
+        public object InitialDirectoryShellContainer { get; set; }
+
+        public string InitialDirectory { get; set; }
+
+        public bool IsFolderPicker { get; set; }
+
+        public string FileName { get; private set; }
+
+        public CommonFileDialogResult ShowDialog()
+        {
+            bool? ok;
+            if (IsFolderPicker)
+            {
+                var dialog = new OpenFolderDialog { InitialDirectory = InitialDirectory };
+                ok = dialog.ShowDialog();
+                FileName = dialog.FolderName;
+            }
+            else
+            {
+                var dialog = new OpenFileDialog { InitialDirectory = InitialDirectory };
+                ok = dialog.ShowDialog();
+                FileName = dialog.FileName;
+            }
+            return ok == true ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
+        }
+    }
+}
