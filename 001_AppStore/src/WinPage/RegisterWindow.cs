@@ -15,7 +15,7 @@ using AppStore.Utils;
 
 namespace AppStore.WinPage
 {
-	public class RegisterWindow : Window, IComponentConnector
+	public partial class RegisterWindow : Window
 	{
 		private DispatcherTimer CodeTimer;
 
@@ -26,70 +26,6 @@ namespace AppStore.WinPage
 		private bool RePasswordShow;
 
 		public bool LoginByOut;
-
-		internal TextBlock TitleLabel;
-
-		internal StackPanel RegTitle;
-
-		internal StackPanel PassTitle;
-
-		internal TextBox MobileInput;
-
-		internal TextBox CodeInput;
-
-		internal Button CodeSendBtn;
-
-		internal TextBlock CodeSendTime;
-
-		internal PasswordBox PasswordSecInput;
-
-		internal TextBox PasswordInput;
-
-		internal Image PassShowBtn;
-
-		internal TextBlock PasswordInputTip;
-
-		internal PasswordBox RePasswordSecInput;
-
-		internal TextBox RePasswordInput;
-
-		internal Image RePassShowBtn;
-
-		internal TextBlock RePasswordInputTip;
-
-		internal StackPanel ResAgree;
-
-		internal CheckBox AgreeCheck;
-
-		internal TextBlock BooksNormal;
-
-		internal Run UsrBookClick;
-
-		internal Run PriClick;
-
-		internal Run BookClick;
-
-		internal TextBlock BooksAi;
-
-		internal Run UsrBookClick1;
-
-		internal Run PriClick1;
-
-		internal Run BookClick1;
-
-		internal Run AiBookClick1;
-
-		internal Run AiBookClickDot1;
-
-		internal Run AiPriClick1;
-
-		internal Button SetBtn;
-
-		internal Button RegisterBtn;
-
-		internal Button CloseBtn;
-
-		private bool _contentLoaded;
 
 		public void ShowToast(string info)
 		{
@@ -434,7 +370,7 @@ namespace AppStore.WinPage
 		{
 			if (PasswordSecInput.Password.Length == 0)
 			{
-				PasswordSecInput.SetValue(Control.BackgroundProperty, System.Windows.Application.Current.Resources["PasswordHintText"]);
+				PasswordSecInput.SetValue(System.Windows.Controls.Control.BackgroundProperty, System.Windows.Application.Current.Resources["PasswordHintText"]);
 			}
 			else
 			{
@@ -447,7 +383,7 @@ namespace AppStore.WinPage
 		{
 			if (RePasswordSecInput.Password.Length == 0)
 			{
-				RePasswordSecInput.SetValue(Control.BackgroundProperty, System.Windows.Application.Current.Resources["PasswordHintText"]);
+				RePasswordSecInput.SetValue(System.Windows.Controls.Control.BackgroundProperty, System.Windows.Application.Current.Resources["PasswordHintText"]);
 			}
 			else
 			{
@@ -505,151 +441,6 @@ namespace AppStore.WinPage
 		private void AiPriClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			Process.Start(NetWorks.AiPriUrl);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/MelvoTo;component/winpage/registerwindow.xaml", UriKind.Relative);
-				System.Windows.Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[DebuggerNonUserCode]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				((RegisterWindow)target).Loaded += Window_Loaded;
-				break;
-			case 2:
-				((Grid)target).MouseMove += Grid_MouseMove;
-				break;
-			case 3:
-				TitleLabel = (TextBlock)target;
-				break;
-			case 4:
-				RegTitle = (StackPanel)target;
-				break;
-			case 5:
-				PassTitle = (StackPanel)target;
-				break;
-			case 6:
-				MobileInput = (TextBox)target;
-				MobileInput.TextChanged += MobileInput_TextChanged;
-				break;
-			case 7:
-				CodeInput = (TextBox)target;
-				CodeInput.TextChanged += CodeInput_TextChanged;
-				break;
-			case 8:
-				CodeSendBtn = (Button)target;
-				CodeSendBtn.Click += CodeSendBtn_Click;
-				break;
-			case 9:
-				CodeSendTime = (TextBlock)target;
-				break;
-			case 10:
-				PasswordSecInput = (PasswordBox)target;
-				PasswordSecInput.PasswordChanged += PasswordSecInput_PasswordChanged;
-				break;
-			case 11:
-				PasswordInput = (TextBox)target;
-				PasswordInput.TextChanged += PasswordInput_TextChanged;
-				break;
-			case 12:
-				PassShowBtn = (Image)target;
-				PassShowBtn.MouseLeftButtonUp += PassShowBtn_MouseLeftButtonUp;
-				break;
-			case 13:
-				PasswordInputTip = (TextBlock)target;
-				break;
-			case 14:
-				RePasswordSecInput = (PasswordBox)target;
-				RePasswordSecInput.PasswordChanged += RePasswordSecInput_PasswordChanged;
-				break;
-			case 15:
-				RePasswordInput = (TextBox)target;
-				RePasswordInput.TextChanged += RePasswordInput_TextChanged;
-				break;
-			case 16:
-				RePassShowBtn = (Image)target;
-				RePassShowBtn.MouseLeftButtonUp += RePassShowBtn_MouseLeftButtonUp;
-				break;
-			case 17:
-				RePasswordInputTip = (TextBlock)target;
-				break;
-			case 18:
-				ResAgree = (StackPanel)target;
-				break;
-			case 19:
-				AgreeCheck = (CheckBox)target;
-				AgreeCheck.Checked += AgreeCheck_Checked;
-				break;
-			case 20:
-				BooksNormal = (TextBlock)target;
-				break;
-			case 21:
-				UsrBookClick = (Run)target;
-				UsrBookClick.MouseLeftButtonDown += UsrBookClick_MouseLeftButtonDown;
-				break;
-			case 22:
-				PriClick = (Run)target;
-				PriClick.MouseLeftButtonUp += PriClick_MouseLeftButtonUp;
-				break;
-			case 23:
-				BookClick = (Run)target;
-				BookClick.MouseLeftButtonUp += BookClick_MouseLeftButtonUp;
-				break;
-			case 24:
-				BooksAi = (TextBlock)target;
-				break;
-			case 25:
-				UsrBookClick1 = (Run)target;
-				UsrBookClick1.MouseLeftButtonDown += UsrBookClick_MouseLeftButtonDown;
-				break;
-			case 26:
-				PriClick1 = (Run)target;
-				PriClick1.MouseLeftButtonUp += PriClick_MouseLeftButtonUp;
-				break;
-			case 27:
-				BookClick1 = (Run)target;
-				BookClick1.MouseLeftButtonUp += BookClick_MouseLeftButtonUp;
-				break;
-			case 28:
-				AiBookClick1 = (Run)target;
-				AiBookClick1.MouseLeftButtonDown += AiBookClick_MouseLeftButtonDown;
-				break;
-			case 29:
-				AiBookClickDot1 = (Run)target;
-				break;
-			case 30:
-				AiPriClick1 = (Run)target;
-				AiPriClick1.MouseLeftButtonDown += AiPriClick_MouseLeftButtonDown;
-				break;
-			case 31:
-				SetBtn = (Button)target;
-				SetBtn.Click += SetBtn_Click;
-				break;
-			case 32:
-				RegisterBtn = (Button)target;
-				RegisterBtn.Click += RegisterBtn_Click;
-				break;
-			case 33:
-				CloseBtn = (Button)target;
-				CloseBtn.Click += CloseBtn_Click;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
 		}
 	}
 }

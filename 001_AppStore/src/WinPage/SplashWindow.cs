@@ -14,11 +14,9 @@ using Microsoft.Web.WebView2.Core;
 
 namespace AppStore.WinPage
 {
-	public class SplashWindow : Window, IComponentConnector
+	public partial class SplashWindow : Window
 	{
 		public bool NeedInsWeb;
-
-		private bool _contentLoaded;
 
 		public SplashWindow()
 		{
@@ -161,33 +159,6 @@ namespace AppStore.WinPage
 				mainWindow.Show();
 				Close();
 			}));
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Uri resourceLocator = new Uri("/MelvoTo;component/winpage/splashwindow.xaml", UriKind.Relative);
-				System.Windows.Application.LoadComponent(this, resourceLocator);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			if (connectionId == 1)
-			{
-				((SplashWindow)target).Loaded += Window_Loaded;
-			}
-			else
-			{
-				_contentLoaded = true;
-			}
 		}
 	}
 }
