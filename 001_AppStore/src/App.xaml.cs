@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using AppStore.Utils;
 using AppStore.WinPage;
@@ -47,7 +48,7 @@ namespace AppStore
             }
             var menu = new System.Windows.Forms.ContextMenuStrip();
             menu.Items.Add("打开", null, (s, a) => ShowMainWindow());
-            menu.Items.Add("退出", null, (s, a) => (MainWindow as MainWindow)?.CloseTheWindow());
+            menu.Items.Add("退出", null, (s, a) => FindMainWindow()?.CloseTheWindow());
             notifyIcon = new System.Windows.Forms.NotifyIcon
             {
                 Icon = System.Drawing.Icon.ExtractAssociatedIcon(Environment.ProcessPath),
@@ -58,9 +59,15 @@ namespace AppStore
             notifyIcon.MouseDoubleClick += (s, a) => ShowMainWindow();
         }
 
+        private MainWindow FindMainWindow()
+        {
+            return Windows.OfType<MainWindow>().FirstOrDefault();
+        }
+
         private void ShowMainWindow()
         {
-            if (MainWindow is MainWindow window)
+            MainWindow window = FindMainWindow();
+            if (window != null)
             {
                 window.Show();
                 window.ShowInTaskbar = true;
