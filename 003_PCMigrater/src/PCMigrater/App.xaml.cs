@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PCMigrater
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,59 @@
+// Stand-in for MaterialDesignThemes.Wpf (not served): DialogHost.Show shows the content modally in a
+// window over the main window and calls the closing handler, which may cancel the close.
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace MaterialDesignThemes.Wpf
+{
+    public delegate void DialogClosingEventHandler(object sender, DialogClosingEventArgs eventArgs);
+
+    public class DialogClosingEventArgs : RoutedEventArgs
+    {
+        public DialogClosingEventArgs(object parameter)
+        {
+            Parameter = parameter;
+        }
+
+        public object Parameter { get; }
+
+        public bool IsCancelled { get; private set; }
+
+        public void Cancel()
+        {
+            IsCancelled = true;
+        }
+    }
+
+    public static class DialogHost
+    {
+        /// <summary>
+        /// Shows content in a modal window titled by dialogIdentifier; the result is the window's
+        /// Tag, which the content may set before closing.
+        /// </summary>
+        public static Task<object> Show(object content, object dialogIdentifier, DialogClosingEventHandler closingEventHandler)
+        {
+            Window window = new Window
+            {
+                Content = content,
+                Title = dialogIdentifier == null ? "" : dialogIdentifier.ToString(),
+                SizeToContent = SizeToContent.WidthAndHeight,
+                ShowInTaskbar = false
+            };
+            Window owner = Application.Current == null ? null : Application.Current.MainWindow;
+            if (owner != null && owner != window && owner.IsVisible)
+            {
+                window.Owner = owner;
+                window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            }
+            window.Closing += (sender, e) =>
+            {
+                DialogClosingEventArgs args = new DialogClosingEventArgs(window.Tag);
+                if (closingEventHandler != null)
+                    closingEventHandler(window, args);
+                e.Cancel = args.IsCancelled;
+            };
+            window.ShowDialog();
+            return Task.FromResult(window.Tag);
+        }
+    }
+}
