@@ -35,6 +35,9 @@ namespace PCMigrater
                 if (rootInfo.DriveType == DriveType.Removable)
                 {
                     number++;
+                    // A drive that is not ready (an empty card reader) has no label or folders to list.
+                    if (!rootInfo.IsReady)
+                        continue;
                     Expander list = new Expander();
                     list.Header = rootInfo.VolumeLabel + "(" + rootInfo.Name + ")";
                     list.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#E6EFFE"));
@@ -114,7 +117,7 @@ namespace PCMigrater
             // An empty link means there is nothing to open, so no process is started.
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true });
         }
 
         public void Button_Click_Mini(object sender, RoutedEventArgs e)
@@ -345,6 +348,7 @@ namespace PCMigrater
         public Page_in_disk_no_device(MigrateInfo info)
         {
             this.info = info;
+            this.DataContext = MainWindow.displayInfo;
             InitializeComponent();
             scanTimer = new DispatcherTimer();
             scanTimer.Tick += new EventHandler(scan_disk);
@@ -395,7 +399,7 @@ namespace PCMigrater
         {
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true });
         }
 
         public void Button_Click_Mini(object sender, RoutedEventArgs e)

@@ -40,15 +40,15 @@ namespace PCMigrater
         private void Wait_Transport(Page_in_network_connected page)
         {
             cts = new CancellationTokenSource();
-            // The body returns true as soon as Start returns; cancelling the token aborts the
-            // worker thread, and the catch turns that abort into false.
+            // The body returns true as soon as Start returns; cancelling the token closes the
+            // client's socket, which ends the client thread and so Start.
             Worker = Task.Factory.StartNew(() =>
             {
                 try
                 {
                     // The registration is disposed when the block exits, so cancelling after Start
-                    // has returned no longer aborts this thread.
-                    using (CancellationTokenRegistration token = cts.Token.Register(Thread.CurrentThread.Abort))
+                    // has returned no longer closes the socket.
+                    using (CancellationTokenRegistration token = cts.Token.Register(() => MainWindow.tcpClient.Close()))
                     {
                         // 建立连接
                         MainWindow.tcpClient.setPath(defaultInputStorePath);
@@ -148,7 +148,7 @@ namespace PCMigrater
         {
             // An empty link is skipped because there is nothing to open.
             if (MainWindow.displayInfo.StoreLink == "") return;
-            Process.Start(new ProcessStartInfo(MainWindow.displayInfo.StoreLink));
+            Process.Start(new ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true });
         }
         /// <summary>
         /// Runs on the UI thread, so the content is swapped directly with no Dispatcher call.

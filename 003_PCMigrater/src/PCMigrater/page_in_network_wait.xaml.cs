@@ -237,7 +237,7 @@ namespace PCMigrater
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
             System.Diagnostics.Process.Start(
-                    new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink)
+                    new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true }
                 );
         }
 

@@ -19,6 +19,7 @@ namespace PCMigrater
         public Page_out_disk_no_device(MigrateInfo info)
         {
             this.info = info;
+            this.DataContext = MainWindow.displayInfo;
             InitializeComponent();
 
             scanTimer = new System.Windows.Threading.DispatcherTimer();
@@ -86,7 +87,7 @@ namespace PCMigrater
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
 
-            var processInfo = new ProcessStartInfo(MainWindow.displayInfo.StoreLink);
+            var processInfo = new ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true };
             Process.Start(processInfo);
         }
 

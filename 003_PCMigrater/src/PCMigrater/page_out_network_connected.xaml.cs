@@ -84,7 +84,7 @@ namespace PCMigrater
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
 
-            var processInfo = new ProcessStartInfo(MainWindow.displayInfo.StoreLink);
+            var processInfo = new ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true };
             Process.Start(processInfo);
         }
 

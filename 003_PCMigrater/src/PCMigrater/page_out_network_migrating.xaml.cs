@@ -66,8 +66,8 @@ namespace PCMigrater
                         // not be treated as a failure.
                         if (isMigFinished == false)
                         {
-                            // Cancelling triggers the registration in doMigrate that aborts the
-                            // worker thread.
+                            // Cancelling triggers the registration in doMigrate that stops the
+                            // export.
                             cts.Cancel();
                             scanTimer.Stop();
                             keepAliveTimer.Stop();
@@ -227,9 +227,10 @@ namespace PCMigrater
         {
             try
             {
-                // Cancelling aborts this worker thread, which is why ThreadAbortException is
-                // caught below; disposing the registration ends that link once the work returns.
-                using (cts.Token.Register(Thread.CurrentThread.Abort))
+                // Cancelling stops a running export, and the cancelled worker goes no further
+                // than the export (the abort and fail pages close the link itself); disposing the
+                // registration ends that link once the work returns.
+                using (cts.Token.Register(MigrationExecHelper.DoAbort))
                 {
                     TcpServer tcpserver = MainWindow.tcpServer;
                     //产生脚本
@@ -251,6 +252,7 @@ namespace PCMigrater
                     // Order matters: scripts and application data must exist in the store before
                     // export, and export must finish before files are sent.
                     MigrationExecHelper.DoExport(info, defaultStorePath, true);
+                    cts.Token.ThrowIfCancellationRequested();
                     Set_Page_Export_Finish();
                     MigrationExecHelper.DoSendFiles(tcpserver, defaultStorePath);
                     // Blocks until the transfer ends; completion is reported only after it returns
@@ -261,8 +263,8 @@ namespace PCMigrater
                 return true;
 
             }
-            catch (ThreadAbortException) {
-                // Any failure or abort reports false; the page state is changed by whoever
+            catch (OperationCanceledException) {
+                // Any failure or cancel reports false; the page state is changed by whoever
                 // cancelled, not here.
                 return false;
             }

@@ -42,6 +42,11 @@ namespace PCMigrater
 
                     }
                 }
+                catch (System.ObjectDisposedException)
+                {
+                    // The socket was closed: the responder ends.
+                    return;
+                }
                 catch
                 {
                 }
@@ -74,6 +79,11 @@ namespace PCMigrater
                         serverAddr = ((IPEndPoint)remote).Address.ToString();
                         return;
                     }
+                }
+                catch (System.ObjectDisposedException)
+                {
+                    // The socket was closed: the scan is over.
+                    return;
                 }
                 catch
                 {
@@ -137,7 +147,7 @@ namespace PCMigrater
 
             Thread.Sleep(3000);
             Client.Close();
-            threadRecv.Abort();
+            threadRecv.Join();
             return serverAddr;
         }
 
@@ -146,7 +156,7 @@ namespace PCMigrater
             if(Server!=null) Server.Close();
             if(threadRecv!=null)
             {
-              threadRecv.Abort();
+              threadRecv.Join();
             }
             Server = null;
             threadRecv = null;

@@ -54,7 +54,8 @@ public     class TcpClient
                     Console.WriteLine("try to connect " + ipAddress + " - " + m_matchCode);
 
                     socket.Send(UTF8Encoding.UTF8.GetBytes(m_matchCode), UTF8Encoding.UTF8.GetBytes(m_matchCode).Length, SocketFlags.None);
-                    byte[] buff = new byte[1];
+                    // Stays 1 (refused) when the server closes without answering.
+                    byte[] buff = new byte[] { 1 };
                     socket.Receive(buff, buff.Length, SocketFlags.None);
                     if (buff[0] == 0)
                     {
@@ -102,7 +103,8 @@ public     class TcpClient
                     Console.WriteLine("try to connect " + ipAddress + " - " + m_matchCode);
 
                     socket.Send(UTF8Encoding.UTF8.GetBytes(m_matchCode), UTF8Encoding.UTF8.GetBytes(m_matchCode).Length, SocketFlags.None);
-                    byte[] buff = new byte[1];
+                    // Stays 1 (refused) when the server closes without answering.
+                    byte[] buff = new byte[] { 1 };
                     socket.Receive(buff, buff.Length, SocketFlags.None);
                     if (buff[0] == 0)
                     {
@@ -149,7 +151,7 @@ public     class TcpClient
 
         public void Stop()
         {
-            if (ClientThread  != null) ClientThread.Abort();
+            // Closing the socket ends the client thread blocked on it; Thread.Abort is not supported on .NET.
             if (m_clientSocket != null) m_clientSocket.Close();
         }
 

@@ -301,15 +301,16 @@ namespace ioChannel
         {
             m_doUpdateConnectedStatus = null;
             m_bStopServer               = true;
-            while (m_serverThread.ThreadState != ThreadState.Stopped)
-                Thread.Sleep(500);
-
-            m_serverThread.Abort();
-            m_serverSocket.Close();
-            m_serverSocket = null;
+            // Closing the peer's socket ends a transfer blocked on it (Thread.Abort is not
+            // supported on .NET); the accept loop ends on m_bStopServer.
             if (m_remote != null)
                 m_remote.Close();
             m_remote = null;
+            while (m_serverThread.ThreadState != ThreadState.Stopped)
+                Thread.Sleep(500);
+
+            m_serverSocket.Close();
+            m_serverSocket = null;
         }
 
         public bool Write(byte[] data)

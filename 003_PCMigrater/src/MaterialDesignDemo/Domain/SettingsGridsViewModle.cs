@@ -112,6 +112,7 @@ namespace MaterialDesignDemo.Domain
             }
 
             MigrateSize = PCMigrater.MigrateDisplayInfo.Bytes2String(PCMigrater.MainWindow.displayInfo.migrateBytes);
+            MigrateTime = PCMigrater.MainWindow.displayInfo.MigrateTime;
 
         }
 
