@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using PCMigrater;
+using Xunit;
+
+namespace Program.Tests.PCMigrater
+{
+    public class MigrateDisplayInfoTests
+    {
+        [Fact]
+        public void MigrateBytes_SetsTheTimeEstimate_ShownAsHoursMinutesSeconds()
+        {
+            MigrateDisplayInfo info = new MigrateDisplayInfo();
+            List<string> raised = new List<string>();
+            info.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
+
+            info.migrateBytes = 3723 * MigrateDisplayInfo.EstimatedBytesPerSecond + 1;
+
+            Assert.Equal(3724, info.MigrateTimeSeconds);
+            Assert.Equal("1小时2分4秒", info.MigrateTime);
+            Assert.Contains("MigrateTime", raised);
+        }
+
+        [Fact]
+        public void MigrateTime_CountsDownWithTheSeconds_AndIsSetBackFromItsOwnForm()
+        {
+            MigrateDisplayInfo info = new MigrateDisplayInfo();
+            info.migrateBytes = 61 * MigrateDisplayInfo.EstimatedBytesPerSecond;
+
+            info.MigrateTimeSeconds -= 1;
+            Assert.Equal("0小时1分0秒", info.MigrateTime);
+
+            info.MigrateTime = info.MigrateTime;
+            Assert.Equal(60, info.MigrateTimeSeconds);
+
+            info.MigrateTime = "0小时0分0秒";
+            Assert.Equal(0, info.MigrateTimeSeconds);
+        }
+
+        [Theory]
+        [InlineData(0L, "0B")]
+        [InlineData(1023L, "1023B")]
+        [InlineData(1536L, "1.5KB")]
+        [InlineData(104857600L, "100MB")]
+        [InlineData(5368709120L, "5GB")]
+        public void Bytes2String_UsesTheLargestUnitOfAtLeastOne(long size, string expected)
+        {
+            Assert.Equal(expected, MigrateDisplayInfo.Bytes2String(size));
+        }
+    }
+}
