@@ -265,12 +265,20 @@ namespace PCMigrater
 
         /// <summary>
         /// async void lets the constructor start the restore without blocking the UI; awaiting
-        /// brings any exception from the task back onto the UI thread.
+        /// brings any exception from the task back onto the UI thread, where it shows the fail page.
         /// </summary>
         private async void Page_Wait_Migrating(string storeLocation)
         {
-            // 等待数据导入完成
-            await Wait_Migrating(storeLocation);
+            try
+            {
+                // 等待数据导入完成
+                await Wait_Migrating(storeLocation);
+            }
+            catch
+            {
+                scanTimer.Stop();
+                Content = new Frame { Content = new Page_in_disk_fail() };
+            }
         }
 
         private System.Threading.Tasks.Task Wait_Migrating(string storeLocation)
