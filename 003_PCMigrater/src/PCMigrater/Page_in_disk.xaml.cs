@@ -35,6 +35,9 @@ namespace PCMigrater
                 if (rootInfo.DriveType == DriveType.Removable)
                 {
                     number++;
+                    // A drive that is not ready (an empty card reader) has no label or folders to list.
+                    if (!rootInfo.IsReady)
+                        continue;
                     Expander list = new Expander();
                     list.Header = rootInfo.VolumeLabel + "(" + rootInfo.Name + ")";
                     list.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#E6EFFE"));
@@ -114,7 +117,7 @@ namespace PCMigrater
             // An empty link means there is nothing to open, so no process is started.
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true });
         }
 
         public void Button_Click_Mini(object sender, RoutedEventArgs e)
@@ -262,12 +265,20 @@ namespace PCMigrater
 
         /// <summary>
         /// async void lets the constructor start the restore without blocking the UI; awaiting
-        /// brings any exception from the task back onto the UI thread.
+        /// brings any exception from the task back onto the UI thread, where it shows the fail page.
         /// </summary>
         private async void Page_Wait_Migrating(string storeLocation)
         {
-            // 等待数据导入完成
-            await Wait_Migrating(storeLocation);
+            try
+            {
+                // 等待数据导入完成
+                await Wait_Migrating(storeLocation);
+            }
+            catch
+            {
+                scanTimer.Stop();
+                Content = new Frame { Content = new Page_in_disk_fail() };
+            }
         }
 
         private System.Threading.Tasks.Task Wait_Migrating(string storeLocation)
@@ -345,6 +356,7 @@ namespace PCMigrater
         public Page_in_disk_no_device(MigrateInfo info)
         {
             this.info = info;
+            this.DataContext = MainWindow.displayInfo;
             InitializeComponent();
             scanTimer = new DispatcherTimer();
             scanTimer.Tick += new EventHandler(scan_disk);
@@ -395,7 +407,7 @@ namespace PCMigrater
         {
             if (MainWindow.displayInfo.StoreLink == "")
                 return;
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(MainWindow.displayInfo.StoreLink) { UseShellExecute = true });
         }
 
         public void Button_Click_Mini(object sender, RoutedEventArgs e)
