@@ -305,6 +305,12 @@ public     class TcpClient
                 //接收文件
                 byte[] fsBuf = new byte[2 * 1024 * 1024];
                 recvByte = m_clientSocket.Receive(fsBuf, fileLen>2*1024*1024 ?2 * 1024 * 1024:(int)fileLen, SocketFlags.None);
+                if (recvByte == 0 && fileLen > 0)
+                {
+                    fs.Close();
+                    throw new IOException("Connection closed while receiving data.");
+                }
+                MigrationExecHelper.sendFileLength += recvByte;
 
                 fs.Write(fsBuf, 0, recvByte);
                 pos     += recvByte;

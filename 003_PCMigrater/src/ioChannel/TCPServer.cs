@@ -28,6 +28,7 @@ namespace ioChannel
         private        Socket   m_remote     = null;
         private        bool     m_bServerHasClient = false;
         private volatile bool   m_bStopServer = false;
+        private        Exception m_transferError = null;
 
 
         public TcpServer(string serverAddr, int serverPort, string code)
@@ -233,6 +234,7 @@ namespace ioChannel
                                 {
                                     int sendLength = remote.Send(contents, waitLength, recLength - waitLength, SocketFlags.None);
                                     waitLength += sendLength;
+                                    MigrationExecHelper.sendFileLength += sendLength;
                                 } while (waitLength < recLength);
 
                                 pos += recLength;
@@ -254,6 +256,7 @@ namespace ioChannel
                 catch (Exception e)
                 {
                     Console.WriteLine("AcceptCallback Exception " + e.ToString());
+                    m_transferError = e;
                 }
                 finally
                 {
@@ -292,9 +295,12 @@ namespace ioChannel
             m_serverThread              = new Thread(TCPServerTransferEntry);
             m_serverThread.IsBackground = true;
             m_serverThread.Name         = "TCPServerTransferEntry";
-            m_bStopServer               = false;
+            m_bStopServer               = m_queue.IsEmpty;
+            m_transferError             = null;
             m_serverThread.Start();
             m_serverThread.Join();
+            if (m_transferError != null)
+                throw new IOException("File transfer failed.", m_transferError);
         }
 
         public void StopServer()
