@@ -264,11 +264,21 @@ namespace PCMigrater
 
             }
             catch (OperationCanceledException) {
-                // Any failure or cancel reports false; the page state is changed by whoever
-                // cancelled, not here.
+                // A cancel reports false; the page state is changed by whoever cancelled, not
+                // here.
                 return false;
             }
             catch {
+                // A failure nobody cancelled (export, a broken transfer) shows the fail page.
+                this.Dispatcher.Invoke(new Action(delegate ()
+                {
+                    if (!cts.IsCancellationRequested)
+                    {
+                        scanTimer.Stop();
+                        keepAliveTimer.Stop();
+                        this.Content = new Frame() { Content = new Page_out_network_fail(defaultStorePath) };
+                    }
+                }));
                 return false;
             }
         }
