@@ -42,7 +42,7 @@ namespace PCMigrater.Helpers
             lock (runLock)
             {
                 aborted = false;
-                MigrationScript script = ReadScript(store);
+                MigrationScript script = ReadScript(store) ?? throw new FileNotFoundException("No migration script in the store.", store);
                 List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
                 for (int i = 0; i < script.Dirs.Count; i++)
                     Collect(Resolve(script.Dirs[i]), Path.Combine(store, "dirs", i.ToString()), store, files);
@@ -75,7 +75,7 @@ namespace PCMigrater.Helpers
             lock (runLock)
             {
                 aborted = false;
-                MigrationScript script = ReadScript(store);
+                MigrationScript script = ReadScript(store) ?? throw new FileNotFoundException("No migration script in the store.", store);
                 List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
                 for (int i = 0; i < script.Dirs.Count; i++)
                     Collect(Path.Combine(store, "dirs", i.ToString()), Resolve(script.Dirs[i]), null, files);
