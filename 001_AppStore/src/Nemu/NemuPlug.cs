@@ -369,9 +369,10 @@ namespace AppStore.Nemu
 
             ProcessStartInfo theProInfo = new ProcessStartInfo(Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location), "MumuInstaller.exe"));
 
-            theProInfo.Arguments = Files.FILE_NEMU_DIR_PATH + " " + mConfigMumu.versionNo; // 如果您有特定的安装参数，可以放在这里
+            theProInfo.Arguments = "\"" + Files.FILE_NEMU_DIR_PATH + "\" \"" + mConfigMumu.versionNo + "\""; // 如果您有特定的安装参数，可以放在这里
 
             theProInfo.Verb = "runas"; // 确保以管理员权限运行
+            theProInfo.UseShellExecute = true; // 必须设置为true来允许以管理员权限启动
             try
             {
                 // 启动MuMu模拟器的安装程序
@@ -497,9 +498,12 @@ namespace AppStore.Nemu
 
                 if (mConfigMumu == null)
                 {
-                    WinPage.ToastWindow window = new WinPage.ToastWindow();
-                    window.Show();
-                    window.ShowToast("网络请求异常");
+                    System.Windows.Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
+                    {
+                        WinPage.ToastWindow window = new WinPage.ToastWindow();
+                        window.Show();
+                        window.ShowToast("网络请求异常");
+                    }));
                     return;
                 }
 
@@ -683,14 +687,14 @@ namespace AppStore.Nemu
                 }
                 if (packageName.Equals("ERROR"))
                 {
+                    if (TheInstallCallbackFunc != null)
+                    {
+                        TheInstallCallbackFunc(CurInstallTask.app.appName, CurInstallTask.file, CurInstallTask.app.appId, false);
+                    }
                     lock (lockTaskList)
                     {
                         InstallTaskRuning = false;
                         StartNextInstall();
-                    }
-                    if (TheInstallCallbackFunc != null)
-                    {
-                        TheInstallCallbackFunc(CurInstallTask.app.appName, CurInstallTask.file, CurInstallTask.app.appId, false);
                     }
                     break;
                 }
