@@ -94,7 +94,7 @@ namespace PCMigrater
                 // worker.
                 Page_in_network_migrating page = new Page_in_network_migrating(cts);
                 MainWindow.tcpClient.m_doMigrate = page.Start_Migrating;
-                MainWindow.tcpClient.m_ConnectFail = Connect_Fail;
+                MainWindow.tcpClient.m_ConnectFail = page.Connect_Fail;
                 this.Content = new Frame { Content = page };
             }));
         }
