@@ -304,13 +304,13 @@ namespace StoreServer
             return Reply(0, words, "");
         }
 
-        /// <summary>The client's newer version, or no data when the sent version is not older.</summary>
+        /// <summary>The client's newer version, or -2 "已是最新版本" (the client shows it on a manual check).</summary>
         private JsonObject CheckUpgrade(JsonObject q, string host)
         {
             JsonNode c = data["client"];
             if (CompareVersion((string)c["versionName"], (string)q["version"]) <= 0)
             {
-                return Reply(0, null, "已是最新版本");
+                return Reply(-2, null, "已是最新版本");
             }
             return Reply(0, new JsonObject
             {

@@ -1,9 +1,14 @@
 using System;
+using System.Net;
+using System.Text;
+using AppStore.Utils;
 
 namespace AppStore.NetWork
 {
     /// <summary>
-    /// Uploads a file (the avatar) and reports its URL. Placeholder: the upload lands with issue #6.
+    /// Uploads a file (the avatar) to the store server with the signed headers and reports its URL.
+    /// WebClient raises the completion on the thread that called Upload, so a UI caller gets its
+    /// callback on the UI thread.
     /// </summary>
     public class UploadNet
     {
@@ -19,9 +24,45 @@ namespace AppStore.NetWork
             this.completed = completed;
         }
 
+        /// <summary>
+        /// Posts the file as multipart form data; type, when given, is the file part's content type
+        /// (the part is named after the file, so name is not sent).
+        /// </summary>
         public void Upload(string path, string name, string type)
         {
-            throw new NotImplementedException("UploadNet.Upload: issue #6");
+            WebClient client = new WebClient();
+            NetWorks.SetTheHeader(null, client);
+            if (!string.IsNullOrEmpty(type))
+            {
+                client.Headers[HttpRequestHeader.ContentType] = type;
+            }
+            client.UploadFileCompleted += (sender, e) =>
+            {
+                client.Dispose();
+                MessageRes<string> res = null;
+                if (e.Error == null && !e.Cancelled)
+                {
+                    res = (MessageRes<string>)NetWorks.JsonToObject(Encoding.UTF8.GetString(e.Result), new MessageRes<string>());
+                }
+                if (res == null)
+                {
+                    Files.Log("上传文件异常=====>" + e.Error?.Message);
+                    MessageUtils.ShowToast("网络或服务器异常");
+                }
+                else if (res.code == -201)
+                {
+                    MessageUtils.ShowErrTimeWindow();
+                }
+                else if (res.code != 0 || string.IsNullOrEmpty(res.data))
+                {
+                    MessageUtils.ShowToast(res.msg);
+                }
+                else
+                {
+                    completed?.Invoke(tag, res.data);
+                }
+            };
+            client.UploadFileAsync(new Uri(NetWorks.BaseUrl + "/as-service/as1.0/app/upload/image"), "POST", path);
         }
     }
 }
