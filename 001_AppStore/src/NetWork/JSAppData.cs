@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace AppStore.NetWork
@@ -60,5 +61,12 @@ namespace AppStore.NetWork
     {
         [DataMember(Name = "allSel")]
         public bool allSel { get; set; }
+        // The group as the store server sends it, passed on to the card's page.
+        [DataMember(Name = "workId")]
+        public int workId { get; set; }
+        [DataMember(Name = "title")]
+        public string title { get; set; }
+        [DataMember(Name = "apps")]
+        public List<AppInfo> apps { get; set; }
     }
 }

@@ -142,6 +142,24 @@ namespace Program.Tests.AppStore
         }
 
         [Fact]
+        public void PasswordResetThenAccountDeletion()
+        {
+            string mobile = "135" + Random.Shared.Next(10000000, 99999999);
+            RegisterNew(mobile, "old");
+            UserNet.SendSms(mobile, 0);
+            Assert.NotNull(UserNet.ForgetPwd(mobile, server.SmsCodeOf(mobile), "new"));
+            Assert.Null(UserNet.LoginByPassword(mobile, "old", false));
+            UserUtils.UserInfo = UserNet.LoginByPassword(mobile, "new", false);
+
+            UserUtils.SaveLogginInfoByCache(new LogginInfo { mobile = mobile, password = "new", LoginSet = 2 });
+            UserNet.SendSms(mobile, 0);
+            Assert.True(UserUtils.DeleteUser(mobile, server.SmsCodeOf(mobile)));
+            Assert.Null(UserUtils.UserInfo);
+            Assert.Null(UserUtils.GetLogginInfoSet().info);
+            Assert.Null(UserNet.LoginByPassword(mobile, "new", false));
+        }
+
+        [Fact]
         public void HeadImageUploadsAndIsSavedWithTheNickname()
         {
             UserUtils.UserInfo = RegisterNew("136" + Random.Shared.Next(10000000, 99999999), "pw");
