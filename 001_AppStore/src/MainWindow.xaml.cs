@@ -310,6 +310,7 @@ namespace AppStore
                 {
                     System.Diagnostics.Process openUrl = new System.Diagnostics.Process();
                     openUrl.StartInfo.FileName = target.AbsoluteUri;
+                    openUrl.StartInfo.UseShellExecute = true;
                     openUrl.Start();
                 }
                 catch
@@ -1634,6 +1635,7 @@ namespace AppStore
                     AppStore.Utils.AiPLugs.StartAiPlus();
                     tabPageInfos[index].showTip = 0;
                     SettingUtils.TheSettings.AiClick = 1;
+                    SettingUtils.TheSettings = SettingUtils.TheSettings;
                 }
                 else
                 {
@@ -2202,23 +2204,12 @@ namespace AppStore
         private Thread DealSearWordListThread = null;
         private void DealSearWordList()
         {
-            if (DealSearWordListThread != null)
-            {
-                try
-                {
-                    DealSearWordListThread.Abort();
-                    DealSearWordListThread = null;
-                }
-                catch
-                {
-
-                }
-            }
             string theStr = SearchBarInput.Text;
             DealSearWordListThread = new Thread(() =>
             {
                 List<string> words = PageNet.GetHotWords(theStr);
-                if (System.Windows.Application.Current == null)
+                // A newer search replaced this thread while it waited: its words are stale.
+                if (System.Windows.Application.Current == null || DealSearWordListThread != Thread.CurrentThread)
                 {
                     return;
                 }
@@ -2277,22 +2268,12 @@ namespace AppStore
         {
             LoadingWeb = webView;
             Console.WriteLine("ReloadIf==>" + webView.Name);
-            if (ReloadThread != null)
-            {
-                try
-                {
-                    ReloadThread.Abort();
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex.ToString());
-                }
-            }
             ReloadThread = new Thread(() =>
             {
                 Console.WriteLine("Thread ReloadIf START");
                 Thread.Sleep(150);
-                if (System.Windows.Application.Current == null)
+                // A later ReloadIf replaced this thread: only the last one reloads.
+                if (System.Windows.Application.Current == null || ReloadThread != Thread.CurrentThread)
                 {
                     return;
                 }
@@ -2759,7 +2740,7 @@ namespace AppStore
 
         public void ShowOrHidePageProcess()
         {
-            PageProcess.Visibility = PageProcess.Visibility == Visibility.Collapsed ? Visibility.Visible : Visibility.Collapsed;
+            PageProcess.Visibility = PageProcess.Visibility == Visibility.Visible ? Visibility.Hidden : Visibility.Visible;
         }
 
         private void ShowThePageProcess()
@@ -3077,7 +3058,7 @@ namespace AppStore
             {
                 u = u + "&mobile=" + UserUtils.UserInfo.mobile;
             }
-            Process.Start(u);
+            Process.Start(new ProcessStartInfo(u) { UseShellExecute = true });
             SendTheClickMsg("华硕商城");
         }
 
@@ -3192,6 +3173,11 @@ namespace AppStore
                 catch
                 {
                 }
+                // Cancelled (or replaced) while waiting: the mouse came back, the popup stays.
+                if (PartMouseThread != Thread.CurrentThread)
+                {
+                    return;
+                }
                 if (Application.Current != null)
                 {
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
@@ -3208,18 +3194,7 @@ namespace AppStore
 
         private void AbortClosePopThread()
         {
-            if (PartMouseThread != null)
-            {
-                try
-                {
-                    PartMouseThread.Abort();
-                }
-                catch
-                {
-
-                }
-                PartMouseThread = null;
-            }
+            PartMouseThread = null;
         }
 
 
@@ -3474,7 +3449,7 @@ namespace AppStore
             {
                 u = u + "&mobile=" + UserUtils.UserInfo.mobile;
             }
-            Process.Start(u);
+            Process.Start(new ProcessStartInfo(u) { UseShellExecute = true });
             SendTheClickMsg("华硕商城");
         }
 
@@ -3486,7 +3461,7 @@ namespace AppStore
             {
                 u = u + "&mobile=" + UserUtils.UserInfo.mobile;
             }
-            Process.Start(u);
+            Process.Start(new ProcessStartInfo(u) { UseShellExecute = true });
             SendTheClickMsg("华硕商城");
         }
 

@@ -426,14 +426,7 @@ namespace AppStore.Control
             {
                 if (thread.Name.Equals(name))
                 {
-                    if (thread.IsAlive && from == 1)
-                    {
-                        try
-                        {
-                            thread.Abort();
-                        }
-                        catch { }
-                    }
+                    // Taken off its list, the install wait or check loop ends by itself.
                     list.Remove(thread);
                     break;
                 }
@@ -444,14 +437,7 @@ namespace AppStore.Control
             {
                 if (thread.Name.Equals(name))
                 {
-                    if (thread.IsAlive && from == 0)
-                    {
-                        try
-                        {
-                            thread.Abort();
-                        }
-                        catch { }
-                    }
+                    // Taken off its list, the install wait or check loop ends by itself.
                     list.Remove(thread);
                     break;
                 }
@@ -475,14 +461,6 @@ namespace AppStore.Control
         public void AbortAllInstallThread()
         {
             AppClosing = true;
-            foreach (var thread in new List<System.Threading.Thread>(InstallThreadList))
-            {
-                try
-                {
-                    thread.Abort();
-                }
-                catch { }
-            }
             InstallThreadList.Clear();
         }
         private void DealDownloadComplete(NetWork.AppInfo app, string filePath)
@@ -546,7 +524,7 @@ namespace AppStore.Control
                         bool suc = false;
                         while (process1 != null)
                         {
-                            if ((DateTime.Now.Ticks - sTime) / 10000 > 15 * 60 * 1000)
+                            if ((DateTime.Now.Ticks - sTime) / 10000 > 15 * 60 * 1000 || !InstallThreadList.Contains(System.Threading.Thread.CurrentThread))
                             { break; }
                             var processPre11 = Process.GetProcesses().ToList();
                             Console.WriteLine("CheckAppNotUnistall processPre11 1Count==>" + processPre11.Count.ToString());
@@ -890,7 +868,7 @@ namespace AppStore.Control
                 var sTime = DateTime.Now.Ticks;
                 while ((DateTime.Now.Ticks - sTime) / 10000 < 5000 && Application.Current != null)
                 {
-                    if (Application.Current == null)
+                    if (Application.Current == null || !CheckInsThreads.Contains(System.Threading.Thread.CurrentThread))
                         return;
                     if (CheckAppReal(app, filePath))
                         return;

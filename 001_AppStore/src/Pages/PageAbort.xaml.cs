@@ -19,12 +19,12 @@ namespace AppStore.Pages
 
         private void BookBtn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(NetWorks.PriUrl);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(NetWorks.PriUrl) { UseShellExecute = true });
         }
 
         private void PriBtn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(NetWorks.AUserPriUrl);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(NetWorks.AUserPriUrl) { UseShellExecute = true });
         }
 
         private void DelLine_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -118,17 +118,17 @@ namespace AppStore.Pages
 
         private void UserBtn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(NetWorks.BookUrl);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(NetWorks.BookUrl) { UseShellExecute = true });
         }
 
         private void AiUserBtn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(NetWorks.AiBookUrl);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(NetWorks.AiBookUrl) { UseShellExecute = true });
         }
 
         private void AiPriBook_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            System.Diagnostics.Process.Start(NetWorks.AiPriUrl);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(NetWorks.AiPriUrl) { UseShellExecute = true });
         }
     }
 }

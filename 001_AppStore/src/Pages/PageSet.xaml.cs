@@ -152,7 +152,7 @@ namespace AppStore.Pages
 
         private void DirSetBtn_Click(object sender, RoutedEventArgs e)
         {
-            System.Diagnostics.Process.Start(SettingUtils.TheSettings.DownloadPath);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(SettingUtils.TheSettings.DownloadPath) { UseShellExecute = true });
         }
 
         private void AboutBtn_Click(object sender, RoutedEventArgs e)

@@ -64,43 +64,13 @@ namespace AppStore.Pages
             }
             else
             {
-                // Each loop is stopped and its field cleared when the page is hidden, so the next
-                // StartTheThread builds fresh loops.
-                try
-                {
-                    GetThread?.Abort();
-                }
-                catch { }
+                // Each loop runs while its field holds it: clearing the fields when the page is
+                // hidden stops the loops, and the next StartTheThread builds fresh ones.
                 GetThread = null;
-                try
-                {
-                    GetTheCpuHzThread?.Abort();
-                }
-                catch { }
                 GetTheCpuHzThread = null;
-                try
-                {
-                    GetRamThread?.Abort();
-                }
-                catch { }
                 GetRamThread = null;
-                try
-                {
-                    GetDiskThread?.Abort();
-                }
-                catch { }
                 GetDiskThread = null;
-                try
-                {
-                    GetBaThread?.Abort();
-                }
-                catch { }
                 GetBaThread = null;
-                try
-                {
-                    GetNetThread?.Abort();
-                }
-                catch { }
                 GetNetThread = null;
 
             }
@@ -748,11 +718,16 @@ namespace AppStore.Pages
                         cpuCounter.NextValue();
                     }
                     catch { return; }
+                    // Hidden again while the counters were set up: no loops for this showing.
+                    if (GetThread != Thread.CurrentThread)
+                    {
+                        return;
+                    }
 
                     GetTheCpuHzThread = new Thread(new ThreadStart(() =>
                     {
 
-                        while (true)
+                        while (GetTheCpuHzThread == Thread.CurrentThread)
                         {
                             // A reading that rounds to exactly 100 is skipped, so the CPU ring,
                             // clock label and main window keep the previous value for that second.
@@ -783,7 +758,7 @@ namespace AppStore.Pages
 
                     GetRamThread = new Thread(new ThreadStart(() =>
                     {
-                        while (true)
+                        while (GetRamThread == Thread.CurrentThread)
                         {
                             var avMemPc = double.Parse(ramFreeCounter.NextValue().ToString());
                             // This is memory in use, in GiB: total bytes converted to GiB minus
@@ -810,7 +785,7 @@ namespace AppStore.Pages
                     GetRamThread.Start();
                     GetDiskThread = new Thread(new ThreadStart(() =>
                     {
-                        while (true)
+                        while (GetDiskThread == Thread.CurrentThread)
                         {
                             GetTheDiskInfo();
                             Thread.Sleep(1000);
@@ -820,7 +795,7 @@ namespace AppStore.Pages
                     GetDiskThread.Start();
                     GetBaThread = new Thread(new ThreadStart(() =>
                     {
-                        while (true)
+                        while (GetBaThread == Thread.CurrentThread)
                         {
                             GetTheBattery();
                             Thread.Sleep(1000);
@@ -830,7 +805,7 @@ namespace AppStore.Pages
                     GetBaThread.Start();
                     GetNetThread = new Thread(new ThreadStart(() =>
                     {
-                        while (true)
+                        while (GetNetThread == Thread.CurrentThread)
                         {
 
                             GetNetSec();

@@ -17,7 +17,7 @@ namespace AppStore.Utils
         {
             try
             {
-                Process.Start(url);
+                Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             catch
             {

@@ -1,0 +1,252 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+using System.Windows.Threading;
+using AppStore.NetWork;
+using AppStore.Utils;
+
+namespace AppStore.WinPage
+{
+    /// <summary>
+    /// LoginWindow.xaml 的交互逻辑: sign-in by mobile and password (LoginMode 0) or by mobile and SMS
+    /// code (LoginMode 1); VisibleCover and LabelColorCover turn the mode into the visible parts,
+    /// the tab colours and the dialog height. Callers read UserUtils.UserInfo after it closes. It
+    /// gives way to RegisterWindow (register) or PassResetWindow (forgotten password), whose close
+    /// button brings a new LoginWindow back.
+    /// </summary>
+    public partial class LoginWindow : Window
+    {
+        public static readonly DependencyProperty LoginModeProperty =
+            DependencyProperty.Register("LoginMode", typeof(int), typeof(LoginWindow), new PropertyMetadata(0));
+
+        private DispatcherTimer CodeTimer;
+
+        private int CodeInterval;
+
+        /// <summary>
+        /// Set when this process runs only for signing in: the user goes to the running instance
+        /// (message 10089) and this process ends.
+        /// </summary>
+        public bool LoginByOut;
+
+        public int LoginMode
+        {
+            get { return (int)GetValue(LoginModeProperty); }
+            set { SetValue(LoginModeProperty, value); }
+        }
+
+        public LoginWindow()
+        {
+            InitializeComponent();
+            if (PubDef.THESET == 1)
+            {
+                Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/briveria.ico"));
+            }
+            else if (PubDef.THESET == 3)
+            {
+                Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/rog.ico"));
+            }
+            DataContext = this;
+            SetBinding(HeightProperty, new Binding("LoginMode") { Converter = new LabelColorCover(), ConverterParameter = "DialogHeight" });
+        }
+
+        public void ShowToast(string info)
+        {
+            ToastWindow toastWindow = new ToastWindow
+            {
+                Owner = this
+            };
+            toastWindow.Show();
+            toastWindow.ShowToast(info);
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            bool flag = AiPcPlugs.CheckAiPcShow();
+            BooksNormal.Visibility = !flag ? Visibility.Visible : Visibility.Collapsed;
+            BooksAi.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
+            Topmost = Topmost || LoginByOut;
+            if (LoginByOut)
+            {
+                Application.Current.MainWindow = this;
+            }
+            // The last account used is offered again.
+            LogginInfoSet set = UserUtils.LogginInfoSet;
+            if (set != null && set.info != null)
+            {
+                MobileInput.Text = set.info.mobile;
+            }
+            MobileInput.Focus();
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CodeTimer?.Stop();
+        }
+
+        private void Grid_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
+        }
+
+        private void PasswordTab_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            LoginMode = 0;
+        }
+
+        private void CodeTab_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            LoginMode = 1;
+        }
+
+        private void CodeSendBtn_Click(object sender, RoutedEventArgs e)
+        {
+            string mobile = MobileInput.Text;
+            if (string.IsNullOrEmpty(mobile))
+            {
+                ShowToast("请输入手机号");
+                return;
+            }
+            // Counts down 60 s before another code can be asked for, as RegisterWindow does.
+            CodeTimer?.Stop();
+            CodeTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 1) };
+            CodeTimer.Tick += CodeTimerHander;
+            CodeInterval = 60;
+            CodeTimer.Start();
+            CodeSendBtn.Visibility = Visibility.Hidden;
+            CodeSendTime.Visibility = Visibility.Visible;
+            CodeSendTime.Text = "重新发送(" + CodeInterval + "S)";
+            UserNet.SendSms(mobile, 0);
+        }
+
+        private void CodeTimerHander(object sender, EventArgs e)
+        {
+            if (CodeInterval == 0)
+            {
+                CodeTimer.Stop();
+                CodeTimer = null;
+                CodeSendBtn.Visibility = Visibility.Visible;
+                CodeSendTime.Visibility = Visibility.Hidden;
+            }
+            else
+            {
+                CodeInterval--;
+                CodeSendTime.Text = "重新发送(" + CodeInterval + "S)";
+            }
+        }
+
+        private void Input_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
+            {
+                LoginBtn_Click(sender, e);
+            }
+        }
+
+        private void LoginBtn_Click(object sender, RoutedEventArgs e)
+        {
+            string mobile = MobileInput.Text;
+            string secret = LoginMode == 0 ? PasswordSecInput.Password : CodeInput.Text;
+            if (string.IsNullOrEmpty(mobile))
+            {
+                ShowToast("请输入手机号");
+                return;
+            }
+            if (string.IsNullOrEmpty(secret))
+            {
+                ShowToast(LoginMode == 0 ? "请输入密码" : "请输入验证码");
+                return;
+            }
+            if (AgreeCheck.IsChecked != true)
+            {
+                ShowToast("请先阅读并同意用户协议和隐私政策");
+                return;
+            }
+            UserInfo info = LoginMode == 0 ? UserNet.LoginByPassword(mobile, secret, true) : UserNet.LoginBySms(mobile, secret, true);
+            if (info == null)
+            {
+                return;
+            }
+            UserUtils.UserInfo = info;
+            // Only a password login can sign in again by itself at the next start (LoginSet 2);
+            // a code login keeps the account without a password (LoginSet 1).
+            UserUtils.SaveLogginInfoByCache(new LogginInfo
+            {
+                mobile = mobile,
+                password = LoginMode == 0 ? secret : null,
+                LoginSet = LoginMode == 0 && AutoLogin.IsChecked == true ? 2 : 1
+            });
+            if (LoginByOut)
+            {
+                ProMsg.CheckAndSendMsg((string)FindResource("AppName"), 10089, NetWorks.ObjectToJson(info));
+                Close();
+                Application.Current.Shutdown();
+                return;
+            }
+            foreach (Window window in Application.Current.Windows)
+            {
+                if (window is MainWindow)
+                {
+                    ((MainWindow)window).UpdateUserInfo();
+                }
+            }
+            Close();
+        }
+
+        private void RegisterBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            new RegisterWindow
+            {
+                LoginByOut = LoginByOut,
+                Owner = Owner,
+                WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner
+            }.Show();
+            Close();
+        }
+
+        private void ForgetBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            new PassResetWindow
+            {
+                LoginByOut = LoginByOut,
+                Owner = Owner,
+                WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner
+            }.Show();
+            Close();
+        }
+
+        private void UsrBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("用户协议", NetWorks.BookUrl);
+        }
+
+        private void PriClick_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("隐私政策", NetWorks.PriUrl);
+        }
+
+        private void AiBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("AI用户协议", NetWorks.AiBookUrl);
+        }
+
+        private void AiPriClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("AI隐私政策", NetWorks.AiPriUrl);
+        }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+            if (LoginByOut)
+            {
+                Application.Current.Shutdown();
+            }
+        }
+    }
+}
