@@ -3,27 +3,22 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
 using AppStore.NetWork;
 using AppStore.Utils;
 
 namespace AppStore.WinPage
 {
     /// <summary>
-    /// LoginWindow.xaml 的交互逻辑: sign-in by mobile and password (LoginMode 0) or by mobile and SMS
-    /// code (LoginMode 1); VisibleCover and LabelColorCover turn the mode into the visible parts,
-    /// the tab colours and the dialog height. Callers read UserUtils.UserInfo after it closes. It
-    /// gives way to RegisterWindow (register) or PassResetWindow (forgotten password), whose close
-    /// button brings a new LoginWindow back.
+    /// LoginWindow.xaml 的交互逻辑: sign-in by mobile and password (LoginMode 0); VisibleCover and
+    /// LabelColorCover turn the mode into the visible parts, the tab colour and the dialog height.
+    /// The SMS-code mode (1) has no server call to sign in with. Callers read UserUtils.UserInfo
+    /// after it closes. It gives way to RegisterWindow (register) or PassResetWindow (forgotten
+    /// password), whose close button brings a new LoginWindow back.
     /// </summary>
     public partial class LoginWindow : Window
     {
         public static readonly DependencyProperty LoginModeProperty =
             DependencyProperty.Register("LoginMode", typeof(int), typeof(LoginWindow), new PropertyMetadata(0));
-
-        private DispatcherTimer CodeTimer;
-
-        private int CodeInterval;
 
         /// <summary>
         /// Set when this process runs only for signing in: the user goes to the running instance
@@ -81,11 +76,6 @@ namespace AppStore.WinPage
             MobileInput.Focus();
         }
 
-        private void Window_Closed(object sender, EventArgs e)
-        {
-            CodeTimer?.Stop();
-        }
-
         private void Grid_MouseMove(object sender, MouseEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
@@ -94,53 +84,7 @@ namespace AppStore.WinPage
             }
         }
 
-        private void PasswordTab_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            LoginMode = 0;
-        }
-
-        private void CodeTab_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            LoginMode = 1;
-        }
-
-        private void CodeSendBtn_Click(object sender, RoutedEventArgs e)
-        {
-            string mobile = MobileInput.Text;
-            if (string.IsNullOrEmpty(mobile))
-            {
-                ShowToast("请输入手机号");
-                return;
-            }
-            // Counts down 60 s before another code can be asked for, as RegisterWindow does.
-            CodeTimer?.Stop();
-            CodeTimer = new DispatcherTimer { Interval = new TimeSpan(0, 0, 1) };
-            CodeTimer.Tick += CodeTimerHander;
-            CodeInterval = 60;
-            CodeTimer.Start();
-            CodeSendBtn.Visibility = Visibility.Hidden;
-            CodeSendTime.Visibility = Visibility.Visible;
-            CodeSendTime.Text = "重新发送(" + CodeInterval + "S)";
-            UserNet.SendSms(mobile, 0);
-        }
-
-        private void CodeTimerHander(object sender, EventArgs e)
-        {
-            if (CodeInterval == 0)
-            {
-                CodeTimer.Stop();
-                CodeTimer = null;
-                CodeSendBtn.Visibility = Visibility.Visible;
-                CodeSendTime.Visibility = Visibility.Hidden;
-            }
-            else
-            {
-                CodeInterval--;
-                CodeSendTime.Text = "重新发送(" + CodeInterval + "S)";
-            }
-        }
-
-        private void Input_KeyDown(object sender, KeyEventArgs e)
+        private void PasswordSecInput_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
@@ -151,15 +95,15 @@ namespace AppStore.WinPage
         private void LoginBtn_Click(object sender, RoutedEventArgs e)
         {
             string mobile = MobileInput.Text;
-            string secret = LoginMode == 0 ? PasswordSecInput.Password : CodeInput.Text;
+            string password = PasswordSecInput.Password;
             if (string.IsNullOrEmpty(mobile))
             {
                 ShowToast("请输入手机号");
                 return;
             }
-            if (string.IsNullOrEmpty(secret))
+            if (string.IsNullOrEmpty(password))
             {
-                ShowToast(LoginMode == 0 ? "请输入密码" : "请输入验证码");
+                ShowToast("请输入密码");
                 return;
             }
             if (AgreeCheck.IsChecked != true)
@@ -167,19 +111,18 @@ namespace AppStore.WinPage
                 ShowToast("请先阅读并同意用户协议和隐私政策");
                 return;
             }
-            UserInfo info = LoginMode == 0 ? UserNet.LoginByPassword(mobile, secret, true) : UserNet.LoginBySms(mobile, secret, true);
+            UserInfo info = UserNet.LoginByPassword(mobile, password, true);
             if (info == null)
             {
                 return;
             }
             UserUtils.UserInfo = info;
-            // Only a password login can sign in again by itself at the next start (LoginSet 2);
-            // a code login keeps the account without a password (LoginSet 1).
+            // LoginSet 2 signs in again by itself at the next start (UserUtils.LoginBySave); 1 does not.
             UserUtils.SaveLogginInfoByCache(new LogginInfo
             {
                 mobile = mobile,
-                password = LoginMode == 0 ? secret : null,
-                LoginSet = LoginMode == 0 && AutoLogin.IsChecked == true ? 2 : 1
+                password = password,
+                LoginSet = AutoLogin.IsChecked == true ? 2 : 1
             });
             if (LoginByOut)
             {

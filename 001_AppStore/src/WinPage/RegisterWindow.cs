@@ -212,12 +212,12 @@ namespace AppStore.WinPage
 
 		private void BookClick_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(NetWorks.AUserPriUrl);
+			Process.Start(new ProcessStartInfo(NetWorks.AUserPriUrl) { UseShellExecute = true });
 		}
 
 		private void PriClick_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(NetWorks.PriUrl);
+			Process.Start(new ProcessStartInfo(NetWorks.PriUrl) { UseShellExecute = true });
 		}
 
 		private string CheckInputPreBtn()
@@ -430,17 +430,17 @@ namespace AppStore.WinPage
 
 		private void UsrBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(NetWorks.BookUrl);
+			Process.Start(new ProcessStartInfo(NetWorks.BookUrl) { UseShellExecute = true });
 		}
 
 		private void AiBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(NetWorks.AiBookUrl);
+			Process.Start(new ProcessStartInfo(NetWorks.AiBookUrl) { UseShellExecute = true });
 		}
 
 		private void AiPriClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
-			Process.Start(NetWorks.AiPriUrl);
+			Process.Start(new ProcessStartInfo(NetWorks.AiPriUrl) { UseShellExecute = true });
 		}
 	}
 }
