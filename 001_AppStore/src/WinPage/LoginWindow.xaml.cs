@@ -67,12 +67,6 @@ namespace AppStore.WinPage
             {
                 Application.Current.MainWindow = this;
             }
-            // The last account used is offered again.
-            LogginInfoSet set = UserUtils.LogginInfoSet;
-            if (set != null && set.info != null)
-            {
-                MobileInput.Text = set.info.mobile;
-            }
             MobileInput.Focus();
         }
 
