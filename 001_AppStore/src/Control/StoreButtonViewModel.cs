@@ -4,7 +4,7 @@ using System.Windows;
 namespace AppStore.Control
 {
     /// <summary>
-    /// What StoreBtn shows: images, size, margin and an optional caption. Lands with issue #9.
+    /// What StoreBtn shows: images, size, margin and an optional caption. A new one is given for each tab reset, so it needs no change notice.
     /// </summary>
     public class StoreButtonViewModel
     {

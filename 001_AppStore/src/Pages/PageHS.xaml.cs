@@ -1,12 +1,16 @@
-using System;
 using System.Windows.Controls;
 
 namespace AppStore.Pages
 {
     /// <summary>
-    /// The PC helper page (THESET 2), host of PageState. Placeholder: lands with issue #9.
+    /// PageHS.xaml 的交互逻辑: the "电脑助手" tab (PHS). It hosts PageState, whose polling follows
+    /// this page's visibility.
     /// </summary>
     public partial class PageHS : UserControl
     {
+        public PageHS()
+        {
+            InitializeComponent();
+        }
     }
 }

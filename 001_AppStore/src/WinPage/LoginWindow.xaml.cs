@@ -1,23 +1,189 @@
 using System;
 using System.Windows;
+using System.Windows.Data;
+using System.Windows.Input;
+using System.Windows.Media.Imaging;
+using AppStore.NetWork;
+using AppStore.Utils;
 
 namespace AppStore.WinPage
 {
     /// <summary>
-    /// Sign-in by password, SMS code or other accounts. Placeholder: the window lands with issue #9.
+    /// LoginWindow.xaml 的交互逻辑: sign-in by mobile and password (LoginMode 0); VisibleCover and
+    /// LabelColorCover turn the mode into the visible parts, the tab colour and the dialog height.
+    /// The SMS-code mode (1) has no server call to sign in with. Callers read UserUtils.UserInfo
+    /// after it closes. It gives way to RegisterWindow (register) or PassResetWindow (forgotten
+    /// password), whose close button brings a new LoginWindow back.
     /// </summary>
     public partial class LoginWindow : Window
     {
+        public static readonly DependencyProperty LoginModeProperty =
+            DependencyProperty.Register("LoginMode", typeof(int), typeof(LoginWindow), new PropertyMetadata(0));
+
+        /// <summary>
+        /// Set when this process runs only for signing in: the user goes to the running instance
+        /// (message 10089) and this process ends.
+        /// </summary>
         public bool LoginByOut;
 
-        public void ShowToast(string info)
+        public int LoginMode
         {
-            throw new NotImplementedException("LoginWindow.ShowToast: issue #9");
+            get { return (int)GetValue(LoginModeProperty); }
+            set { SetValue(LoginModeProperty, value); }
         }
 
         public LoginWindow()
         {
-            throw new NotImplementedException("LoginWindow: issue #9");
+            InitializeComponent();
+            if (PubDef.THESET == 1)
+            {
+                Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/briveria.ico"));
+            }
+            else if (PubDef.THESET == 3)
+            {
+                Icon = new BitmapImage(new Uri("pack://application:,,,/MelvoTo;component/Resource/rog.ico"));
+            }
+            DataContext = this;
+            SetBinding(HeightProperty, new Binding("LoginMode") { Converter = new LabelColorCover(), ConverterParameter = "DialogHeight" });
+        }
+
+        public void ShowToast(string info)
+        {
+            ToastWindow toastWindow = new ToastWindow
+            {
+                Owner = this
+            };
+            toastWindow.Show();
+            toastWindow.ShowToast(info);
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+            bool flag = AiPcPlugs.CheckAiPcShow();
+            BooksNormal.Visibility = !flag ? Visibility.Visible : Visibility.Collapsed;
+            BooksAi.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
+            Topmost = Topmost || LoginByOut;
+            if (LoginByOut)
+            {
+                Application.Current.MainWindow = this;
+            }
+            MobileInput.Focus();
+        }
+
+        private void Grid_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                DragMove();
+            }
+        }
+
+        private void PasswordSecInput_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return)
+            {
+                LoginBtn_Click(sender, e);
+            }
+        }
+
+        private void LoginBtn_Click(object sender, RoutedEventArgs e)
+        {
+            string mobile = MobileInput.Text;
+            string password = PasswordSecInput.Password;
+            if (string.IsNullOrEmpty(mobile))
+            {
+                ShowToast("请输入手机号");
+                return;
+            }
+            if (string.IsNullOrEmpty(password))
+            {
+                ShowToast("请输入密码");
+                return;
+            }
+            if (AgreeCheck.IsChecked != true)
+            {
+                ShowToast("请先阅读并同意用户协议和隐私政策");
+                return;
+            }
+            UserInfo info = UserNet.LoginByPassword(mobile, password, true);
+            if (info == null)
+            {
+                return;
+            }
+            UserUtils.UserInfo = info;
+            // LoginSet 2 signs in again by itself at the next start (UserUtils.LoginBySave); 1 does not.
+            UserUtils.SaveLogginInfoByCache(new LogginInfo
+            {
+                mobile = mobile,
+                password = password,
+                LoginSet = AutoLogin.IsChecked == true ? 2 : 1
+            });
+            if (LoginByOut)
+            {
+                ProMsg.CheckAndSendMsg((string)FindResource("AppName"), 10089, NetWorks.ObjectToJson(info));
+                Close();
+                Application.Current.Shutdown();
+                return;
+            }
+            foreach (Window window in Application.Current.Windows)
+            {
+                if (window is MainWindow)
+                {
+                    ((MainWindow)window).UpdateUserInfo();
+                }
+            }
+            Close();
+        }
+
+        private void RegisterBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            new RegisterWindow
+            {
+                LoginByOut = LoginByOut,
+                Owner = Owner,
+                WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner
+            }.Show();
+            Close();
+        }
+
+        private void ForgetBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            new PassResetWindow
+            {
+                LoginByOut = LoginByOut,
+                Owner = Owner,
+                WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner
+            }.Show();
+            Close();
+        }
+
+        private void UsrBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("用户协议", NetWorks.BookUrl);
+        }
+
+        private void PriClick_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("隐私政策", NetWorks.PriUrl);
+        }
+
+        private void AiBookClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("AI用户协议", NetWorks.AiBookUrl);
+        }
+
+        private void AiPriClick_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            ProcessUrl.StartPageByUrl("AI隐私政策", NetWorks.AiPriUrl);
+        }
+
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+            if (LoginByOut)
+            {
+                Application.Current.Shutdown();
+            }
         }
     }
 }

@@ -1,16 +1,15 @@
-using System;
-using System.Windows;
-
 namespace AppStore.WinPage
 {
     /// <summary>
-    /// Password reset. Placeholder: the window lands with issue #9.
+    /// The forgotten-password flow, opened from LoginWindow: RegisterWindow in its pass mode
+    /// (mobile, SMS code, new password twice; UserNet.ForgetPwd, then MainWindow.ResetPasswordSuc).
+    /// MainWindow closes it before it opens a login window.
     /// </summary>
-    public partial class PassResetWindow : Window
+    public class PassResetWindow : RegisterWindow
     {
         public PassResetWindow()
         {
-            throw new NotImplementedException("PassResetWindow: issue #9");
+            SetThePassMode();
         }
     }
 }

@@ -1,16 +1,19 @@
+using AppStore.Utils;
 using System;
-using System.Windows;
 
 namespace AppStore.WinPage
 {
     /// <summary>
-    /// Feedback. Placeholder: the window lands with issue #9.
+    /// Feedback, opened from About: the store's feedback page, next to the FAQ and contact pages.
     /// </summary>
-    public partial class QsWindow : Window
+    class QsWindow : WebBaseWindow
     {
-        public QsWindow()
+        public static string QsUrl = PubDef.BaseRealUrl + "/as/web/h5/feedback.html";
+
+        protected override void Window_Set()
         {
-            throw new NotImplementedException("QsWindow: issue #9");
+            TitleLabel.Text = "意见反馈";
+            BookBrowser.Source = new Uri(QsUrl, UriKind.Absolute);
         }
     }
 }
