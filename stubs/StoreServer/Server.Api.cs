@@ -31,7 +31,7 @@ namespace StoreServer
         /// <summary>Every API path this server answers, relative to ApiRoot.</summary>
         public static readonly string[] Paths =
         {
-            "user/loginByPassword", "user/register", "user/sendSms", "user/forgetPwd", "user/logout", "user/updateInfo",
+            "user/loginByPassword", "user/loginBySms", "user/register", "user/sendSms", "user/forgetPwd", "user/logout", "user/updateInfo",
             "user/delete", "config/privacy", "config/addPriv", "config/device", "config/mumu", "page/event", "page/tabs",
             "page/hotWords", "app/checkUpgrade", "app/search", "app/detail", "app/downInfo", "app/exposure",
             "sts/appDownload", "sts/appInstalled", "app/startList", "upload/image"
@@ -62,6 +62,7 @@ namespace StoreServer
                 switch (path)
                 {
                     case "user/loginByPassword": return Login(q);
+                    case "user/loginBySms": return LoginBySms(q);
                     case "user/register": return Register(q);
                     case "user/sendSms": return SendSms(q);
                     case "user/forgetPwd": return ForgetPwd(q);
@@ -118,6 +119,20 @@ namespace StoreServer
             if (mobile == null || !accounts.TryGetValue(mobile, out Account a) || a.password != (string)q["password"])
             {
                 return Reply(-2, null, "账号或密码错误");
+            }
+            return UserReply(a, NewSession(a));
+        }
+
+        private JsonObject LoginBySms(JsonObject q)
+        {
+            string mobile = (string)q["mobile"];
+            if (mobile == null || !accounts.TryGetValue(mobile, out Account a))
+            {
+                return Reply(-2, null, "该手机号未注册");
+            }
+            if (!UseCode(mobile, (string)q["code"]))
+            {
+                return Reply(-2, null, "验证码错误");
             }
             return UserReply(a, NewSession(a));
         }

@@ -31,6 +31,13 @@ namespace AppStore.NetWork
             return Wait(() => NetWorks.CreateTheNetTask<UserInfo>("user/loginByPassword", body, toast));
         }
 
+        /// <summary>Signs in with the SMS code sent to the mobile (SendSms type 0).</summary>
+        public static UserInfo LoginBySms(string mobile, string code, bool toast)
+        {
+            string body = NetWorks.ObjectToJson(new SmsLoginReq { mobile = mobile, code = code });
+            return Wait(() => NetWorks.CreateTheNetTask<UserInfo>("user/loginBySms", body, toast));
+        }
+
         /// <summary>Deletes the signed-in account; codeToken is the SMS code sent to its mobile.</summary>
         public static object Delete(string codeToken)
         {
@@ -99,6 +106,12 @@ namespace AppStore.NetWork
     {
         public string mobile;
         public string password;
+    }
+
+    public class SmsLoginReq
+    {
+        public string mobile;
+        public string code;
     }
 
     public class RegisterReq

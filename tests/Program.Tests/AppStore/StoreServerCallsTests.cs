@@ -142,6 +142,21 @@ namespace Program.Tests.AppStore
         }
 
         [Fact]
+        public void CodeLoginTakesTheIssuedCodeOnce()
+        {
+            string mobile = "134" + Random.Shared.Next(10000000, 99999999);
+            RegisterNew(mobile, "pw");
+            UserNet.SendSms(mobile, 0);
+            string code = server.SmsCodeOf(mobile);
+
+            Assert.Null(UserNet.LoginBySms(mobile, "000000", false));
+            UserInfo user = UserNet.LoginBySms(mobile, code, false);
+            Assert.Equal(mobile, user.mobile);
+            Assert.False(string.IsNullOrEmpty(user.userToken));
+            Assert.Null(UserNet.LoginBySms(mobile, code, false));
+        }
+
+        [Fact]
         public void PasswordResetThenAccountDeletion()
         {
             string mobile = "135" + Random.Shared.Next(10000000, 99999999);
