@@ -9,9 +9,9 @@ using AppStore.Utils;
 namespace AppStore.WinPage
 {
     /// <summary>
-    /// LoginWindow.xaml 的交互逻辑: sign-in by mobile and password (LoginMode 0); VisibleCover and
-    /// LabelColorCover turn the mode into the visible parts, the tab colour and the dialog height.
-    /// The SMS-code mode (1) has no server call to sign in with. Callers read UserUtils.UserInfo
+    /// LoginWindow.xaml 的交互逻辑: sign-in by mobile and password (LoginMode 0) or by mobile and SMS
+    /// code (LoginMode 1); VisibleCover and LabelColorCover turn the mode into the visible parts, the
+    /// tab colour and the dialog height. Callers read UserUtils.UserInfo
     /// after it closes. It gives way to RegisterWindow (register) or PassResetWindow (forgotten
     /// password), whose close button brings a new LoginWindow back.
     /// </summary>
@@ -86,6 +86,21 @@ namespace AppStore.WinPage
             }
         }
 
+        private void LoginTab_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            LoginMode = sender == CodeTab ? 1 : 0;
+        }
+
+        private void CodeSendBtn_Click(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(MobileInput.Text))
+            {
+                ShowToast("请输入手机号");
+                return;
+            }
+            UserNet.SendSms(MobileInput.Text, 0);
+        }
+
         private void LoginBtn_Click(object sender, RoutedEventArgs e)
         {
             string mobile = MobileInput.Text;
@@ -95,9 +110,14 @@ namespace AppStore.WinPage
                 ShowToast("请输入手机号");
                 return;
             }
-            if (string.IsNullOrEmpty(password))
+            if (LoginMode == 0 && string.IsNullOrEmpty(password))
             {
                 ShowToast("请输入密码");
+                return;
+            }
+            if (LoginMode == 1 && string.IsNullOrEmpty(CodeInput.Text))
+            {
+                ShowToast("请输入验证码");
                 return;
             }
             if (AgreeCheck.IsChecked != true)
@@ -105,18 +125,19 @@ namespace AppStore.WinPage
                 ShowToast("请先阅读并同意用户协议和隐私政策");
                 return;
             }
-            UserInfo info = UserNet.LoginByPassword(mobile, password, true);
+            UserInfo info = LoginMode == 0 ? UserNet.LoginByPassword(mobile, password, true) : UserNet.LoginBySms(mobile, CodeInput.Text, true);
             if (info == null)
             {
                 return;
             }
             UserUtils.UserInfo = info;
             // LoginSet 2 signs in again by itself at the next start (UserUtils.LoginBySave); 1 does not.
+            // A code login has no password, so it is kept for this session only (the logout reads this entry).
             UserUtils.SaveLogginInfoByCache(new LogginInfo
             {
                 mobile = mobile,
-                password = password,
-                LoginSet = AutoLogin.IsChecked == true ? 2 : 1
+                password = LoginMode == 0 ? password : null,
+                LoginSet = LoginMode == 0 && AutoLogin.IsChecked == true ? 2 : 1
             });
             if (LoginByOut)
             {
