@@ -387,6 +387,7 @@ namespace PCMigrater
 
         private void RadioButton_Click_Network(object sender, RoutedEventArgs e)
         {
+            scanTimer.Stop();
             Page_in_network_wait sub = new Page_in_network_wait(this.info);
             Content = new Frame { Content = sub };
         }

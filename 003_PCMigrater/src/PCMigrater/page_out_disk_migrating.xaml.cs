@@ -106,11 +106,20 @@ namespace PCMigrater
         }
 
         /// <summary>
-        /// async void lets the constructor start the export without waiting for it to finish.
+        /// async void lets the constructor start the export without waiting for it to finish; the
+        /// await brings a failed export back onto the UI thread, where it shows the fail page.
         /// </summary>
         private async void Page_Wait_Migrating(MigrateInfo info, string storeLocation)
         {
-            await Wait_Migrating(info, storeLocation);
+            try
+            {
+                await Wait_Migrating(info, storeLocation);
+            }
+            catch
+            {
+                scanTimer.Stop();
+                Content = new Frame { Content = new Page_out_disk_fail() };
+            }
         }
         /// <summary>
         /// Order matters: app data is gathered, scripts generated and the app list saved into the

@@ -51,12 +51,9 @@ namespace PCMigrater
             }
         }
 
-        /// <summary>
-        /// Switching to network pairing leaves scanTimer running, so a drive inserted later can
-        /// still swap in the disk page.
-        /// </summary>
         private void RadioButton_Click_Network(object sender, RoutedEventArgs e)
         {
+            scanTimer.Stop();
             Page_out_network_wait page = new Page_out_network_wait(info);
             this.Content = new Frame()
             {
