@@ -1247,7 +1247,7 @@ namespace AppStore
             {
                 try
                 {
-                    Process.Start(StartPath);
+                    Process.Start(new ProcessStartInfo(StartPath) { UseShellExecute = true });
                 }
                 catch (System.SystemException e)
                 {

@@ -181,6 +181,11 @@ namespace AppStore.Nemu
             {
                 TheMumuAppData = Files.GetTheMumuDataFromCache(); // 先拿到缓存的TheMumuData
                                                                   // 本地有json文件，检查是否安装
+                if (TheMumuAppData != null && TheAndroidAppDataList != null)
+                {
+                    // The list in use stays the one saved with the reloaded data.
+                    TheMumuAppData.list = TheAndroidAppDataList;
+                }
                 string nemuPath = Path.Combine(Files.FILE_NEMU_APP_DIR_PATH, "shell\\MuMuPlayer.exe");
                 string installPath = Path.Combine(Files.FILE_NEMU_APP_DIR_PATH, "installer.exe");
                 if (System.IO.File.Exists(nemuPath) && !System.IO.File.Exists(installPath))
