@@ -34,7 +34,7 @@ namespace StoreServer
             "user/loginByPassword", "user/register", "user/sendSms", "user/forgetPwd", "user/logout", "user/updateInfo",
             "user/delete", "config/privacy", "config/addPriv", "config/device", "config/mumu", "page/event", "page/tabs",
             "page/hotWords", "app/checkUpgrade", "app/search", "app/detail", "app/downInfo", "app/exposure",
-            "sts/appDownload", "sts/appInstalled", "app/startList", "upload/image"
+            "sts/appDownload", "sts/appInstalled", "app/startList", "upload/image", "app/mine"
         };
 
         /// <summary>The last SMS code issued to a mobile (also printed on the console), or null.</summary>
@@ -83,6 +83,7 @@ namespace StoreServer
                     case "sts/appDownload": return Count(q, "download");
                     case "sts/appInstalled": return Count(q, "installed");
                     case "app/startList": return StartList(q, host);
+                    case "app/mine": return Mine(q, host);
                     default: return Reply(-404, null, "未知接口 " + path);
                 }
             }

@@ -515,12 +515,12 @@ namespace AppStore.Control
                 if (ext.ToLower().Equals(".msi"))
                 {
                     UpdateCallback(app.appName, 100, 3, true);
-                    p = Process.Start(filePath);
+                    p = Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
                 }
                 else
                 {
                     UpdateCallback(app.appName, 100, 3, true);
-                    p = Process.Start(new ProcessStartInfo(filePath) { Verb = "runas" });
+                    p = Process.Start(new ProcessStartInfo(filePath) { Verb = "runas", UseShellExecute = true });
                 }
 
                 if (System.Windows.Application.Current != null)
@@ -1537,7 +1537,7 @@ namespace AppStore.Control
             string result = Utils.Files.CheckOrCreateDir(path);
             if (string.IsNullOrEmpty(result))
             {
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
             else
             {

@@ -25,6 +25,10 @@ namespace AppStore.NetWork
         public string iconImg { get; set; }
         [DataMember(Name = "appType")]
         public int appType { get; set; }
+        /// <summary>The app's download/install state, percent and speed text (AppInfo's), shown per row.</summary>
+        public int State { get; set; }
+        public int upPercent { get; set; }
+        public string PeaceStr { get; set; }
         [DataMember(Name = "PopState")]
         public int PopState
         {
@@ -57,7 +61,10 @@ namespace AppStore.NetWork
                     appName = app.appName,
                     versionNo = app.versionNo,
                     iconImg = app.iconImg,
-                    appType = app.appType
+                    appType = app.appType,
+                    State = app.State,
+                    upPercent = app.upPercent,
+                    PeaceStr = app.PeaceStr
                 });
             }
         }

@@ -441,6 +441,7 @@ namespace AppStore.Pages {
                         }));
                     var start = new ProcessStartInfo();
                     start.Verb = "runas";
+                    start.UseShellExecute = true;
                     // The process list is captured before the launch, so child processes spawned
                     // by the uninstaller can be found afterwards.
                     var oleProcessList = Process.GetProcesses().ToList();

@@ -758,11 +758,9 @@ namespace AppStore.Utils
         {
             try
             {
-                // HashAlgorithm.Create() with no name returns the default algorithm of .NET
-                // Framework's crypto config (SHA1 unless remapped); stored hashes are only
-                // comparable if that default is the same. The hash is hex with dashes, e.g.
-                // "0A-1B-...".
-                HashAlgorithm hashAlgorithm = HashAlgorithm.Create();
+                // SHA1, the default of .NET Framework's HashAlgorithm.Create(), so stored hashes stay
+                // comparable. The hash is hex with dashes, e.g. "0A-1B-...".
+                HashAlgorithm hashAlgorithm = SHA1.Create();
                 FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 string hash = BitConverter.ToString(hashAlgorithm.ComputeHash(fileStream));
                 long length = fileStream.Length;

@@ -73,7 +73,8 @@ namespace AppStore.WinPage
 					Thread.Sleep(100);
 					Process.Start(new ProcessStartInfo(Directory.GetCurrentDirectory() + "\\MicrosoftEdgeWebview2Setup.exe")
 					{
-						Verb = "runas"
+						Verb = "runas",
+						UseShellExecute = true
 					}).WaitForExit();
 					while (!CheckWebView())
 					{

@@ -64,7 +64,7 @@ namespace AppStore.WinPage
         private void ConfirmBtn_Click(object sender, RoutedEventArgs e)
         {
             try { 
-                System.Diagnostics.Process.Start(this.FilePath);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this.FilePath) { UseShellExecute = true });
             }catch
             {
 

@@ -101,6 +101,7 @@ namespace AppStore.WinPage
                     System.Diagnostics.Process p = new System.Diagnostics.Process();
                     p.StartInfo.FileName = filePath;
                     p.StartInfo.Verb = "runas";
+                    p.StartInfo.UseShellExecute = true;
                     p.Start();
                 }
                 catch
