@@ -107,7 +107,7 @@ namespace AppStore.Utils
             {
                 try
                 {
-                    using (var response = TheClient.Send(new HttpRequestMessage(HttpMethod.Head, url)))
+                    using (var response = TheClient.Send(new HttpRequestMessage(HttpMethod.Head, url), new CancellationTokenSource(READ_TIMEOUT).Token))
                     {
                         if (response.IsSuccessStatusCode)
                             size = response.Content.Headers.ContentLength ?? 0;
@@ -156,7 +156,7 @@ namespace AppStore.Utils
         {
             try
             {
-                using (var response = TheClient.Send(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead))
+                using (var response = TheClient.Send(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead, new CancellationTokenSource(READ_TIMEOUT).Token))
                 {
                     Uri real = response.RequestMessage.RequestUri;
                     string realUrl = real.GetLeftPart(UriPartial.Path);
