@@ -16,7 +16,8 @@ namespace Program.Tests.AppStore
     public class DownloadTests : IDisposable
     {
         private const string FileName = "QuickNote_Setup_2.1.0.exe";
-        private readonly StoreServer.Server server;
+        private readonly int port;
+        private StoreServer.Server server;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "program-tests-download-" + Guid.NewGuid().ToString("N"));
         private readonly byte[] served = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "StoreServerData", "files", FileName));
         private readonly List<(long size, int precent)> progress = new List<(long, int)>();
@@ -28,7 +29,7 @@ namespace Program.Tests.AppStore
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             server = StoreServer.Server.Start(port);
             Directory.CreateDirectory(dir);
@@ -111,6 +112,23 @@ namespace Program.Tests.AppStore
             Assert.Equal(served.Length, result.Length);
             Assert.Equal(part[0], result[0]);
             Assert.Equal(served[part.Length..], result[part.Length..]);
+        }
+
+        [Fact]
+        public void DroppedConnectionIsRetriedAndTheFileCompleted()
+        {
+            string path = Path.Combine(dir, FileName);
+            server.SendRate = 20000;
+            NewTask(FileName, path).DownloadFile(true, true);
+            Assert.True(firstProgress.Wait(10000));
+            server.Stop();
+            Thread.Sleep(500);
+            server = StoreServer.Server.Start(port);
+
+            Assert.True(done.Wait(20000));
+            Assert.Contains(progress, p => p == (-98L, -100));
+            Assert.Equal(path, completedPath);
+            Assert.Equal(served, File.ReadAllBytes(path));
         }
 
         [Fact]
