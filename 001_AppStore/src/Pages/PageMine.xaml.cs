@@ -331,21 +331,18 @@ namespace AppStore.Pages {
         }
 
         /// <summary>
-        /// Only one reload runs at a time: any earlier thread is aborted before the new one starts.
+        /// Only the latest reload shows its lists: an earlier thread replaced while it fetched stops.
         /// When wlock is given, the worker waits on it only after a successful fetch, and disposes
         /// it on every path.
         /// </summary>
         private void StartTheAppShowThread(string appName, bool resetTip, AutoResetEvent wlock = null) {
-            if (RefreshListThread != null) {
-                try {
-                    RefreshListThread.Abort();
-                }
-                catch { }
-
-                RefreshListThread = null;
-            }
             RefreshListThread = new Thread(() => {
-                TheAppHasData = AppInsUtils.GetTheAppHasData(true);
+                AppHasData data = AppInsUtils.GetTheAppHasData(true);
+                if (RefreshListThread != Thread.CurrentThread) {
+                    wlock?.Dispose();
+                    return;
+                }
+                TheAppHasData = data;
                 if (App.Current == null) return;
                 // An empty list replaces null so the dispatcher block below can iterate without
                 // checks.
