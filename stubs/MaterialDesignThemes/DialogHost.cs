@@ -1,5 +1,5 @@
 // Stand-in for MaterialDesignThemes.Wpf (not served): DialogHost.Show shows the content modally in a
-// window over the main window and calls the closing handler, which may cancel the close.
+// window over the main window and calls the closing handler when it closes.
 using System.Threading.Tasks;
 using System.Windows;
 
@@ -9,19 +9,6 @@ namespace MaterialDesignThemes.Wpf
 
     public class DialogClosingEventArgs : RoutedEventArgs
     {
-        public DialogClosingEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public object Parameter { get; }
-
-        public bool IsCancelled { get; private set; }
-
-        public void Cancel()
-        {
-            IsCancelled = true;
-        }
     }
 
     public static class DialogHost
@@ -47,10 +34,8 @@ namespace MaterialDesignThemes.Wpf
             }
             window.Closing += (sender, e) =>
             {
-                DialogClosingEventArgs args = new DialogClosingEventArgs(window.Tag);
                 if (closingEventHandler != null)
-                    closingEventHandler(window, args);
-                e.Cancel = args.IsCancelled;
+                    closingEventHandler(window, new DialogClosingEventArgs());
             };
             window.ShowDialog();
             return Task.FromResult(window.Tag);
