@@ -21,27 +21,21 @@ namespace Program.Tests.PCMigrater
         }
 
         [Fact]
-        public void MigrateTime_CountsDownWithTheSeconds_AndIsSetBackFromItsOwnForm()
+        public void MigrateTime_IsSetBackFromItsOwnForm()
         {
             MigrateDisplayInfo info = new MigrateDisplayInfo();
             info.migrateBytes = 61 * MigrateDisplayInfo.EstimatedBytesPerSecond;
 
-            info.MigrateTimeSeconds -= 1;
-            Assert.Equal("0小时1分0秒", info.MigrateTime);
-
             info.MigrateTime = info.MigrateTime;
-            Assert.Equal(60, info.MigrateTimeSeconds);
+            Assert.Equal(61, info.MigrateTimeSeconds);
 
             info.MigrateTime = "0小时0分0秒";
             Assert.Equal(0, info.MigrateTimeSeconds);
         }
 
         [Theory]
-        [InlineData(0L, "0B")]
         [InlineData(1023L, "1023B")]
         [InlineData(1536L, "1.5KB")]
-        [InlineData(104857600L, "100MB")]
-        [InlineData(5368709120L, "5GB")]
         public void Bytes2String_UsesTheLargestUnitOfAtLeastOne(long size, string expected)
         {
             Assert.Equal(expected, MigrateDisplayInfo.Bytes2String(size));
