@@ -116,6 +116,8 @@ namespace PCMigrater
         {
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
             {
+                // A cancel closed the link itself and shows the abort page already.
+                if (cts.IsCancellationRequested) return;
                 cts.Cancel();
                 scanTimer.Stop();
                 keepAliveTimer.Stop();
