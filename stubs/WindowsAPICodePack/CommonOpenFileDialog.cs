@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Dialogs (not served): the folder picker the AppStore's
-// settings page calls, doing the real work with WPF's own folder dialog.
+// settings page calls (always as a folder picker), doing the real work with WPF's own folder dialog.
 using Microsoft.Win32;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -23,19 +23,9 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            bool? ok;
-            if (IsFolderPicker)
-            {
-                var dialog = new OpenFolderDialog { InitialDirectory = InitialDirectory };
-                ok = dialog.ShowDialog();
-                FileName = dialog.FolderName;
-            }
-            else
-            {
-                var dialog = new OpenFileDialog { InitialDirectory = InitialDirectory };
-                ok = dialog.ShowDialog();
-                FileName = dialog.FileName;
-            }
+            var dialog = new OpenFolderDialog { InitialDirectory = InitialDirectory };
+            bool? ok = dialog.ShowDialog();
+            FileName = dialog.FolderName;
             return ok == true ? CommonFileDialogResult.Ok : CommonFileDialogResult.Cancel;
         }
     }
