@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -136,22 +135,15 @@ namespace AppStore.WinPage
             x = Math.Max(0, Math.Min(x, Picture.PixelWidth - 1));
             y = Math.Max(0, Math.Min(y, Picture.PixelHeight - 1));
             side = Math.Max(1, Math.Min(side, Math.Min(Picture.PixelWidth - x, Picture.PixelHeight - y)));
-            BitmapSource head = new CroppedBitmap(Picture, new Int32Rect(x, y, side, side));
-            head = new TransformedBitmap(head, new System.Windows.Media.ScaleTransform((double)HeadSize / side, (double)HeadSize / side));
+            // The square, drawn at HeadSize on a canvas of its own, is saved by Files.CreatePNG.
+            Canvas head = new Canvas { Width = HeadSize, Height = HeadSize };
+            head.Children.Add(new Image { Source = new CroppedBitmap(Picture, new Int32Rect(x, y, side, side)), Width = HeadSize, Height = HeadSize, Stretch = System.Windows.Media.Stretch.Fill });
+            head.Measure(new Size(HeadSize, HeadSize));
+            head.Arrange(new Rect(0, 0, HeadSize, HeadSize));
 
-            string path;
-            try
-            {
-                Files.CheckOrCreateDir(Files.FILE_IMG_DIR_PATH);
-                path = Files.FILE_IMG_DIR_PATH + "\\head_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
-                PngBitmapEncoder encoder = new PngBitmapEncoder();
-                encoder.Frames.Add(BitmapFrame.Create(head));
-                using (FileStream stream = new FileStream(path, FileMode.Create))
-                {
-                    encoder.Save(stream);
-                }
-            }
-            catch
+            Files.CheckOrCreateDir(Files.FILE_IMG_DIR_PATH);
+            string path = Files.FILE_IMG_DIR_PATH + "\\head_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".png";
+            if (!Files.CreatePNG(head, path))
             {
                 MessageUtils.ShowToast("头像保存失败", true);
                 return;
