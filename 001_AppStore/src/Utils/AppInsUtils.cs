@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading.Tasks;
 using AppStore.NetWork;
 using Microsoft.Win32;
 
@@ -250,7 +249,7 @@ namespace AppStore.Utils
                 apps.Add("{\"appName\":" + NetWorks.ObjectToJson(name) + ",\"versionNo\":" + NetWorks.ObjectToJson(app.versionNo ?? "") + "}");
             }
             string body = "{\"apps\":[" + string.Join(",", apps) + "]}";
-            var data = Task.Run(() => NetWorks.CreateTheNetTask<AppHasData>("app/mine", body, false)).GetAwaiter().GetResult();
+            var data = UserNet.Wait(() => NetWorks.CreateTheNetTask<AppHasData>("app/mine", body, false));
             if (data == null)
             {
                 TheAppHasData.fromServer = false;
