@@ -28,15 +28,6 @@ namespace StoreServer
         private readonly Random random = new Random();
         private int nextUserId = 10001;
 
-        /// <summary>Every API path this server answers, relative to ApiRoot.</summary>
-        public static readonly string[] Paths =
-        {
-            "user/loginByPassword", "user/loginBySms", "user/register", "user/sendSms", "user/forgetPwd", "user/logout", "user/updateInfo",
-            "user/delete", "config/privacy", "config/addPriv", "config/device", "config/mumu", "page/event", "page/tabs",
-            "page/hotWords", "app/checkUpgrade", "app/search", "app/detail", "app/downInfo", "app/exposure",
-            "sts/appDownload", "sts/appInstalled", "app/startList", "upload/image", "app/mine"
-        };
-
         /// <summary>The last SMS code issued to a mobile (also printed on the console), or null.</summary>
         public string SmsCodeOf(string mobile)
         {
