@@ -42,7 +42,6 @@ static char root[1024];
 static int connected = 0;
 static int status = STOPPED;
 static long long launch_at = 0;
-static int window_shown = 0;
 static char apps[MAX_APPS][NAME_LEN];
 static int app_count = 0;
 static char running[NAME_LEN];
@@ -209,7 +208,6 @@ EXPORT int shutdownPlayer(int index)
     {
         status = STOPPED;
         running[0] = 0;
-        window_shown = 0;
         r = 0;
     }
     log_line("shutdownPlayer %d -> %d", index, r);
@@ -233,7 +231,6 @@ EXPORT int showPlayerWindow(int index)
     lock();
     if (started(index))
     {
-        window_shown = 1;
         r = 0;
     }
     log_line("showPlayerWindow %d -> %d", index, r);
