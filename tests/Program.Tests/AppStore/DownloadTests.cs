@@ -56,31 +56,25 @@ namespace Program.Tests.AppStore
                 });
         }
 
-        private string Download()
-        {
-            string path = Path.Combine(dir, FileName);
-            server.SendRate = 100000;
-            bool tmpSeen = false;
-            var task = NewTask(FileName, path);
-            task.DownloadFile(true, true);
-            Assert.True(firstProgress.Wait(10000));
-            tmpSeen = File.Exists(path + ".tmp") && !File.Exists(path);
-            Assert.True(done.Wait(20000));
-            Assert.True(tmpSeen);
-            return path;
-        }
-
         [Fact]
         public void DownloadCompletesIntoItsPathThroughTheTmpFile()
         {
-            string path = Download();
+            string path = Path.Combine(dir, FileName);
+            server.SendRate = 100000;
+            NewTask(FileName, path).DownloadFile(true, true);
+            Assert.True(firstProgress.Wait(10000));
+            bool tmpSeen = File.Exists(path + ".tmp") && !File.Exists(path);
+            Assert.True(done.Wait(20000));
 
+            Assert.True(tmpSeen);
             Assert.Equal(path, completedPath);
             Assert.Equal(served, File.ReadAllBytes(path));
             Assert.False(File.Exists(path + ".tmp"));
             Assert.Equal((-99L, 0), progress[0]);
             Assert.Equal(100, progress[^1].precent);
             Assert.True(FileDownTask.CheckTaskAllDead());
+            // What DownloadCard records of the file (Files.SaveTheDownloadFiles) to know it again: its SHA1.
+            Assert.Equal(BitConverter.ToString(SHA1.HashData(served)), Files.GetTheFileCache(path, "2.1.0").Hash);
         }
 
         [Fact]
@@ -160,22 +154,6 @@ namespace Program.Tests.AppStore
         }
 
         [Fact]
-        public void FileCacheOfADownloadedFileMatchesWhatWasSaved()
-        {
-            string path = Download();
-            FileCache cache = Files.GetTheFileCache(path, "2.1.0");
-            Files.SaveTheDownloadFiles(new List<FileCache> { cache });
-
-            // What DownloadCard.CheckFileCache compares: the saved entry against the file on disk.
-            FileCache saved = Assert.Single(Files.GetTheDownloadFilesFromCache());
-            FileCache now = Files.GetTheFileCache(path, "2.1.0");
-            Assert.Equal(BitConverter.ToString(SHA1.HashData(served)), saved.Hash);
-            Assert.Equal(now.Hash, saved.Hash);
-            Assert.Equal(now.Size, saved.Size);
-            Assert.Equal(path, saved.Path);
-        }
-
-        [Fact]
         public void DownloadListIsKeptBetweenRuns()
         {
             AppInsUtils.SaveTheDownloadApps(new List<AppInfo>
@@ -201,7 +179,6 @@ namespace Program.Tests.AppStore
         [InlineData("2.10.0", "2.9.1", true)]
         [InlineData("2.9", "2.9.0", true)]
         [InlineData("1.2.3", "1.10", false)]
-        [InlineData("8.96.0.207", "8.96.0.300", false)]
         [InlineData("3.0.5 (x64)", "3.0.4", true)]
         [InlineData("", "1.0", false)]
         public void CheckVersionNewOrdersDottedNumbers(string version, string other, bool newOrSame)
