@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using AppStore.NetWork;
@@ -16,8 +14,7 @@ namespace Program.Tests.AppStore
     public class DownloadTests : IDisposable
     {
         private const string FileName = "QuickNote_Setup_2.1.0.exe";
-        private readonly int port;
-        private StoreServer.Server server;
+        private StoreServer.Server server => StandInStore.Server;
         private readonly string dir = Path.Combine(Path.GetTempPath(), "program-tests-download-" + Guid.NewGuid().ToString("N"));
         private readonly byte[] served = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "StoreServerData", "files", FileName));
         private readonly List<(long size, int precent)> progress = new List<(long, int)>();
@@ -27,18 +24,13 @@ namespace Program.Tests.AppStore
 
         public DownloadTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server = StoreServer.Server.Start(port);
             Directory.CreateDirectory(dir);
         }
 
         public void Dispose()
         {
             FileDownTask.AbortAllDownTask();
-            server.Stop();
+            server.SendRate = 0;
         }
 
         private FileDownTask NewTask(string name, string path)
@@ -115,9 +107,9 @@ namespace Program.Tests.AppStore
             server.SendRate = 20000;
             NewTask(FileName, path).DownloadFile(true, true);
             Assert.True(firstProgress.Wait(10000));
-            server.Stop();
+            StandInStore.Stop();
             Thread.Sleep(500);
-            server = StoreServer.Server.Start(port);
+            _ = StandInStore.Server;
 
             Assert.True(done.Wait(20000));
             Assert.Contains(progress, p => p == (-98L, -100));
