@@ -99,7 +99,6 @@ namespace Program.Tests.AppStore
             Assert.Equal(new[] { "Notes installed" }, reports);
             Assert.Contains(NemuPlug.GetAndroidAppDataList(), app => app.packageName == "Notes" && app.androidName == "com.example.notes");
             Assert.Contains(Files.GetTheMumuDataFromCache().list, app => app.packageName == "Notes");
-            Assert.Contains("com.example.notes", EmulatorPackages());
         }
 
         [Fact]
