@@ -21,11 +21,6 @@ namespace XamlAnimatedGif
         private static readonly DependencyProperty AnimatorProperty = DependencyProperty.RegisterAttached(
             "Animator", typeof(Animator), typeof(AnimationBehavior), new PropertyMetadata(null));
 
-        public static Uri GetSourceUri(DependencyObject obj)
-        {
-            return (Uri)obj.GetValue(SourceUriProperty);
-        }
-
         public static void SetSourceUri(DependencyObject obj, Uri value)
         {
             obj.SetValue(SourceUriProperty, value);
