@@ -109,15 +109,15 @@ namespace AppStore.Utils
             if (string.IsNullOrWhiteSpace(name) || key.GetValue("ParentKeyName") != null
                 || (key.GetValue("SystemComponent") is int system && system == 1))
                 return null;
+            string icon = (key.GetValue("DisplayIcon") as string ?? "").Split(',')[0].Trim().Trim('"');
             var app = new AppInfoRes
             {
                 packageName = name.Trim(),
                 versionNo = key.GetValue("DisplayVersion") as string,
                 UnstallPath = key.GetValue("UninstallString") as string,
-                iconPath = GetTheIconPath(key.GetValue("DisplayIcon") as string, name.Trim()),
+                iconPath = GetTheIconPath(icon, name.Trim()),
                 HasGetMenu = TheStartMenuList != null
             };
-            string icon = (key.GetValue("DisplayIcon") as string ?? "").Split(',')[0].Trim('"');
             var menu = FindStartMenu(app.packageName, key.GetValue("InstallLocation") as string, icon);
             if (menu != null)
             {
@@ -127,10 +127,9 @@ namespace AppStore.Utils
             return app;
         }
 
-        /// <summary>An image file for the program's DisplayIcon (an exe's icon is saved as png).</summary>
-        private static string GetTheIconPath(string displayIcon, string name)
+        /// <summary>An image file for the program's DisplayIcon file (an exe's icon is saved as png).</summary>
+        private static string GetTheIconPath(string path, string name)
         {
-            string path = (displayIcon ?? "").Split(',')[0].Trim().Trim('"');
             if (!File.Exists(path))
                 return null;
             string ext = Path.GetExtension(path).ToLower();
