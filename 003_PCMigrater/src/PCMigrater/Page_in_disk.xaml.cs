@@ -283,6 +283,8 @@ namespace PCMigrater
 
         private System.Threading.Tasks.Task Wait_Migrating(string storeLocation)
         {
+            // A new run begins here: an abort of an earlier run no longer holds.
+            MigrationExecHelper.aborted = false;
             // Steps run in this order on a worker thread: install applications, import the data,
             // then read the directory and setting counts, which are only meaningful once the
             // import has finished.

@@ -20,6 +20,8 @@ namespace PCMigrater
         public Page_in_network_migrating(CancellationTokenSource cts)
         {
             this.cts = cts;
+            // A new run begins here: an abort of an earlier run no longer holds.
+            Helpers.MigrationExecHelper.aborted = false;
             // 重设信息
             this.DataContext = MainWindow.displayInfo;
 
@@ -185,6 +187,8 @@ namespace PCMigrater
                 // also aborts the migration.
                 this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
                 {
+                    // A cancel cleared the store on the abort page, which stays.
+                    if (cts.IsCancellationRequested) return;
                     cts.Cancel();
                     scanTimer.Stop();
                     keepAliveTimer.Stop();

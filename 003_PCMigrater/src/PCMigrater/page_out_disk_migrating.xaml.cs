@@ -127,6 +127,8 @@ namespace PCMigrater
         /// </summary>
         private Task Wait_Migrating(MigrateInfo info, string storeLocation)
         {
+            // A new run begins here: an abort of an earlier run no longer holds.
+            Helpers.MigrationExecHelper.aborted = false;
             return Task.Run(
                         () =>
                         {

@@ -11,15 +11,15 @@ namespace PCMigrater
 	public partial class Page_out_network_fail : Page
 	{
         /// <summary>
-        /// storeLocation is accepted but not used here.
+        /// storeLocation is accepted but not used here; tcpServer is the server of the run that failed.
         /// </summary>
-        public Page_out_network_fail(string storeLocation)
+        public Page_out_network_fail(string storeLocation, ioChannel.TcpServer tcpServer)
         {
             this.DataContext = MainWindow.displayInfo;
 
             // Stops the server and aborts the export before the view is built, so the failure page
             // always leaves no transfer running.
-            MainWindow.tcpServer.StopServer();
+            tcpServer.StopServer();
             MigrationExecHelper.DoAbort();
 
             InitializeComponent();

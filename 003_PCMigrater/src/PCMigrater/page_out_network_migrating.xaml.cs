@@ -24,6 +24,11 @@ namespace PCMigrater
         private bool isMigFinished = false;
 
         /// <summary>
+        /// The server paired for this run; a disconnect may put a new one in MainWindow.tcpServer.
+        /// </summary>
+        private TcpServer tcpServer = MainWindow.tcpServer;
+
+        /// <summary>
         /// Baseline for the progress bar, captured once because the shared counter is decremented
         /// every second.
         /// </summary>
@@ -53,7 +58,7 @@ namespace PCMigrater
 
         public void check_tcp_status(object sender, EventArgs e)
         {
-            if (!MainWindow.tcpServer.IsConnected())
+            if (!tcpServer.IsConnected())
             {
                 // Already on the UI thread via the dispatcher timer, so this Invoke runs
                 // synchronously.
@@ -71,7 +76,7 @@ namespace PCMigrater
                             cts.Cancel();
                             scanTimer.Stop();
                             keepAliveTimer.Stop();
-                            Page page = new Page_out_network_fail(defaultStorePath);
+                            Page page = new Page_out_network_fail(defaultStorePath, tcpServer);
                             this.Content = new Frame()
                             {
                                 Content = page
@@ -183,6 +188,8 @@ namespace PCMigrater
             // The token must exist before the worker starts, because doMigrate registers on it
             // immediately.
             cts = new CancellationTokenSource();
+            // A new run begins here: an abort of an earlier run no longer holds.
+            MigrationExecHelper.aborted = false;
             Worker = Task.Factory.StartNew(doMigrate, cts.Token);
         }
 
@@ -232,7 +239,7 @@ namespace PCMigrater
                 // registration ends that link once the work returns.
                 using (cts.Token.Register(MigrationExecHelper.DoAbort))
                 {
-                    TcpServer tcpserver = MainWindow.tcpServer;
+                    TcpServer tcpserver = tcpServer;
                     //产生脚本
                     ScriptTemplateHelper.generateScipts(info, defaultStorePath);
 
@@ -276,7 +283,7 @@ namespace PCMigrater
                     {
                         scanTimer.Stop();
                         keepAliveTimer.Stop();
-                        this.Content = new Frame() { Content = new Page_out_network_fail(defaultStorePath) };
+                        this.Content = new Frame() { Content = new Page_out_network_fail(defaultStorePath, tcpServer) };
                     }
                 }));
                 return false;

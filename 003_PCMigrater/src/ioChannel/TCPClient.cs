@@ -167,7 +167,7 @@ public     class TcpClient
 
             try
             {
-                m_clientSocket.Receive(data, data.Length, SocketFlags.None);
+                ReceiveLength(data);
             }
             catch
             {
@@ -273,11 +273,22 @@ public     class TcpClient
             }
         }
 
+        /// <summary>
+        /// Fills lengthBuf with an 8-byte length however TCP splits it; all zero (length 0) when the peer
+        /// closed before it.
+        /// </summary>
+        private void ReceiveLength(byte[] lengthBuf)
+        {
+            int recvByte = m_clientSocket.Receive(lengthBuf, lengthBuf.Length, SocketFlags.None);
+            if (recvByte > 0)
+                ReceiveBytes(lengthBuf.Length - recvByte).CopyTo(lengthBuf, recvByte);
+        }
+
         public byte[] ReadFile()
         {
             //读file大小
             byte[] fileSizeBuf = new byte[8];
-            m_clientSocket.Receive(fileSizeBuf, fileSizeBuf.Length, SocketFlags.None);
+            ReceiveLength(fileSizeBuf);
             Int64 fileSize = Byte2Long(fileSizeBuf);
 
             Console.WriteLine(String.Format("read file {0}", fileSize));
@@ -291,10 +302,11 @@ public     class TcpClient
         {
             //读file大小
             byte[] fileSizeBuf = new byte[8];
-            m_clientSocket.Receive(fileSizeBuf, fileSizeBuf.Length, SocketFlags.None);
+            ReceiveLength(fileSizeBuf);
             Int64 fileSize = Byte2Long(fileSizeBuf);
 
-            FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
+            // Closed on every path, also when a cancel closes the socket mid-file.
+            using FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
 
             int recvByte = 0;
 
@@ -309,7 +321,6 @@ public     class TcpClient
                 recvByte = m_clientSocket.Receive(fsBuf, fileLen>2*1024*1024 ?2 * 1024 * 1024:(int)fileLen, SocketFlags.None);
                 if (recvByte == 0 && fileLen > 0)
                 {
-                    fs.Close();
                     throw new IOException("Connection closed while receiving data.");
                 }
                 MigrationExecHelper.sendFileLength += recvByte;
@@ -318,8 +329,6 @@ public     class TcpClient
                 pos     += recvByte;
                 fileLen =  fileSize - pos;
             } while (fileLen != 0);
-
-            fs.Close();
         }
 
         public bool IsConnected()

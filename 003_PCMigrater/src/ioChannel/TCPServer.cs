@@ -315,7 +315,8 @@ namespace ioChannel
             while (m_serverThread.ThreadState != ThreadState.Stopped)
                 Thread.Sleep(500);
 
-            m_serverSocket.Close();
+            // A server stopped once already (by a new wait page, then the fail page) has no socket.
+            m_serverSocket?.Close();
             m_serverSocket = null;
         }
 

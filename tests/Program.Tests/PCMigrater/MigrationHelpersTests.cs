@@ -26,6 +26,8 @@ namespace Program.Tests.PCMigrater
 
         public void Dispose()
         {
+            // The next test's run begins with the flag cleared, as each migrating page does.
+            MigrationExecHelper.aborted = false;
             Environment.SetEnvironmentVariable("HOME", home);
             if (Directory.Exists(root))
                 Directory.Delete(root, true);
@@ -127,27 +129,81 @@ namespace Program.Tests.PCMigrater
             Assert.Equal(2, ApplicationsHelper.doInstallableApplicationsAction(store));
         }
 
+        [NotOnWindowsFact]
+        public void AnAbortDuringTheInstallStep_LeavesTheRestoreNothingToCopy()
+        {
+            string oldHome = Path.Combine(root, "old"), newHome = Path.Combine(root, "new"), store = Path.Combine(root, "store");
+            Write(Path.Combine(oldHome, "Desktop", "note.txt"), "desk");
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+            MigrateInfo info = new MigrateInfo();
+            info.dirInfo.Desktop = true;
+            info.appInfo.ApplicationList.Add("Google Chrome");
+            ScriptTemplateHelper.generateScipts(info, store);
+            ApplicationsHelper.saveSelectedApplications(info, store);
+            MigrationExecHelper.DoExport(info, store, true);
+
+            // The new PC's run: the abort page lands while the programs install, then the restore runs.
+            Environment.SetEnvironmentVariable("HOME", newHome);
+            MigrationExecHelper.DoAbort();
+            ApplicationsHelper.doInstallableApplicationsAction(store);
+            MigrationExecHelper.DoImport(null, store);
+
+            Assert.False(File.Exists(Path.Combine(newHome, "Desktop", "note.txt")));
+        }
+
+        /// <summary>
+        /// Puts a socket connected to a listener on 127.0.0.1 where a pairing leaves the client's, and returns
+        /// the sender's end.
+        /// </summary>
+        private static Socket PairClient(TcpListener listener)
+        {
+            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            socket.Connect((IPEndPoint)listener.LocalEndpoint);
+            typeof(ioChannel.TcpClient).GetField("m_clientSocket", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, socket);
+            return listener.AcceptSocket();
+        }
+
         [Fact]
         public void ReadFile_EndsWithAnError_WhenThePeerClosesMidFile()
         {
             using (TcpListener listener = new TcpListener(IPAddress.Loopback, 0))
             {
                 listener.Start();
-                Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                socket.Connect((IPEndPoint)listener.LocalEndpoint);
-                using (Socket peer = listener.AcceptSocket())
+                using (Socket peer = PairClient(listener))
                 {
-                    typeof(ioChannel.TcpClient).GetField("m_clientSocket", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, socket);
                     peer.Send(BitConverter.GetBytes(IPAddress.HostToNetworkOrder(100L)));
                     peer.Send(new byte[10]);
                 }
                 Directory.CreateDirectory(root);
 
-                Task read = Task.Run(() => new ioChannel.TcpClient("0.0.0.0", 0, "").ReadFile(Path.Combine(root, "part")));
+                ioChannel.TcpClient client = new ioChannel.TcpClient("0.0.0.0", 0, "");
+                Task read = Task.Run(() => client.ReadFile(Path.Combine(root, "part")));
 
                 Assert.True(((IAsyncResult)read).AsyncWaitHandle.WaitOne(5000), "still reading after the peer closed");
                 Assert.IsType<IOException>(read.Exception.InnerException);
-                socket.Close();
+                client.Close();
+            }
+        }
+
+        [Fact]
+        public async Task ReadFile_ReadsALengthThatArrivesInTwoPieces()
+        {
+            using (TcpListener listener = new TcpListener(IPAddress.Loopback, 0))
+            {
+                listener.Start();
+                using (Socket peer = PairClient(listener))
+                {
+                    ioChannel.TcpClient client = new ioChannel.TcpClient("0.0.0.0", 0, "");
+                    Task<byte[]> read = Task.Run(() => client.ReadFile());
+                    byte[] length = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(3L));
+                    peer.Send(length, 0, 3, SocketFlags.None);
+                    await Task.Delay(200);
+                    peer.Send(length, 3, 5, SocketFlags.None);
+                    peer.Send(new byte[] { 7, 8, 9 });
+
+                    Assert.Equal(new byte[] { 7, 8, 9 }, await read);
+                    client.Close();
+                }
             }
         }
     }

@@ -95,7 +95,6 @@ namespace PCMigrater.Helpers
                 return 0;
             List<string> applications = JsonSerializer.Deserialize<List<string>>(File.ReadAllText(file));
             HashSet<string> installed = new HashSet<string>(getAllApplications().Select(app => app.name));
-            MigrationExecHelper.aborted = false;
             foreach (string name in applications.Where(name => !installed.Contains(name)))
             {
                 try

@@ -23,6 +23,10 @@ namespace PCMigrater.Helpers
         /// </summary>
         private static long totalLength;
 
+        /// <summary>
+        /// Set by DoAbort; a migrating page clears it where its run begins, so the later steps of an aborted
+        /// run copy, import and install nothing.
+        /// </summary>
         internal static volatile bool aborted;
         private static Process running;
         private static readonly object runLock = new object();
@@ -41,7 +45,6 @@ namespace PCMigrater.Helpers
 
             lock (runLock)
             {
-                aborted = false;
                 MigrationScript script = ReadScript(store) ?? throw new FileNotFoundException("No migration script in the store.", store);
                 List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
                 for (int i = 0; i < script.Dirs.Count; i++)
@@ -74,7 +77,6 @@ namespace PCMigrater.Helpers
         {
             lock (runLock)
             {
-                aborted = false;
                 MigrationScript script = ReadScript(store) ?? throw new FileNotFoundException("No migration script in the store.", store);
                 List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
                 for (int i = 0; i < script.Dirs.Count; i++)
