@@ -107,6 +107,7 @@ namespace AppStore
         private double originalWidth;
         private bool hasSet = false;
 
+        [ClassInterface(ClassInterfaceType.AutoDual)]
         [ComVisible(true)]
         public class JavaScriptBridge
         {
@@ -2074,6 +2075,7 @@ namespace AppStore
                 {
                     if (state == Nemu.MumuSate.STARTSUC)
                     {
+                        SetMumuPopShow(false);
                         MumuPopCard.RemoveTheCallBack(new MumuCard.MumuCardCallBack(MumuCardByInstallCallBack));
                         new Thread(() =>
                         {

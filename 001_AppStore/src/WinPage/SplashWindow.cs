@@ -71,11 +71,19 @@ namespace AppStore.WinPage
 				new Thread((ThreadStart)delegate
 				{
 					Thread.Sleep(100);
-					Process.Start(new ProcessStartInfo(Directory.GetCurrentDirectory() + "\\MicrosoftEdgeWebview2Setup.exe")
+					try
 					{
-						Verb = "runas",
-						UseShellExecute = true
-					}).WaitForExit();
+						Process.Start(new ProcessStartInfo(Directory.GetCurrentDirectory() + "\\MicrosoftEdgeWebview2Setup.exe")
+						{
+							Verb = "runas",
+							UseShellExecute = true
+						}).WaitForExit();
+					}
+					catch (Win32Exception)
+					{
+						// No bootstrapper beside the program: the user installs from the download page.
+						DownloadWebView();
+					}
 					while (!CheckWebView())
 					{
 						Thread.Sleep(3000);
@@ -121,7 +129,7 @@ namespace AppStore.WinPage
 		{
 			try
 			{
-				Process.Start("https://go.microsoft.com/fwlink/p/?LinkId=2124703");
+				Process.Start(new ProcessStartInfo("https://go.microsoft.com/fwlink/p/?LinkId=2124703") { UseShellExecute = true });
 			}
 			catch
 			{

@@ -168,8 +168,10 @@ namespace AppStore.WinPage
         }
 
         /// <summary>
-        /// ComVisible is required for AddHostObjectToScript to expose this object to page script.
+        /// ComVisible and an AutoDual class interface are required for AddHostObjectToScript to expose this
+        /// object to page script.
         /// </summary>
+        [ClassInterface(ClassInterfaceType.AutoDual)]
         [ComVisible(true)]
         public class JavaScriptBridge
         {
