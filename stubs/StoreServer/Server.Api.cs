@@ -22,9 +22,7 @@ namespace StoreServer
         private readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
         private readonly Dictionary<string, string> sessions = new Dictionary<string, string>();
         private readonly Dictionary<string, (string code, DateTime until)> smsCodes = new Dictionary<string, (string, DateTime)>();
-        private readonly Dictionary<string, Dictionary<int, string>> agreed = new Dictionary<string, Dictionary<int, string>>();
         private readonly Dictionary<int, Dictionary<string, int>> counts = new Dictionary<int, Dictionary<string, int>>();
-        private readonly List<string> events = new List<string>();
         private readonly Random random = new Random();
         private int nextUserId = 10001;
 
@@ -61,7 +59,7 @@ namespace StoreServer
                     case "user/updateInfo": return UpdateInfo(q);
                     case "user/delete": return Delete(q);
                     case "config/privacy": return Reply(0, data["privacy"].DeepClone(), "");
-                    case "config/addPriv": return AddPriv(q);
+                    case "config/addPriv": return Reply(0, null, "");
                     case "config/device": return Reply(0, data["devices"].AsArray().Any(d => (string)d == (string)q["model"]) ? 1 : 0, "");
                     case "config/mumu": return Mumu(host);
                     case "page/event": return Event(q);
@@ -243,18 +241,6 @@ namespace StoreServer
             return Reply(0, new JsonObject { ["mobile"] = a.mobile }, "");
         }
 
-        /// <summary>Records the agreed privacy (type 1) or user agreement (type 2) version per device.</summary>
-        private JsonObject AddPriv(JsonObject q)
-        {
-            string who = AccountOf((string)q["token"])?.mobile ?? (string)q["cdd"] ?? "";
-            if (!agreed.TryGetValue(who, out var versions))
-            {
-                agreed[who] = versions = new Dictionary<int, string>();
-            }
-            versions[(int?)q["type"] ?? 0] = (string)q["version"];
-            return Reply(0, null, "");
-        }
-
         private JsonObject Mumu(string host)
         {
             JsonNode m = data["mumu"];
@@ -268,8 +254,7 @@ namespace StoreServer
 
         private JsonObject Event(JsonObject q)
         {
-            events.Add((int?)q["type"] + "/" + (int?)q["subType"] + " " + (string)q["content"]);
-            Console.WriteLine("event " + events[^1]);
+            Console.WriteLine("event " + (int?)q["type"] + "/" + (int?)q["subType"] + " " + (string)q["content"]);
             return Reply(0, null, "");
         }
 

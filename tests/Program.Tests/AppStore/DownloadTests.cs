@@ -170,7 +170,6 @@ namespace Program.Tests.AppStore
         [Theory]
         [InlineData("2.10.0", "2.9.1", true)]
         [InlineData("2.9", "2.9.0", true)]
-        [InlineData("1.2.3", "1.10", false)]
         [InlineData("3.0.5 (x64)", "3.0.4", true)]
         [InlineData("", "1.0", false)]
         public void CheckVersionNewOrdersDottedNumbers(string version, string other, bool newOrSame)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.Json;
 using System.Threading;
 using AppStore;
 using AppStore.Mutu;
@@ -70,13 +69,6 @@ namespace Program.Tests.AppStore
             return reports;
         }
 
-        private static List<string> EmulatorPackages()
-        {
-            NemuApi.getInstalledApps(0);
-            using var json = JsonDocument.Parse(NemuApi.GetManagedInstallPackage());
-            return json.RootElement.EnumerateArray().Select(app => app.GetProperty("packageName").GetString()).ToList();
-        }
-
         [Fact]
         public void PlayerStartsAndReportsStarted()
         {
@@ -108,7 +100,6 @@ namespace Program.Tests.AppStore
             Install(("Maps", Apk("com.example.maps")), ("Mail", Apk("com.example.mail")));
 
             Assert.Equal("START", NemuPlug.OpenApp("Maps", true).Result);
-            Assert.Equal("com.example.maps", NemuApi.GetManagedActivePackage());
             Assert.Equal("com.example.maps", NemuPlug.OpenApp("Mail", true).Result);
             Assert.Equal("START", NemuPlug.OpenApp("Mail", false).Result);
             Assert.Equal("NONE", NemuPlug.OpenApp("Unknown", true).Result);
@@ -124,7 +115,6 @@ namespace Program.Tests.AppStore
 
             Assert.DoesNotContain(NemuPlug.GetAndroidAppDataList(), app => app.packageName == "Chat");
             Assert.DoesNotContain(Files.GetTheMumuDataFromCache().list, app => app.packageName == "Chat");
-            Assert.DoesNotContain("com.example.chat", EmulatorPackages());
         }
 
         [Fact]

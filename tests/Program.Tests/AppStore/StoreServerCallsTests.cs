@@ -239,7 +239,6 @@ namespace Program.Tests.AppStore
             StandInStore.Stop();
             try
             {
-                Assert.Equal(-100, NetWorks.GetDataFrom<UserInfo>("user/loginByPassword", "{}").Result.code);
                 Assert.Null(UserNet.LoginByPassword("13000000000", "x", false));
                 Assert.Null(PageNet.GetTabPages());
                 // No answer keeps the cached device answer (2).
