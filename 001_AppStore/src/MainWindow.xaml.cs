@@ -2228,7 +2228,6 @@ namespace AppStore
                         WordList.Visibility = Visibility.Visible;
                     }
                 }));
-                DealSearWordListThread = null;
             });
             DealSearWordListThread.Name = "Search=>" + theStr;
             DealSearWordListThread.IsBackground = true;
@@ -3187,8 +3186,6 @@ namespace AppStore
                         UserPop.IsOpen = false;
                     }));
                 }
-                PartMouseThread = null;
-
             });
             PartMouseThread.Start();
         }

@@ -14,8 +14,7 @@ namespace MaterialDesignThemes.Wpf
     public static class DialogHost
     {
         /// <summary>
-        /// Shows content in a modal window titled by dialogIdentifier; the result is the window's
-        /// Tag, which the content may set before closing.
+        /// Shows content in a modal window titled by dialogIdentifier; the program reads no result.
         /// </summary>
         public static Task<object> Show(object content, object dialogIdentifier, DialogClosingEventHandler closingEventHandler)
         {
@@ -27,7 +26,7 @@ namespace MaterialDesignThemes.Wpf
                 ShowInTaskbar = false
             };
             Window owner = Application.Current == null ? null : Application.Current.MainWindow;
-            if (owner != null && owner != window && owner.IsVisible)
+            if (owner != null && owner.IsVisible)
             {
                 window.Owner = owner;
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -38,7 +37,7 @@ namespace MaterialDesignThemes.Wpf
                     closingEventHandler(window, new DialogClosingEventArgs());
             };
             window.ShowDialog();
-            return Task.FromResult(window.Tag);
+            return Task.FromResult<object>(null);
         }
     }
 }

@@ -91,8 +91,8 @@ namespace StoreServer
         {
             return Reply(0, new JsonObject
             {
-                ["birthday"] = null, ["headImg"] = a.headImg, ["idCard"] = null, ["isVerified"] = false, ["mobile"] = a.mobile,
-                ["nickName"] = a.nickName, ["realName"] = null, ["sex"] = 0, ["userId"] = a.userId, ["userToken"] = token
+                ["headImg"] = a.headImg, ["mobile"] = a.mobile, ["nickName"] = a.nickName, ["userId"] = a.userId,
+                ["userToken"] = token
             }, "");
         }
 
@@ -334,7 +334,7 @@ namespace StoreServer
             {
                 return "";
             }
-            long n = new System.IO.FileInfo(System.IO.Path.Combine(dataDir, "files", file)).Length;
+            long n = SizeOf(file);
             return n >= 1024 * 1024 ? (n / 1048576.0).ToString("0.0") + "MB" : (n / 1024.0).ToString("0.0") + "KB";
         }
 

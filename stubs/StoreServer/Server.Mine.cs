@@ -51,8 +51,7 @@ namespace StoreServer
                     }
                 }
             }
-            int needUp = mine.Count(m => (int)m["updateFlg"] == 1);
-            return Reply(0, new JsonObject { ["myApps"] = mine, ["deviceApps"] = others, ["needUpCount"] = needUp }, "");
+            return Reply(0, new JsonObject { ["myApps"] = mine, ["deviceApps"] = others }, "");
         }
     }
 }

@@ -25,17 +25,13 @@ namespace AppStore.NetWork
         }
 
         /// <summary>
-        /// Posts the file as multipart form data; type, when given, is the file part's content type
-        /// (the part is named after the file, so name is not sent).
+        /// Posts the file as multipart form data (the part is named after the file, so name and type are not
+        /// sent).
         /// </summary>
         public void Upload(string path, string name, string type)
         {
             WebClient client = new WebClient();
             NetWorks.SetTheHeader(null, client);
-            if (!string.IsNullOrEmpty(type))
-            {
-                client.Headers[HttpRequestHeader.ContentType] = type;
-            }
             client.UploadFileCompleted += (sender, e) =>
             {
                 client.Dispose();

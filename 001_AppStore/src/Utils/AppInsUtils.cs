@@ -75,6 +75,9 @@ namespace AppStore.Utils
             {
                 foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
                 {
+                    // The user's Software key is one key in both views: it is read once.
+                    if (hive == RegistryHive.CurrentUser && view == RegistryView.Registry32)
+                        continue;
                     try
                     {
                         using (var baseKey = RegistryKey.OpenBaseKey(hive, view))

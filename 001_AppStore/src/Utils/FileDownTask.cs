@@ -69,7 +69,9 @@ namespace AppStore.Utils
                     RunDownload(resume, progress, token);
                 })
                 { Name = "FileDownTask=>" + tag, IsBackground = true };
-                RunTaskList.Add(this);
+                // A paused thread still closing keeps this task listed; it is listed once.
+                if (!RunTaskList.Contains(this))
+                    RunTaskList.Add(this);
                 DownThread.Start();
             }
         }
@@ -83,7 +85,8 @@ namespace AppStore.Utils
         {
             DeleteFlag = true;
             StopSource?.Cancel();
-            if (!IsRun())
+            // A running thread deletes the .tmp file itself once it has closed it.
+            if (DownThread?.IsAlive != true)
                 DeleteTmp();
         }
 

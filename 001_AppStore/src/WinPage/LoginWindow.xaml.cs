@@ -158,23 +158,21 @@ namespace AppStore.WinPage
 
         private void RegisterBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            new RegisterWindow
-            {
-                LoginByOut = LoginByOut,
-                Owner = Owner,
-                WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner
-            }.Show();
-            Close();
+            GiveWayTo(new RegisterWindow());
         }
 
         private void ForgetBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            new PassResetWindow
-            {
-                LoginByOut = LoginByOut,
-                Owner = Owner,
-                WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner
-            }.Show();
+            GiveWayTo(new PassResetWindow());
+        }
+
+        /// <summary>Shows the register or password reset window in this one's place.</summary>
+        private void GiveWayTo(RegisterWindow next)
+        {
+            next.LoginByOut = LoginByOut;
+            next.Owner = Owner;
+            next.WindowStartupLocation = LoginByOut ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
+            next.Show();
             Close();
         }
 

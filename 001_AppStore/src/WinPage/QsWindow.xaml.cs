@@ -1,4 +1,3 @@
-using AppStore.Utils;
 using System;
 
 namespace AppStore.WinPage

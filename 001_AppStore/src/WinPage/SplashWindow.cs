@@ -1,11 +1,9 @@
 using System;
-using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows;
-using System.Windows.Markup;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using AppStore.Properties;

@@ -117,6 +117,8 @@ namespace PCMigrater
             }
             catch
             {
+                // A cancel cleared the store on the abort page, which stays.
+                if (Helpers.MigrationExecHelper.aborted) return;
                 scanTimer.Stop();
                 Content = new Frame { Content = new Page_out_disk_fail() };
             }

@@ -239,7 +239,6 @@ namespace PCMigrater
                 // registration ends that link once the work returns.
                 using (cts.Token.Register(MigrationExecHelper.DoAbort))
                 {
-                    TcpServer tcpserver = tcpServer;
                     //产生脚本
                     ScriptTemplateHelper.generateScipts(info, defaultStorePath);
 
@@ -261,10 +260,10 @@ namespace PCMigrater
                     MigrationExecHelper.DoExport(info, defaultStorePath, true);
                     cts.Token.ThrowIfCancellationRequested();
                     Set_Page_Export_Finish();
-                    MigrationExecHelper.DoSendFiles(tcpserver, defaultStorePath);
+                    MigrationExecHelper.DoSendFiles(tcpServer, defaultStorePath);
                     // Blocks until the transfer ends; completion is reported only after it returns
                     // without throwing.
-                    tcpserver.StartFileTransfer();
+                    tcpServer.StartFileTransfer();
                     Set_Page_Migrate_Finish();
                 }
                 return true;

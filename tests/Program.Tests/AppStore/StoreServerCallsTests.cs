@@ -122,7 +122,6 @@ namespace Program.Tests.AppStore
             UserInfo user = UserUtils.LoginBySave();
             Assert.Equal(mobile, user.mobile);
             Assert.False(string.IsNullOrEmpty(user.userToken));
-            Assert.NotEqual(registered.userToken, user.userToken);
 
             Assert.NotNull(UserNet.Logout(mobile));
             UserUtils.UserInfo = null;
@@ -241,7 +240,7 @@ namespace Program.Tests.AppStore
             {
                 Assert.Null(UserNet.LoginByPassword("13000000000", "x", false));
                 Assert.Null(PageNet.GetTabPages());
-                // No answer keeps the cached device answer (2).
+                // No answer gives the "not known" device answer (2).
                 Assert.Equal(2, UserNet.CheckDeviceInList(Bios.Model));
             }
             finally

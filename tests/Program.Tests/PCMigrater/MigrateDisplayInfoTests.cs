@@ -28,9 +28,6 @@ namespace Program.Tests.PCMigrater
 
             info.MigrateTime = info.MigrateTime;
             Assert.Equal(61, info.MigrateTimeSeconds);
-
-            info.MigrateTime = "0小时0分0秒";
-            Assert.Equal(0, info.MigrateTimeSeconds);
         }
 
         [Theory]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using System.Threading.Tasks;
 using static PCMigrater.Helpers.ScriptTemplateHelper;
 
 namespace PCMigrater.Helpers
@@ -32,17 +31,10 @@ namespace PCMigrater.Helpers
         private static readonly object runLock = new object();
 
         /// <summary>
-        /// Copies the script's folders into the store and exports its settings; wait = false runs it in the
-        /// background.
+        /// Copies the script's folders into the store and exports its settings (every caller waits for it).
         /// </summary>
         public static void DoExport(MigrateInfo info, string store, bool wait)
         {
-            if (!wait)
-            {
-                Task.Run(() => DoExport(info, store, true));
-                return;
-            }
-
             lock (runLock)
             {
                 MigrationScript script = ReadScript(store) ?? throw new FileNotFoundException("No migration script in the store.", store);
@@ -171,7 +163,6 @@ namespace PCMigrater.Helpers
                 total += name.Length + new FileInfo(files[i]).Length;
             }
             sendFileLength = 0;
-            totalLength = total;
             MainWindow.displayInfo.migrateBytes = total;
         }
 
@@ -217,7 +208,8 @@ namespace PCMigrater.Helpers
         /// </summary>
         private static void Collect(string from, string to, string store, List<KeyValuePair<string, string>> files)
         {
-            if (!Directory.Exists(from))
+            // DoAbort waits for the run: an aborted one walks no further.
+            if (aborted || !Directory.Exists(from))
                 return;
             try
             {

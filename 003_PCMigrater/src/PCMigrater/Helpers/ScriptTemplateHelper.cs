@@ -74,7 +74,7 @@ namespace PCMigrater.Helpers
                 script.Settings.Add(Setting("DirectorySettings", explorer + "Advanced", explorer + "CabinetState"));
 
             // A store used before keeps nothing of the last migration.
-            foreach (string part in new[] { "dirs", "settings", "names" })
+            foreach (string part in new[] { "dirs", "settings" })
             {
                 if (Directory.Exists(Path.Combine(store, part)))
                     Directory.Delete(Path.Combine(store, part), true);
@@ -124,7 +124,7 @@ namespace PCMigrater.Helpers
         {
             string profile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             string relative = Path.GetRelativePath(profile, Path.GetFullPath(dir));
-            if (profile != "" && !Path.IsPathRooted(relative) && !relative.StartsWith(".."))
+            if (!Path.IsPathRooted(relative) && !relative.StartsWith(".."))
                 return Known(dir, "UserProfile", relative);
             return new ScriptDir { Name = dir, Folder = "", Path = Path.GetFullPath(dir) };
         }
