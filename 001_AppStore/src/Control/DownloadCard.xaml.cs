@@ -75,7 +75,8 @@ namespace AppStore.Control
                 }
                 foreach (NetWork.AppInfo app in downList)
                 {
-                    if (app.State == 6)
+                    // An app the first loop has just put in the waiting list is already queued.
+                    if (app.State == 6 && !WaitinglAppList.Contains(app))
                     {
                         if (app.appType == 3)
                         {

@@ -12,10 +12,9 @@ namespace AppStore.Control
     public partial class IconButton : System.Windows.Controls.UserControl
     {
         /// <summary>
-        /// Defaults to an empty string, which ColorConverter cannot parse, so EnterColor must be
-        /// set before Loaded.
+        /// Defaults to "Transparent"; Loaded parses it with ColorConverter.
         /// </summary>
-        public static readonly DependencyProperty EnterColorProperty = DependencyProperty.Register("EnterColor", typeof(string), typeof(IconButton), new PropertyMetadata(""));
+        public static readonly DependencyProperty EnterColorProperty = DependencyProperty.Register("EnterColor", typeof(string), typeof(IconButton), new PropertyMetadata("Transparent"));
 
         public static readonly DependencyProperty OverNameProperty = DependencyProperty.Register("OverName", typeof(string), typeof(IconButton), new PropertyMetadata(OverNameChangedCallback));
 
@@ -108,8 +107,7 @@ namespace AppStore.Control
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // Throws when EnterColor is empty or not a recognised colour such as "#FF3366" or
-            // "Red".
+            // Throws when EnterColor is not a recognised colour such as "#FF3366" or "Red".
             object colorBrush = System.Windows.Media.ColorConverter.ConvertFromString(this.EnterColor);
 
             this.OverColorBrush = new SolidColorBrush((System.Windows.Media.Color)colorBrush);

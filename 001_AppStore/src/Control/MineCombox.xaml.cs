@@ -83,8 +83,7 @@ namespace AppStore.Control
             // The popup closes even on a deselect, where the index is -1.
             Popup.IsOpen = false;
 
-            // Guards against -1 and against items set through SetItems, which does not update
-            // ListItems.
+            // Guards against -1 and against an index past ListItems.
             if (index < 0 || ListItems == null || index >= ListItems.Count)
             {
                 return;
@@ -105,12 +104,12 @@ namespace AppStore.Control
         }
 
         /// <summary>
-        /// Only replaces the visible list; ListItems and CurSel are left untouched, so selections
-        /// made from these items raise no event.
+        /// Replaces the visible list and ListItems, so a selection is read against the items shown;
+        /// CurSel is left untouched.
         /// </summary>
         public void SetItems(List<string> items)
         {
-            this.ListBox.ItemsSource = items;
+            this.ListBox.ItemsSource = ListItems = items;
         }
     }
 }

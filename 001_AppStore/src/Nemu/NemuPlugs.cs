@@ -326,8 +326,7 @@ namespace AppStore.Nemu
 
             int launchPlayer = NemuApi.launchPlayer(0);
             Console.WriteLine("===launchPlayer==" + launchPlayer);
-            // This thread is not a background thread and loops forever, so it keeps the process
-            // alive after the UI exits.
+            // A background thread, so it ends with the process when the UI exits.
             new Thread(() =>
             {
                 while (true)
@@ -335,7 +334,8 @@ namespace AppStore.Nemu
                     Thread.Sleep(25000);
 
                 }
-            }).Start();
+            })
+            { IsBackground = true }.Start();
 
 
         }

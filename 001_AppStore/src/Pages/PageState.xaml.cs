@@ -154,8 +154,9 @@ namespace AppStore.Pages
             PerformanceCounterCategory category = new PerformanceCounterCategory("Network Interface");
             string[] instanceNames = category.GetInstanceNames();
             // The list is rebuilt from scratch each time, so the indexes into it must be wrapped
-            // again before use.
-            NetCounterList.Clear();
+            // again before use. It is filled aside and then swapped in, as the one-second loop
+            // reads NetCounterList meanwhile.
+            List<NetInterInfo> netCounterList = new List<NetInterInfo>();
             if (instanceNames == null || instanceNames.Length == 0)
             {
                 return;
@@ -171,8 +172,9 @@ namespace AppStore.Pages
                 info.receivePc = new PerformanceCounter("Network Interface", "Bytes Received/sec", name);
                 info.sendPc = new PerformanceCounter("Network Interface", "Bytes Sent/sec", name);
                 info.onlinePc = new PerformanceCounter("Network Interface", "Current Bandwidth", name);
-                NetCounterList.Add(info);
+                netCounterList.Add(info);
             }
+            NetCounterList = netCounterList;
 
             ShowTheNetCardInfo();
             // Takes one immediate reading so the speed row is filled before the one-second loop
@@ -404,33 +406,41 @@ namespace AppStore.Pages
             {
                 return;
             }
-            foreach (ManagementObject instance in instances)
+            try
             {
-                if (instance != null)
+                foreach (ManagementObject instance in instances)
                 {
-                    try
+                    if (instance != null)
                     {
+                        try
+                        {
 
-                        // Each early return also skips the dispatch below, so the label keeps its
-                        // XAML default capacity.
-                        if (instance.Properties == null)
-                        {
-                            return;
+                            // Each early return also skips the dispatch below, so the label keeps its
+                            // XAML default capacity.
+                            if (instance.Properties == null)
+                            {
+                                return;
+                            }
+                            if (instance.Properties["DesignedCapacity"] == null)
+                            {
+                                return;
+                            }
+                            if (instance.Properties["DesignedCapacity"].Value == null)
+                            {
+                                return;
+                            }
+                            string fullCharged = instance.Properties["DesignedCapacity"].Value.ToString();
+                            DesignCapacity = "出厂设计容量：" + (fullCharged == null ? "4400mAh" : (fullCharged.ToString() + "mAh"));
+                            break;
                         }
-                        if (instance.Properties["DesignedCapacity"] == null)
-                        {
-                            return;
-                        }
-                        if (instance.Properties["DesignedCapacity"].Value == null)
-                        {
-                            return;
-                        }
-                        string fullCharged = instance.Properties["DesignedCapacity"].Value.ToString();
-                        DesignCapacity = "出厂设计容量：" + (fullCharged == null ? "4400mAh" : (fullCharged.ToString() + "mAh"));
-                        break;
+                        catch { }
                     }
-                    catch { }
                 }
+            }
+            catch
+            {
+                // No battery to query (a desktop): the label keeps its XAML default, as above.
+                return;
             }
             Application.Current.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
@@ -492,67 +502,76 @@ namespace AppStore.Pages
 
         private void GetTheDiskInfo()
         {
-            // The flag is cleared only in the UI callback below, after the labels are drawn. While
-            // a scan or its redraw is pending, a timer tick or a click returns here at once, and
-            // the list is not cleared under the callback that reads it.
+            // The flag is cleared in the UI callback below, after the labels are drawn, or when the
+            // scan fails. While a scan or its redraw is pending, a timer tick or a click returns
+            // here at once, and the list is not cleared under the callback that reads it.
             if (DiskRefreshing)
             {
                 return;
             }
             DiskRefreshing = true;
-            DiskInfoList.Clear();
-            DriveInfo[] dis = DriveInfo.GetDrives();
-            ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject disk in theCplist)
+            try
             {
-                double totalValue = Convert.ToDouble(disk["Size"]);
-                DiskInfo di = new DiskInfo() { size = (totalValue / (1024 * 1024 * 1024)).ToString("f2") + "G", model = disk["Model"].ToString() };
-                double freeValue = 0;
-                double useValue = 0;
-                // This walks from the physical disk to its partitions, then from each partition to
-                // its lettered logical disks.
-                string wmiQuery = "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
-
-                foreach (ManagementObject device in searcher.Get())
+                DiskInfoList.Clear();
+                DriveInfo[] dis = DriveInfo.GetDrives();
+                ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
+                ManagementObjectCollection theCplist = theCp.GetInstances();
+                foreach (ManagementObject disk in theCplist)
                 {
-                    string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + device["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
-                    ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
-                    foreach (ManagementObject pp in search.Get())//pp对应的就是磁盘分区字母 
+                    double totalValue = Convert.ToDouble(disk["Size"]);
+                    DiskInfo di = new DiskInfo() { size = (totalValue / (1024 * 1024 * 1024)).ToString("f2") + "G", model = disk["Model"].ToString() };
+                    double freeValue = 0;
+                    double useValue = 0;
+                    // This walks from the physical disk to its partitions, then from each partition to
+                    // its lettered logical disks.
+                    string wmiQuery = "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
+                    ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
+
+                    foreach (ManagementObject device in searcher.Get())
                     {
-                        string diskName = (string)pp["Name"];
-                        foreach (DriveInfo drive in dis)
+                        string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + device["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
+                        ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
+                        foreach (ManagementObject pp in search.Get())//pp对应的就是磁盘分区字母 
                         {
-                            // A logical disk name such as "C:" is matched against drive roots such
-                            // as "C:\" by prefix.
-                            if (drive.Name.StartsWith(diskName))
+                            string diskName = (string)pp["Name"];
+                            foreach (DriveInfo drive in dis)
                             {
-                                // Despite the name, this adds up used bytes (total minus
-                                // available) for every lettered volume on this physical disk. The
-                                // free text below is the disk size minus this sum.
-                                freeValue += drive.TotalSize - drive.AvailableFreeSpace;
-                                break;
+                                // A logical disk name such as "C:" is matched against drive roots such
+                                // as "C:\" by prefix.
+                                if (drive.Name.StartsWith(diskName))
+                                {
+                                    // Despite the name, this adds up used bytes (total minus
+                                    // available) for every lettered volume on this physical disk. The
+                                    // free text below is the disk size minus this sum.
+                                    freeValue += drive.TotalSize - drive.AvailableFreeSpace;
+                                    break;
+                                }
                             }
                         }
-                    }
 
+                    }
+                    // Percent of the physical disk in use. Example: 200 GiB used on a 500 GiB disk
+                    // gives 40.
+                    useValue = freeValue * 100 / totalValue;
+                    // A disk that reports size 0 shows 0G free and a full bar.
+                    if (Convert.ToDouble(disk["Size"]) != 0)
+                    {
+                        di.free = ((totalValue - freeValue) / (1024 * 1024 * 1024)).ToString("f2") + "G";
+                        di.pecent = (int)useValue;
+                    }
+                    else
+                    {
+                        di.free = "0G";
+                        di.pecent = 100;
+                    }
+                    DiskInfoList.Add(di);
                 }
-                // Percent of the physical disk in use. Example: 200 GiB used on a 500 GiB disk
-                // gives 40.
-                useValue = freeValue * 100 / totalValue;
-                // A disk that reports size 0 shows 0G free and a full bar.
-                if (Convert.ToDouble(disk["Size"]) != 0)
-                {
-                    di.free = ((totalValue - freeValue) / (1024 * 1024 * 1024)).ToString("f2") + "G";
-                    di.pecent = (int)useValue;
-                }
-                else
-                {
-                    di.free = "0G";
-                    di.pecent = 100;
-                }
-                DiskInfoList.Add(di);
+            }
+            catch
+            {
+                // A failed scan draws nothing and clears the flag, so the next tick scans again.
+                DiskRefreshing = false;
+                return;
             }
             Application.Current?.Dispatcher.BeginInvoke(
                         DispatcherPriority.Normal,

@@ -63,11 +63,11 @@ namespace AppStore.Themes
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // 确保值是数字类型
-            if (parameter.Equals("lintTop"))
+            if ("lintTop".Equals(parameter))
             {
                 return value + ",0";
             }
-            else if (parameter.Equals("lintRight"))
+            else if ("lintRight".Equals(parameter))
             {
                 return value + ",0";
             }

@@ -76,9 +76,9 @@ namespace AppStore.Utils
 
         public static void GetMumuPath(int next = 1)
         {
-            // Uses the first logical drive as reported by the system (usually C:\\). The next
-            // parameter is not read here, so each retry computes the same path.
-            Files.FILE_APP_DIR_PATH = Path.Combine(Directory.GetLogicalDrives()[0], "BriveriaMCenterAppstore");
+            // Uses the next-th logical drive as reported by the system (the first is usually C:\\),
+            // so each retry of CreateMumuPath tries the following drive.
+            Files.FILE_APP_DIR_PATH = Path.Combine(Directory.GetLogicalDrives()[next - 1], "BriveriaMCenterAppstore");
             Files.FILE_NEMU_DIR_PATH = Path.Combine(Files.FILE_APP_DIR_PATH, "nemu");
             // The derived real and tmp subfolders must be rebuilt whenever FILE_NEMU_DIR_PATH
             // changes, or they keep pointing at the old location.
@@ -162,9 +162,8 @@ namespace AppStore.Utils
 
         public static void CreateAppDir()
         {
-            // Runs first, so the temp folder is deleted and rebuilt empty on every call. The first
-            // delete in ClearTempAndLogs is not caught, so a locked temp file makes this method
-            // throw before any folder is created.
+            // Runs first, so the temp folder is deleted and rebuilt empty on every call; a locked
+            // temp file leaves the folder as it is.
             Files.ClearTempAndLogs();
             bool flag = !Directory.Exists(Files.FILE_TEMP_PATH);
             if (flag)
@@ -412,7 +411,14 @@ namespace AppStore.Utils
             bool flag = Directory.Exists(Files.FILE_TEMP_PATH);
             if (flag)
             {
-                Directory.Delete(Files.FILE_TEMP_PATH, true);
+                try
+                {
+                    Directory.Delete(Files.FILE_TEMP_PATH, true);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                }
             }
             bool flag2 = Directory.Exists(Files.FILE_LOG_DIR_PATH);
             if (flag2)

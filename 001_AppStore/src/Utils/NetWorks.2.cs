@@ -343,8 +343,8 @@ internal class NetWorks
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
-            // On failure the unhashed input is returned in place of a hash.
-            return str;
+            // On failure an empty signature is returned, never the unhashed input.
+            return "";
         }
     }
 }

@@ -71,11 +71,16 @@ namespace AppStore.WinPage
 					Thread.Sleep(100);
 					try
 					{
-						Process.Start(new ProcessStartInfo(Directory.GetCurrentDirectory() + "\\MicrosoftEdgeWebview2Setup.exe")
+						Process.Start(new ProcessStartInfo(AppDomain.CurrentDomain.BaseDirectory + "MicrosoftEdgeWebview2Setup.exe")
 						{
 							Verb = "runas",
 							UseShellExecute = true
 						}).WaitForExit();
+						if (!CheckWebView())
+						{
+							// The bootstrapper was cancelled or failed: the user installs from the download page.
+							DownloadWebView();
+						}
 					}
 					catch (Win32Exception)
 					{
@@ -86,7 +91,7 @@ namespace AppStore.WinPage
 					{
 						Thread.Sleep(3000);
 					}
-					StartMainPage(true);
+					System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => StartMainPage(true)));
 				})
 				{
 					Name = "DownloadWebView",

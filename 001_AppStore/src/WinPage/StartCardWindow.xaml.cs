@@ -250,7 +250,11 @@ namespace AppStore.WinPage
                 ownerWin.TheStartCardData.HasDownOrNoShowSet = set;
                 ownerWin.TheStartCardData.HasShown = true;
                 Files.SaveStartSave(ownerWin.TheStartCardData);
-                ownerWin.Close();
+                // Closed through the dispatcher: a script call may still be served by this window's browser.
+                Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(() =>
+                {
+                    ownerWin.Close();
+                }));
             }
         }
 
