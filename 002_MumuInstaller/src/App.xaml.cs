@@ -71,7 +71,8 @@ namespace MumuInstaller
 
         private string GetMumuPath()
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BRIVERIA\Mumu", true);
+            // Opened for reading only, which needs no admin rights.
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BRIVERIA\Mumu");
             if (key != null)
             {
                 var value = key.GetValue("path");
@@ -106,8 +107,14 @@ namespace MumuInstaller
                 }
             }
             // Passing false means a missing key throws nothing. The record is deleted even when no
-            // uninstaller was found.
-            Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\BRIVERIA\Mumu", false);
+            // uninstaller was found; without admin rights it stays.
+            try
+            {
+                Registry.LocalMachine.DeleteSubKey(@"SOFTWARE\BRIVERIA\Mumu", false);
+            }
+            catch
+            {
+            }
         }
     }
 }
