@@ -1488,7 +1488,7 @@ namespace AppStore
             {
                 appId = appId,
                 state = info == null ? state : info.State,
-                precent = info == null ? state : info.upPercent
+                precent = info == null ? 0 : info.upPercent
             };
             GoInfoPage(aa);
         }

@@ -225,6 +225,8 @@ namespace AppStore.Control
         public static string GetFilePathFromUrl(string url, int count, bool apkIs = false)
         {
             string fileName = GetLeafName(GetFileNameFromUrl(url, count, apkIs));
+            if (fileName == null)
+                return null;
             if (apkIs)
             {
                 if (!System.IO.Directory.Exists(Utils.SettingUtils.TheSettings.DownloadPath + "/apks"))
@@ -473,9 +475,9 @@ namespace AppStore.Control
             }));
             cb.IsBackground = true;
             cb.Name = app.appName;
-            cb.Start();
             InstallThreadList.Add(cb);
             InstallingAppList.Add(app);
+            cb.Start();
         }
         //处理普通应用安装
         private void InstallNormalApp(NetWork.AppInfo app, string filePath)
@@ -588,6 +590,8 @@ namespace AppStore.Control
                     toast.Show();
                     toast.ShowToastTop("系统盘空间不足，无法正常下载应用");
                 }));
+                UpdateCallback(app.appName, 0, 0, true);
+                RemoveInstallThread(app.appName, 0);
                 return;
             }
             if (app.appType == 3)//安卓应用

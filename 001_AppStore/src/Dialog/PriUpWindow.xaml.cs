@@ -88,6 +88,10 @@ namespace AppStore.Dialog
 
         private void PriWeb_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
         {
+            if (!e.IsSuccess)
+            {
+                return;
+            }
             PriWeb.CoreWebView2.Settings.IsZoomControlEnabled = false;
             PriWeb.CoreWebView2.Settings.IsStatusBarEnabled = true;
             // DevTools and the context menu are available only in non-release builds.

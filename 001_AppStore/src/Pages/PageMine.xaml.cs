@@ -140,7 +140,7 @@ namespace AppStore.Pages {
                             && myApp.appName.Equals(appIgno.appName)) {
                                 // An app with no version matches any ignore entry of the same
                                 // name, and the "所有版本" entry hides every version of that name.
-                                if (string.IsNullOrEmpty(myApp.versionNo) || appIgno.versionNo.Equals("所有版本")) {
+                                if (string.IsNullOrEmpty(myApp.versionNo) || "所有版本".Equals(appIgno.versionNo)) {
                                     matchIgno = true;
                                     break;
                                 }

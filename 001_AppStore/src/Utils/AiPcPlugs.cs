@@ -32,7 +32,7 @@ namespace AppStore.Utils
                 // access reads the registry again.
                 if (appPath == null)
                 {
-                    Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ZHIPU\AIPC");
+                    using Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ZHIPU\AIPC");
                     Files.Log("RegistryKey====" + key?.ToString());
                     if (key != null)
                     {

@@ -767,11 +767,9 @@ namespace AppStore.Utils
                 // SHA1, the default of .NET Framework's HashAlgorithm.Create(), so stored hashes stay
                 // comparable. The hash is hex with dashes, e.g. "0A-1B-...".
                 HashAlgorithm hashAlgorithm = SHA1.Create();
-                FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                using FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 string hash = BitConverter.ToString(hashAlgorithm.ComputeHash(fileStream));
                 long length = fileStream.Length;
-                // The stream is closed only on success; an exception during hashing leaves it open
-                // until finalization.
                 fileStream.Close();
                 return new FileCache
                 {

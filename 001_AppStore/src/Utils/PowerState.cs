@@ -85,13 +85,15 @@ namespace AppStore.Utils
         /// </summary>
         private static BatteryResult GetTheBattery()
         {
-            System.Management.ManagementClass managementClass = new System.Management.ManagementClass("Win32_Battery");
-            foreach (System.Management.ManagementObject item in managementClass.GetInstances())
+            using System.Management.ManagementClass managementClass = new System.Management.ManagementClass("Win32_Battery");
+            using System.Management.ManagementObjectCollection instances = managementClass.GetInstances();
+            foreach (System.Management.ManagementObject item in instances)
             {
                 // A BatteryStatus outside 0 to 11 throws IndexOutOfRangeException on the table
                 // lookups below.
                 int BatteryStatus = int.Parse(item.Properties["BatteryStatus"].Value.ToString());
-                String BatteryStatusStr = PowerState.BatteryStatusStr[BatteryStatus];
+                // 3 is fully charged, which is on AC and not charging: entry 3 is the on-battery text.
+                String BatteryStatusStr = PowerState.BatteryStatusStr[BatteryStatus == 3 ? 2 : BatteryStatus];
                 int EstimatedChargeRemaining =
                     int.Parse(item.Properties["EstimatedChargeRemaining"].Value.ToString());
                 TheBatteryResult.percent = EstimatedChargeRemaining;

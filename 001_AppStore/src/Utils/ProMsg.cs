@@ -149,9 +149,8 @@ namespace AppStore.Utils
                                     pro = proc;
                                 }
 
-								// A process that exited after enumeration is dropped, even if it
-								// was the one just chosen.
-								if (proc.HasExited) { pro = null; }
+								// The chosen process is dropped if it exited after enumeration.
+								if (pro == proc && proc.HasExited) { pro = null; }
 							} catch (Exception e)
                             {
                                                   
@@ -194,10 +193,10 @@ namespace AppStore.Utils
                                 {
                                     prcoCnt++;
                                     SetTheFlag(proc,msgId,msgData,appName);
+                                    // Undoes the count for an instance that has exited, so a message
+                                    // to a dead process does not report success.
+                                    if (proc.HasExited) { prcoCnt--; }
                                 }
-                                // Undoes the count for an instance that has exited, so a message
-                                // to a dead process does not report success.
-                                if (proc.HasExited) { prcoCnt--; }
                             } catch {}
                         }
 

@@ -18,7 +18,7 @@ internal class ResUtils
     private static RegistryKey GetTheAppKey()
     {
         RegistryKey currentUser = Registry.CurrentUser;
-        RegistryKey registryKey = currentUser.OpenSubKey("SOFTWARE", writable: true);
+        using RegistryKey registryKey = currentUser.OpenSubKey("SOFTWARE", writable: true);
         string[] subKeyNames = registryKey.GetSubKeyNames();
         if (subKeyNames != null)
         {
@@ -74,7 +74,7 @@ internal class ResUtils
     {
         // Returns true only when DorsalinThemeID under HKLM\SOFTWARE\BRIVERIA\DorsalinTheme equals "6A",
         // ignoring case.
-        RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\DorsalinTheme");
+        using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\DorsalinTheme");
         if (registryKey == null)
         {
             return false;
@@ -89,7 +89,7 @@ internal class ResUtils
 
     public static bool GetDorsalinIf()
     {
-        RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\DorsalinTest");
+        using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\DorsalinTest");
         if (registryKey == null)
         {
             return false;
@@ -106,7 +106,7 @@ internal class ResUtils
 
     public static bool GetRogIf()
     {
-        RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\RogTest");
+        using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\BRIVERIA\\RogTest");
         if (registryKey == null)
         {
             return false;

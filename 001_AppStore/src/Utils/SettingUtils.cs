@@ -35,10 +35,12 @@ internal class SettingUtils
 
     /// <summary>
     /// Reset restores defaults, which would bring back UpgradeRequired; it is cleared again before
-    /// saving so no settings upgrade is triggered on the next start.
+    /// saving so no settings upgrade is triggered on the next start. The cached settings are
+    /// dropped, so the next read parses the reset data.
     /// </summary>
     public static void ClearAllCache()
     {
+        TheSettingsValue = null;
         Settings.Default.Reset();
         Settings.Default.UpgradeRequired = false;
         Settings.Default.Save();
@@ -49,7 +51,7 @@ internal class SettingUtils
         get
         {
             // Settings are parsed once and cached; after that, changes to Settings.Default.SetData
-            // are not read again.
+            // are not read again until ClearAllCache drops the cache.
             if (TheSettingsValue == null)
             {
                 try
@@ -58,8 +60,7 @@ internal class SettingUtils
                 }
                 catch
                 {
-                    // If this path is taken, callers receive null instead of a settings object.
-                    return null;
+                    // Unreadable stored settings: the defaults are built below.
                 }
             }
             if (TheSettingsValue == null)

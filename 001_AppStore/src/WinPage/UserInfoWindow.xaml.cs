@@ -131,8 +131,8 @@ namespace AppStore.WinPage
             if (info != null)
             {
                 UserUtils.UserInfo = null;
-                LogginInfo tempInfo = UserUtils.LogginInfoSet.info;
-                if (tempInfo.LoginSet == 2)
+                LogginInfo tempInfo = UserUtils.LogginInfoSet?.info;
+                if (tempInfo != null && tempInfo.LoginSet == 2)
                 {
                     if (this.CancelAuto.IsChecked.Value)
                     {

@@ -50,6 +50,17 @@ namespace Program.Tests.AppStore
         }
 
         [Fact]
+        public void ClearedCacheReadsTheStoredSettingsAgain()
+        {
+            SettingUtils.TheSettings = new SettingUtils.Setting { DownloadPath = "D:\\Apps", Device = "SN1234567890" };
+
+            SettingUtils.ClearAllCache();
+            Settings.Default.SetData = NetWorks.ObjectToJson(new SettingUtils.Setting { DownloadPath = "E:\\Other", Device = "SN1234567890" });
+
+            Assert.Equal("E:\\Other", SettingUtils.TheSettings.DownloadPath);
+        }
+
+        [Fact]
         public void LoginCacheIsEncryptedKeptPerMobileAndReadBackWithoutServer()
         {
             Settings.Default.LogginInfo = "";
