@@ -2246,7 +2246,7 @@ namespace AppStore
         {
             LoadingStart();
             CollapsedTabs(false, false);
-            string url = SERACH_URL + str.Replace("+", "%2B").Replace("#", "%23").Replace("&", "%26");
+            string url = SERACH_URL + Uri.EscapeDataString(str);
             InfoWeb.Visibility = Visibility.Hidden;
 
             LoadingWeb = SearchWeb;
@@ -2783,6 +2783,8 @@ namespace AppStore
             {
                 Files.MAIN_HAS_RUN_COUNT++;
                 Files.PATH_WEB = Files.PATH_WEB + "1";
+                // The environment is made again, in the new folder.
+                CoreWebView2Env = null;
                 MainWindow win = new MainWindow();
                 win.Show();
                 Close();
@@ -3275,6 +3277,7 @@ namespace AppStore
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            Microsoft.Win32.SystemEvents.DisplaySettingsChanged -= OnDisplaySettingsChanged;
             SearchWeb.Visibility = Visibility.Hidden;
             InfoWeb.Visibility = Visibility.Hidden;
             CateWeb.Visibility = Visibility.Hidden;

@@ -306,7 +306,7 @@ namespace AppStore.Nemu
         {
             using (FileStream sourceStream = new FileStream(sourceFile, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true))
             {
-                using (FileStream destinationStream = new FileStream(destFile, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None, 4096, true))
+                using (FileStream destinationStream = new FileStream(destFile, FileMode.Create, FileAccess.Write, FileShare.None, 4096, true))
                 {
                     await sourceStream.CopyToAsync(destinationStream);
                 }
@@ -431,6 +431,7 @@ namespace AppStore.Nemu
 
             new Thread(() =>
             {
+                MumuDownloading = false;
 
                 // 下载直接安装
                 // 解压安装包并且安装

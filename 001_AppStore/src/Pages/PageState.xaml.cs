@@ -514,8 +514,8 @@ namespace AppStore.Pages
             {
                 DiskInfoList.Clear();
                 DriveInfo[] dis = DriveInfo.GetDrives();
-                ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
-                ManagementObjectCollection theCplist = theCp.GetInstances();
+                using ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
+                using ManagementObjectCollection theCplist = theCp.GetInstances();
                 foreach (ManagementObject disk in theCplist)
                 {
                     double totalValue = Convert.ToDouble(disk["Size"]);
@@ -525,12 +525,12 @@ namespace AppStore.Pages
                     // This walks from the physical disk to its partitions, then from each partition to
                     // its lettered logical disks.
                     string wmiQuery = "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
+                    using ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
 
                     foreach (ManagementObject device in searcher.Get())
                     {
                         string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + device["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
-                        ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
+                        using ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
                         foreach (ManagementObject pp in search.Get())//pp对应的就是磁盘分区字母 
                         {
                             string diskName = (string)pp["Name"];

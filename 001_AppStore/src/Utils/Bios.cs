@@ -94,7 +94,7 @@ namespace AppStore.Utils
         {
             string serialNumber = "";
             // When several BIOS instances exist, the last one with a non-null serial wins.
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_BIOS");
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_BIOS");
             foreach (ManagementObject mo in searcher.Get())
             {
                 try
@@ -117,7 +117,7 @@ namespace AppStore.Utils
             }
             try
             {
-                ManagementObjectSearcher searcher64 = new ManagementObjectSearcher("select * from Win64_BIOS");
+                using ManagementObjectSearcher searcher64 = new ManagementObjectSearcher("select * from Win64_BIOS");
                 foreach (ManagementObject mo64 in searcher64.Get())
                 {
                     try

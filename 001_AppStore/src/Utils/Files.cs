@@ -982,8 +982,8 @@ namespace AppStore.Utils
         {
             try
             {
-                // The tabs folder is not created here; if SaveTheTabInfo has never run the write
-                // fails and is silently skipped.
+                // The tabs folder is created here too, for a first run where SaveTheTabInfo has not run.
+                Directory.CreateDirectory(Files.FILE_TAB_SAVE_PATH);
                 File.WriteAllText(Files.FILE_TAB_SAVE_START_INFO, NetWorks.ObjectToJson(start));
             }
             catch

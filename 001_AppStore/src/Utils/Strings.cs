@@ -19,7 +19,7 @@ namespace AppStore.Utils
 
         private static readonly Regex _phoneNumberRegex = new Regex(@"^1[3-9]\d{9}$", RegexOptions.Compiled);
         private static string xmlPublicKey;
-        private static readonly System.Text.RegularExpressions.Regex _emailAddressRegex = new Regex(@"^[A-Za-z0-9._%+-]+@[A-Za-z0-9.-]+\.[A-Z|a-z]{2,}$", RegexOptions.Compiled);
+        private static readonly System.Text.RegularExpressions.Regex _emailAddressRegex = new Regex(@"^[A-Za-z0-9._%+-]+@[A-Za-z0-9.-]+\.[A-Za-z]{2,}$", RegexOptions.Compiled);
 
         private const int KEY_BIT_SIZE = 256;
         private const int MAC_BIT_SIZE = 128;

@@ -67,7 +67,8 @@ namespace AppStore.WinPage
                 System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this.FilePath) { UseShellExecute = true });
             }catch
             {
-
+                // Not started: the window stays, to try again or cancel.
+                return;
             }
             if (this.UpdateInfo.isEnforced == 1)
             {

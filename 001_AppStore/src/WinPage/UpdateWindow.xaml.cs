@@ -106,7 +106,9 @@ namespace AppStore.WinPage
                 }
                 catch
                 {
-
+                    // Not started (e.g. elevation declined): the progress button starts it again.
+                    this.ProLabel.Text = "安装失败";
+                    return;
                 }
 
 

@@ -73,7 +73,7 @@ namespace AppStore.WinPage
             UserInfo info = UserNet.UpdateInfo(TheHeadUrl, this.NickNameLabel.Text);
             if (info != null)
             {
-                UserUtils.UserInfo.nickName = this.NickNameInput.Text;
+                UserUtils.UserInfo.nickName = this.NickNameLabel.Text;
                 if (TheHeadUrl != null)
                 {
                     try
