@@ -41,11 +41,18 @@ namespace PCMigrater
         {
             return Task.Run(() =>
             {
-                Ping pingSender = new Ping();
-                PingReply reply = pingSender.Send(addr, 5);
-                if (reply.Status == IPStatus.Success)
+                try
                 {
-                    addrList.Add(addr);
+                    using Ping pingSender = new Ping();
+                    PingReply reply = pingSender.Send(addr, 5);
+                    if (reply.Status == IPStatus.Success)
+                    {
+                        addrList.Add(addr);
+                    }
+                }
+                catch
+                {
+                    // A ping that fails finds no host; it is still counted, so telnetScan's wait ends.
                 }
                 Interlocked.Increment(ref TCPScaner.finishTestNum);
             });
@@ -77,7 +84,7 @@ namespace PCMigrater
                     for (uint i = 0; i < length; i++)
                     {
                         var target = TCPScaner.IntToIp(begin + i);
-                        Ping pingSender = new Ping();
+                        using Ping pingSender = new Ping();
                         PingReply reply = pingSender.Send(target, 5);
                         if (reply.Status == IPStatus.Success)
                         {
@@ -95,6 +102,7 @@ namespace PCMigrater
         {
             int finishNum = 0;
             finishTestNum = 0;
+            addrList.Clear();
             //扫描网络内主机
 
             foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces()

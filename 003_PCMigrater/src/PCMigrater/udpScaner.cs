@@ -98,15 +98,24 @@ namespace PCMigrater
 
             Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             Client.Bind(new IPEndPoint(IPAddress.Any, 9002));
-            EndPoint point = new IPEndPoint(IPAddress.Parse(addr), 9001);
-            Client.SendTo(Encoding.UTF8.GetBytes("disconnect"), point);
-            Client.Close();
+            try
+            {
+                EndPoint point = new IPEndPoint(IPAddress.Parse(addr), 9001);
+                Client.SendTo(Encoding.UTF8.GetBytes("disconnect"), point);
+            }
+            finally
+            {
+                // Port 9002 is freed for the next scan, also when the send fails.
+                Client.Close();
+            }
 
         }
 
         public static string udpScan(string code)
         {
             MatchCode = code;
+            // An address found by an earlier scan is not this scan's answer.
+            serverAddr = "";
             Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             Client.Bind(new IPEndPoint(IPAddress.Any, 9002));
             Thread threadRecv = new Thread(ClientRecvMsg);
@@ -136,7 +145,14 @@ namespace PCMigrater
                         {
                             var target = TCPScaner.IntToIp(begin + i);
                             EndPoint endPoint = new IPEndPoint(IPAddress.Parse(target), 9001);
-                            Client.SendTo(Encoding.UTF8.GetBytes(code), endPoint);
+                            try
+                            {
+                                Client.SendTo(Encoding.UTF8.GetBytes(code), endPoint);
+                            }
+                            catch
+                            {
+                                // An address that cannot be sent to is skipped; the sweep goes on.
+                            }
                         }
                     }
                 }

@@ -32,7 +32,8 @@ namespace ioChannel
                     Console.WriteLine("File not exists!");
                 }
 
-                fStream = new FileStream(fPath, FileMode.Create);
+                // Opened to be read: an existing file keeps its data.
+                fStream = new FileStream(fPath, FileMode.OpenOrCreate);
             }
 
             return true;

@@ -71,6 +71,8 @@ public     class TcpClient
                             MainWindow.displayInfo.SrcPCName = ipAddress.ToString();
                         }
                     }
+                    else
+                        socket.Close();
                 }
                 catch (Exception e)
                 {
@@ -90,6 +92,7 @@ public     class TcpClient
             hostIp = PCMigrater.UdpScaner.udpScan(m_matchCode);
             if ("" != hostIp)
             {
+                Socket socket = null;
                 try
                 {
                     string serverAddr = hostIp;
@@ -97,7 +100,7 @@ public     class TcpClient
 
                     IPAddress  ipAddress  = IPAddress.Parse(serverAddr);
                     IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, serverPort);
-                    Socket     socket     = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                    socket                = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     socket.Connect(ipEndpoint);
 
                     Console.WriteLine("try to connect " + ipAddress + " - " + m_matchCode);
@@ -122,11 +125,15 @@ public     class TcpClient
                         }
                     }
                     else
+                    {
+                        socket.Close();
                         task_over = false;
+                    }
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("connect error: " + e.ToString());
+                    socket?.Close();
                 }
             }
             else
@@ -237,7 +244,7 @@ public     class TcpClient
 
             //读file名长度
             byte[] fileNameLenBuf = new byte[8];
-            m_clientSocket.Receive(fileNameLenBuf, fileNameLenBuf.Length, SocketFlags.None);
+            ReceiveLength(fileNameLenBuf);
             Int64 fileNameLen = Byte2Long(fileNameLenBuf);
 
             //读name
@@ -346,7 +353,7 @@ public     class TcpClient
                 }
             }
 
-            return true;
+            return false;
         }
 
         public bool Close()

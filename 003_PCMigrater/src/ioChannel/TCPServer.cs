@@ -122,12 +122,17 @@ namespace ioChannel
                         try
                         {
                             Console.WriteLine("Client Connected! Wait");
-                            if (remote.Poll(100, SelectMode.SelectRead))
+                            // The client sends its code just after connecting: it is given 3 s to arrive.
+                            if (remote.Poll(3000000, SelectMode.SelectRead))
                             {
                                 byte[] head = new byte[6];
                                 try
                                 {
-                                    remote.Receive(head, head.Length, SocketFlags.None);
+                                    // The code may come in more than one segment.
+                                    int got = 0, recvByte;
+                                    while (got < head.Length && remote.Poll(3000000, SelectMode.SelectRead)
+                                           && (recvByte = remote.Receive(head, got, head.Length - got, SocketFlags.None)) > 0)
+                                        got += recvByte;
                                     if (m_matchCode != UTF8Encoding.Default.GetString(head))
                                     {
                                         byte[] sendBuf = new byte[1];

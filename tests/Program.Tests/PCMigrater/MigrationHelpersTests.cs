@@ -185,8 +185,10 @@ namespace Program.Tests.PCMigrater
             }
         }
 
-        [Fact]
-        public async Task ReadFile_ReadsALengthThatArrivesInTwoPieces()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ReadFile_Read_ReadALengthThatArrivesInTwoPieces(bool viaRead)
         {
             using (TcpListener listener = new TcpListener(IPAddress.Loopback, 0))
             {
@@ -194,7 +196,7 @@ namespace Program.Tests.PCMigrater
                 using (Socket peer = PairClient(listener))
                 {
                     ioChannel.TcpClient client = new ioChannel.TcpClient("0.0.0.0", 0, "");
-                    Task<byte[]> read = Task.Run(() => client.ReadFile());
+                    Task<byte[]> read = Task.Run(() => viaRead ? client.Read() : client.ReadFile());
                     byte[] length = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(3L));
                     peer.Send(length, 0, 3, SocketFlags.None);
                     await Task.Delay(200);
@@ -205,6 +207,20 @@ namespace Program.Tests.PCMigrater
                     client.Close();
                 }
             }
+        }
+
+        [Fact]
+        public void FileChannle_OpenedAsClient_ReadsTheFileItFinds()
+        {
+            string file = Path.Combine(root, "channel");
+            Write(file, "data");
+
+            ioChannel.FileChannle channel = new ioChannel.FileChannle(ioChannel.ChannelModeEnum.Client);
+            channel.Open(file);
+            byte[] read = channel.Read();
+            channel.Close();
+
+            Assert.Equal("data", System.Text.Encoding.UTF8.GetString(read));
         }
     }
 }
