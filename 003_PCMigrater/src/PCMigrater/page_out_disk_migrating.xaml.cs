@@ -48,7 +48,7 @@ namespace PCMigrater
 
 
         /// <summary>
-        /// Called from the export task once DoExport returns; counts and final UI are set on the UI
+        /// Called from the export task once DoExport returns unaborted; counts and final UI are set on the UI
         /// thread, and the flag flip turns the status button from abort into close.
         /// </summary>
         private void Set_Page_Migrate_Finish()
@@ -147,7 +147,9 @@ namespace PCMigrater
                                 )
                             );
                             Helpers.MigrationExecHelper.DoExport(info, storeLocation, true);
-                            Set_Page_Migrate_Finish();
+                            // An aborted export has its store cleared and the abort page shown.
+                            if (!Helpers.MigrationExecHelper.aborted)
+                                Set_Page_Migrate_Finish();
                         }
                     );
         }
@@ -175,6 +177,7 @@ namespace PCMigrater
         {
             if (!isMigFinished)
             {
+                scanTimer.Stop();
                 Page page = new Page_out_disk_abort(info);
                 this.Content = new Frame
                 {

@@ -3,6 +3,7 @@ using PCMigrater.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows.Input;
 using MaterialDesignThemes.Wpf;
 
@@ -55,8 +56,9 @@ namespace MaterialDesignDemo.Domain
                     {
                         //指定单个app项
                         info.SelectSpecificItem = true;
-                        // Re-raised so the header checkbox re-reads info.AllSelected after a
-                        // single row changes.
+                        // Recomputed and re-raised so the header checkbox follows a single row's
+                        // change.
+                        info.AllSelected = Items.All(item => item.IsSelected);
                         OnPropertyChanged("IsAllItems1Selected");
                         UpdateMigrateinfo(model.Name, model.IsSelected);
                     }
@@ -77,6 +79,7 @@ namespace MaterialDesignDemo.Domain
                     {
                         //指定单个app项
                         info.SelectSpecificItem = true;
+                        info.AllSelected = Items.All(item => item.IsSelected);
                         OnPropertyChanged("IsAllItems1Selected");
                         UpdateMigrateinfo(model.Name, model.IsSelected);
                     }

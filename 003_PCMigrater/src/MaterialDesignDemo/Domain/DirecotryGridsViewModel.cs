@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using Microsoft.WindowsAPICodePack.Shell;
 
@@ -51,6 +52,7 @@ namespace MaterialDesignDemo.Domain
                     {
                         //指定单个fileFolder项
                         dirInfo.SelectSpecificItem = true;
+                        dirInfo.AllSelected = Items.All(item => item.IsSelected);
                         OnPropertyChanged("IsAllItems1Selected");
                         UpdateMigrateinfo(model.Name, model.IsSelected);
                     }

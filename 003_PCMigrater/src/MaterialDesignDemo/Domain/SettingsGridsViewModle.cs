@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Controls;
 
 using MaterialDesignDemo.Domain;
@@ -54,6 +55,7 @@ namespace MaterialDesignDemo.Domain
                 {
                     if (args.PropertyName == nameof(SelectDirectoryViewModel.IsSelected))
                     {
+                        info.AllSelected = Items.All(item => item.IsSelected);
                         OnPropertyChanged(nameof(IsAllItems1Selected));
                         UpdateMigrateinfo(model.Name, model.IsSelected);
                         info.SelectSpecificItem = true;
