@@ -37,12 +37,19 @@ namespace AppStore.Dialog
         }
 
         /// <summary>
-        /// async void: any failure in WebView2 initialization is not observed by the caller. The
-        /// caller supplies a shared environment.
+        /// async void: a failed WebView2 initialization is logged here and leaves the page blank;
+        /// the buttons still answer the dialog. The caller supplies a shared environment.
         /// </summary>
         public async void InitTheBrowsers(CoreWebView2Environment env)
         {
-            await PriWeb.EnsureCoreWebView2Async(env);
+            try
+            {
+                await PriWeb.EnsureCoreWebView2Async(env);
+            }
+            catch (Exception excep)
+            {
+                Utils.Files.Log("InitTheBrowsers catch===" + excep.Message);
+            }
         }
 
         private void ConfirmBtn_Click(object sender, RoutedEventArgs e)

@@ -488,8 +488,8 @@ namespace AppStore.Pages
 
         private void GetTheCpuHz()
         {
-            ManagementClass theCp = new ManagementClass("Win32_Processor");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
+            using ManagementClass theCp = new ManagementClass("Win32_Processor");
+            using ManagementObjectCollection theCplist = theCp.GetInstances();
             foreach (ManagementObject mo in theCplist)
             {
                 float f = float.Parse(mo.Properties["CurrentClockSpeed"].Value.ToString());
@@ -526,12 +526,14 @@ namespace AppStore.Pages
                     // its lettered logical disks.
                     string wmiQuery = "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
                     using ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
+                    using ManagementObjectCollection devices = searcher.Get();
 
-                    foreach (ManagementObject device in searcher.Get())
+                    foreach (ManagementObject device in devices)
                     {
                         string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + device["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
                         using ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
-                        foreach (ManagementObject pp in search.Get())//pp对应的就是磁盘分区字母 
+                        using ManagementObjectCollection parts = search.Get();
+                        foreach (ManagementObject pp in parts)//pp对应的就是磁盘分区字母 
                         {
                             string diskName = (string)pp["Name"];
                             foreach (DriveInfo drive in dis)

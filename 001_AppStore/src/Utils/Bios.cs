@@ -95,7 +95,8 @@ namespace AppStore.Utils
             string serialNumber = "";
             // When several BIOS instances exist, the last one with a non-null serial wins.
             using ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_BIOS");
-            foreach (ManagementObject mo in searcher.Get())
+            using ManagementObjectCollection bioses = searcher.Get();
+            foreach (ManagementObject mo in bioses)
             {
                 try
                 {
@@ -118,7 +119,8 @@ namespace AppStore.Utils
             try
             {
                 using ManagementObjectSearcher searcher64 = new ManagementObjectSearcher("select * from Win64_BIOS");
-                foreach (ManagementObject mo64 in searcher64.Get())
+                using ManagementObjectCollection bioses64 = searcher64.Get();
+                foreach (ManagementObject mo64 in bioses64)
                 {
                     try
                     {

@@ -105,9 +105,14 @@ namespace AppStore.Utils
                 }
                 catch
                 {
-                    Files.GetMumuPath(next + 1);
-                    Files.CreateMumuPath(next + 1);
-                    return;
+                    // Past the last drive the emulator folders are left uncreated; the data and
+                    // log folders in the user profile are still made below.
+                    if (next < Directory.GetLogicalDrives().Length)
+                    {
+                        Files.GetMumuPath(next + 1);
+                        Files.CreateMumuPath(next + 1);
+                        return;
+                    }
                 }
             }
             if (!Directory.Exists(Files.FILE_NEMU_DIR_PATH))
@@ -118,12 +123,15 @@ namespace AppStore.Utils
                 }
                 catch
                 {
-                    Files.GetMumuPath(next + 1);
-                    Files.CreateMumuPath(next + 1);
-                    return;
+                    if (next < Directory.GetLogicalDrives().Length)
+                    {
+                        Files.GetMumuPath(next + 1);
+                        Files.CreateMumuPath(next + 1);
+                        return;
+                    }
                 }
             }
-            bool flag = !Directory.Exists(Files.FILE_NEMU_APP_DIR_PATH);
+            bool flag = Directory.Exists(Files.FILE_NEMU_DIR_PATH) && !Directory.Exists(Files.FILE_NEMU_APP_DIR_PATH);
             if (flag)
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_APP_DIR_PATH);

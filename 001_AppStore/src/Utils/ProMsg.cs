@@ -144,13 +144,13 @@ namespace AppStore.Utils
                         {
                             try
 							{
+								// A process that exited after enumeration is passed over, so it
+								// neither is chosen nor clears an older live one chosen before it.
+								if (proc.HasExited) { continue; }
                                 if (proc.StartTime < startTime)
                                 {
                                     pro = proc;
                                 }
-
-								// The chosen process is dropped if it exited after enumeration.
-								if (pro == proc && proc.HasExited) { pro = null; }
 							} catch (Exception e)
                             {
                                                   

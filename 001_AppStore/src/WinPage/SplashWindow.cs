@@ -89,6 +89,12 @@ namespace AppStore.WinPage
 					}
 					while (!CheckWebView())
 					{
+						// Installing from the download page: OK checks again, Cancel quits.
+						if (System.Windows.MessageBox.Show("组件尚未安装完成，请在打开的网页中下载安装后点击“确定”继续，点击“取消”退出", "", MessageBoxButton.OKCancel) != MessageBoxResult.OK)
+						{
+							System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => ((App)System.Windows.Application.Current).CloseReal()));
+							return;
+						}
 						Thread.Sleep(3000);
 					}
 					System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => StartMainPage(true)));

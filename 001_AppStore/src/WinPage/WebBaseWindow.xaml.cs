@@ -20,8 +20,8 @@ namespace AppStore.WinPage
                 Icon = new BitmapImage(new System.Uri("pack://application:,,,/MelvoTo;component/Resource/rog.ico"));
             }
 
-            // InitTheBrowsers is async void, so the constructor does not wait for it, and an
-            // exception thrown there is not caught here.
+            // InitTheBrowsers is async void, so the constructor does not wait for it; a failed
+            // initialization is logged there and leaves the page blank.
             InitTheBrowsers();
         }
 
@@ -29,19 +29,30 @@ namespace AppStore.WinPage
         {
             // The environment is created once and kept in a static on MainWindow, so all browsers
             // share one user data folder, Files.PATH_WEB.
-            if (MainWindow.CoreWebView2Env == null)
+            try
             {
-                CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions
+                if (MainWindow.CoreWebView2Env == null)
                 {
-                    AdditionalBrowserArguments = "--disable-features=RendererCodeIntegrity"
-                };
-                MainWindow.CoreWebView2Env = await CoreWebView2Environment.CreateAsync(null, Files.PATH_WEB, options);
+                    CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions
+                    {
+                        AdditionalBrowserArguments = "--disable-features=RendererCodeIntegrity"
+                    };
+                    MainWindow.CoreWebView2Env = await CoreWebView2Environment.CreateAsync(null, Files.PATH_WEB, options);
+                }
+                await BookBrowser.EnsureCoreWebView2Async(MainWindow.CoreWebView2Env);
             }
-            await BookBrowser.EnsureCoreWebView2Async(MainWindow.CoreWebView2Env);
+            catch (System.Exception excep)
+            {
+                Files.Log("InitTheBrowsers catch===" + excep.Message);
+            }
         }
 
         private void BookBrowser_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
         {
+            if (!e.IsSuccess)
+            {
+                return;
+            }
             BookBrowser.DefaultBackgroundColor = System.Drawing.Color.Transparent;
             BookBrowser.CoreWebView2.Settings.IsZoomControlEnabled = false;
             BookBrowser.CoreWebView2.Settings.IsPinchZoomEnabled = false;

@@ -118,6 +118,33 @@ namespace Program.Tests.AppStore
         }
 
         [Fact]
+        public void EmulatorFolderThatCannotBeMadeOnTheLastDriveStillMakesTheDataFolder()
+        {
+            string appDir = Files.FILE_APP_DIR_PATH, nemuDir = Files.FILE_NEMU_DIR_PATH, dataDir = Files.FILE_NEMU_DATA_DIR_PATH;
+            // a file where the emulator folders' parent would be, so neither can be created
+            string blocker = Path.Combine(Root, "blocker");
+            File.WriteAllText(blocker, "");
+            try
+            {
+                Files.FILE_APP_DIR_PATH = Path.Combine(blocker, "app");
+                Files.FILE_NEMU_DIR_PATH = Path.Combine(blocker, "nemu");
+                Files.ResetMumeDir();
+                Files.FILE_NEMU_DATA_DIR_PATH = Path.Combine(Root, "mdata-last-drive");
+
+                Files.CreateMumuPath(Directory.GetLogicalDrives().Length);
+
+                Assert.True(Directory.Exists(Files.FILE_NEMU_DATA_DIR_PATH));
+            }
+            finally
+            {
+                Files.FILE_APP_DIR_PATH = appDir;
+                Files.FILE_NEMU_DIR_PATH = nemuDir;
+                Files.ResetMumeDir();
+                Files.FILE_NEMU_DATA_DIR_PATH = dataDir;
+            }
+        }
+
+        [Fact]
         public void FailedInstallIsReportedForItsOwnApp()
         {
             StartPlayer();
