@@ -1,244 +1,413 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Management;
+using System.Net;
 using System.Net.Http;
 using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
 using System.Security.Cryptography;
-using AppStore.Utils;
-using MediaType = System.Net.Http.Headers.MediaTypeHeaderValue;
-using HttpClient = System.Net.Http.HttpClient;
-using AppStore.NetWork;
-using System.Windows.Forms;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using AppStore.WinPage;
 
-namespace AppStore.Utils
+namespace AppStore.Utils;
+
+/// <summary>
+/// Static helpers that post JSON to the store service with signed headers and turn replies into
+/// MessageRes or MessageArrrRes values.
+/// </summary>
+internal class NetWorks
 {
-    internal class UserUtils
+    public static readonly bool IS_REAL = true;
+
+    /// <summary>
+    /// One shared client for every request; its Timeout can only be set before the first request is
+    /// sent, which is why InintSet swallows the exception.
+    /// </summary>
+    private static readonly HttpClient HttpClientWork = new HttpClient();
+
+    public static readonly string BaseUrl = IS_REAL ? PubDef.BaseRealUrl : PubDef.BaseDevUrl;
+
+    private static readonly string BaseAppUrl = BaseUrl + "/as-service/as1.0/app/";
+
+    public static readonly string BookUrl = "https://www.vendor.example/Terms_of_Use_Notice_Privacy_Policy/OthersForum_Site/";
+
+    public static string PriUrl = PubDef.BaseRealUrl + "/as/web/h5/" + PubDef.PriPath;
+
+    public static string DelUrl = PubDef.BaseRealUrl + "/as/web/h5/" + PubDef.DelPath;
+
+    public static string AiPriUrl = PubDef.BaseRealUrl + "/as/web/h5/" + PubDef.AiPriPath;
+
+    public static string AiBookUrl = PubDef.BaseRealUrl + "/as/web/h5/" + PubDef.AiBookPath;
+
+    public static string FaqUrl = PubDef.BaseRealUrl + "/as/web/h5/" + PubDef.FaqPath;
+
+    public static string ConUrl = PubDef.BaseRealUrl + "/as/web/h5/" + PubDef.ConPath;
+
+    public static readonly string BookDorsalinUrl = "https://portal.vendor.example/dorsalin/web/info/userTcp.html";
+
+    public static readonly string PriDorsalinUrl = "https://portal.vendor.example/dorsalin/web/info/privacy.html";
+
+    public static readonly string BookBriveriaUrl = "https://www.vendor.example/store/agreement?type=1";
+
+    public static readonly string PriBriveriaUrl = "https://www.vendor.example/store/agreement?type=2";
+
+    public static readonly string StoreBaseUrl = "/as-service/as1.0/third/pub/briveriaStore/index?";
+
+    public static readonly string StoreUrl = BaseUrl + StoreBaseUrl + "sid=" + PubDef.THESET;
+
+    public static readonly string AppDownUrl = "https://portal.vendor.example/dorsalin/web/pc/dist/index.html#/";
+
+    public static readonly string AUserPriUrl = PubDef.BaseRealUrl + "/as/web/h5/asusup.html";
+
+    public static readonly string RealMapUrl = "https://files.partner.example/as/file/appMapping/";
+
+    public static readonly string DevMapUrl = "https://files.partner.example/as/file/appMapping/";
+
+    public static readonly string MapUrl = (IS_REAL ? RealMapUrl : DevMapUrl);
+
+    public static string NormalReqStr;
+
+    public static void InintSet()
     {
-
-        public static UserInfo UserInfo;
-        public static LogginInfoSet LogginInfoSet;
-
-        /// <summary>
-        /// Only LoginSet 2 signs in again with the saved mobile and password; any other value
-        /// leaves UserInfo as it was.
-        /// </summary>
-        public static UserInfo LoginBySave()
+        try
         {
-
-            LogginInfoSet = GetLogginInfoFromCache();
-
-            if (LogginInfoSet == null)
-            {
-                UserInfo = null;
-                // With nothing cached, an empty set is created so later saves and deletes do not
-                // meet a null list.
-                LogginInfoSet = new LogginInfoSet { list = new List<LogginInfo>() };
-            }
-            else if (LogginInfoSet.info != null)
-            {
-                switch (LogginInfoSet.info.LoginSet)
-                {
-                    case 2:
-                        UserInfo = GetUserInfoFromServer(LogginInfoSet.info, false);
-                        break;
-                }
-            }
-            else
-            {
-                UserInfo = null;
-            }
-
-            return UserInfo;
-
+            // Ten seconds per request; this must run before any PostAsync on the shared client, or
+            // the setter throws and the default timeout stays.
+            HttpClientWork.Timeout = new TimeSpan(0, 0, 10);
         }
-
-        private static UserInfo GetUserInfoFromServer(LogginInfo info, bool toast)
+        catch
         {
-            UserInfo = UserNet.LoginByPassword(info.mobile, info.password,toast);
-
-            return UserInfo;
         }
+    }
 
-        public static LogginInfoSet GetLogginInfoSet()
+    public static async Task<List<T>> CreateTheNetArrTask<T>(string url, string paramss, bool toast)
+    {
+        MessageArrrRes<T> dataMsg = await GetDataArrFrom<T>(url, paramss);
+        // On -201 the error window is shown and execution falls through to return data, so callers
+        // get whatever data came with that reply.
+        if (dataMsg.code == -201)
         {
-            return LogginInfoSet;
+            MessageUtils.ShowErrTimeWindow();
         }
-
-        /// <summary>
-        /// Tries the AES-decrypted setting first, then the raw text as plain JSON; null means
-        /// neither parsed.
-        /// </summary>
-        private static LogginInfoSet GetLogginInfoFromCache()
+        else if (dataMsg.code != 0)
         {
-            var bCrypt = Properties.Settings.Default.LogginInfo;
-            try
+            if (toast)
             {
-                return (LogginInfoSet)NetWorks.JsonToObject(Strings.AESDecryptedString(bCrypt),new LogginInfoSet());
+                MessageUtils.ShowToast(dataMsg.msg);
             }
-            catch
-            {
-                try
-                {
-                    return (LogginInfoSet)NetWorks.JsonToObject(bCrypt, new LogginInfoSet());
-                }
-                catch
-                {
-                    
-                }
-            }
-            
             return null;
         }
-
-        /// <summary>
-        /// The whole set is serialized and encrypted as one string in application settings,
-        /// replacing the previous value.
-        /// </summary>
-        public static void SaveLogginInfoSet()
-        {
-            var bjson = NetWorks.ObjectToJson(LogginInfoSet);
-            var bCrypt = Strings.AESEncryptedString(bjson);
-            
-            Properties.Settings.Default.LogginInfo = bCrypt;
-            Properties.Settings.Default.Save();
-        }
-        
-        /// <summary>
-        /// Keeps at most one entry per mobile: an older entry with the same mobile is replaced and
-        /// the new one goes last and becomes the current login. Failures are swallowed, so nothing
-        /// is saved then.
-        /// </summary>
-        public static void SaveLogginInfoByCache(LogginInfo info)
-        {
-            try
-            {
-                if (LogginInfoSet == null)
-                {
-                    LogginInfoSet = GetLogginInfoFromCache();
-                }
-                if (LogginInfoSet == null)
-                {
-                    LogginInfoSet = new LogginInfoSet { list = new List<LogginInfo>() };
-                }
-
-                // A new list is built instead of removing inside the foreach, which would throw on
-                // modifying the collection being enumerated.
-                List<LogginInfo> infos = new List<LogginInfo>();
-                foreach (var i in LogginInfoSet.list)
-                {
-                    if (i.mobile != info.mobile)
-                    {
-                        infos.Add(i);
-                    }
-                }
-                
-                infos.Add(info);
-            
-                LogginInfoSet.list = infos;
-                LogginInfoSet.info = info;
-            
-                SaveLogginInfoSet();
-            }
-            catch (Exception e)
-            {
-                
-            }
-            
-        }
-
-        private static void SaveUserInfo()
-        {
-            var bJson = NetWorks.ObjectToJson(UserInfo);
-            
-            Properties.Settings.Default.UserInfo = bJson;
-            Properties.Settings.Default.Save();
-        }
-
-        /// <summary>
-        /// Returns right after Remove, so the enumerator is never advanced over the changed list.
-        /// The current login is cleared only when a match is found.
-        /// </summary>
-        public static void DeleteLogin(string mobile)
-        {
-            foreach (var i in LogginInfoSet.list)
-            {
-                if (i.mobile.Equals(mobile))
-                {
-                    LogginInfoSet.info = null;
-                    LogginInfoSet.list.Remove(i);
-                    SaveLogginInfoSet();
-                    return;
-                }
-            }
-        }
-
-        /// <summary>
-        /// The local login is removed only after the server call returns a non-null result.
-        /// </summary>
-        public static bool DeleteUser(string mobile, string codeToken)
-        {
-            if (UserNet.Delete(codeToken) != null)
-            {
-                UserInfo = null;
-                DeleteLogin(mobile);
-
-                return true;
-            }
-            return false;
-        }
+        return dataMsg.data;
     }
-    
-    [DataContract]
-    public class LogginInfo
+
+    public static string GetNormalReqStr(string Token, bool getOnly)
     {
-        [DataMember(Name = "mobile")]
-        public string mobile;
-        [DataMember(Name = "password")]
-        public string password;
-        [DataMember(Name = "LoginSet")]
-        public int LoginSet;
+        // With getOnly the first cached string is reused even if Token has changed since; pass
+        // false to rebuild it.
+        if (NormalReqStr != null && getOnly)
+        {
+            return NormalReqStr;
+        }
+        NormalReq normalReq = new NormalReq
+        {
+            token = Token
+        };
+        NormalReqStr = ObjectToJson(normalReq);
+        return NormalReqStr;
     }
 
-    [DataContract]
-    public class LogginInfoSet
+    public static async Task<T> CreateTheNetTask<T>(string url, string paramss, bool toast)
     {
-        [DataMember(Name = "list")]
-        public List<LogginInfo> list;
-        [DataMember(Name = "info")]
-        public LogginInfo info;
+        MessageRes<T> dataMsg = await GetDataFrom<T>(url, paramss);
+        // Only reached when the reply is for sts/appDownload; every other failure already arrives
+        // as code -100.
+        if (dataMsg == null)
+        {
+            return default(T);
+        }
+        // The -201 case shows the error window and then still returns data, just like the array
+        // variant.
+        if (dataMsg.code == -201)
+        {
+            MessageUtils.ShowErrTimeWindow();
+        }
+        else if (dataMsg.code == -2)
+        {
+            if (toast)
+            {
+                MessageUtils.ShowToast(dataMsg.msg);
+            }
+            return default(T);
+        }
+        else if (dataMsg.code != 0)
+        {
+            if (toast)
+            {
+                MessageUtils.ShowToast(dataMsg.msg);
+            }
+            return default(T);
+        }
+        return dataMsg.data;
     }
 
-    [DataContract]
-    public class UserInfo
+    public static async Task<MessageRes<T>> GetDataFrom<T>(string url, string paramss)
     {
-        [DataMember(Name = "birthday")]
-        public string birthday;
-        
-        [DataMember(Name = "headImg")]
-        public string headImg;
-        
-        [DataMember(Name = "idCard")]
-        public string idCard;
-        
-        [DataMember(Name = "isVerified")]
-        public bool isVerified;
-        
-        [DataMember(Name = "mobile")]
-        public string mobile;
-        
-        [DataMember(Name = "nickName")]
-        public string nickName;
-        
-        [DataMember(Name = "realName")]
-        public string realName;
-        
-        [DataMember(Name = "sex")]
-        public int sex;
-        
-        [DataMember(Name = "userId")]
-        public int userId;
-        
-        [DataMember(Name = "userToken")]
-        public string userToken;
+        MessageRes<T> dataMsg = null;
+        try
+        {
+            StringContent formContent = new StringContent(paramss);
+            SetTheHeader(formContent, null);
+            HttpResponseMessage response = await HttpClientWork.PostAsync(BaseAppUrl + url, formContent);
+            string jsonString = (await response.Content.ReadAsStringAsync()).ToString();
+            dataMsg = (MessageRes<T>)JsonToObject(jsonString, new MessageRes<T>());
+        }
+        catch (Exception ex)
+        {
+            Files.Log("网络请求数据异常=====>" + ex.Message);
+        }
+        // For sts/appDownload a failed or empty reply is not turned into -100 but into code 0 with
+        // data "ok", so that call is treated as succeeding even on network errors.
+        if (dataMsg == null && !url.Contains("sts/appDownload"))
+        {
+            dataMsg = new MessageRes<T>
+            {
+                code = -100,
+                msg = "网络或服务器异常"
+            };
+        }
+        else if (dataMsg == null || (dataMsg.code == 0 && dataMsg.data == null))
+        {
+            // Parsing "ok" as data only succeeds when T is string; for any other T JsonToObject
+            // returns null and dataMsg is null again.
+            dataMsg = (MessageRes<T>)JsonToObject("{\"code\":0,\"data\":\"ok\"}", new MessageRes<T>());
+        }
+        return dataMsg;
     }
 
+    public static string GetTheInfoStr()
+    {
+        NetInfo netInfo = new NetInfo
+        {
+            cdd = SettingUtils.TheSettings.Device,
+            ct = 9,
+            md = Bios.Model
+        };
+        if (PubDef.ARM)
+        {
+            // ARM builds report THESET + 3 as sid and 2 as cf; x86 builds report THESET and 1.
+            netInfo.sid = PubDef.THESET + 3;
+            netInfo.cf = 2;
+        }
+        else
+        {
+            netInfo.cf = 1;
+            netInfo.sid = PubDef.THESET;
+        }
+        UserInfo userInfo = UserUtils.UserInfo;
+        // The token is included only when someone is signed in; otherwise tk is serialized as
+        // null.
+        if (userInfo != null)
+        {
+            netInfo.tk = userInfo.userToken;
+        }
+        return ObjectToJson(netInfo);
+    }
+
+    public static string GetTheHeader()
+    {
+        // Milliseconds since the Unix epoch in UTC, for example 1,700,000,000,000 ticks / 10000
+        // style values; Ticks are 100 ns, hence the division by 10000.
+        string text = ((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000).ToString() ?? "";
+        string text2 = "YOUR_APP_SECRET";
+        string text3 = GetTheInfoStr();
+        string text4 = "YOUR_ACCESS_ID";
+        // The signature covers secret + each header name and value in a fixed order + secret;
+        // changing the order or any header value without changing this string breaks the server
+        // check.
+        string str = text2 + "h-access-id" + text4 + "h-time" + text + "h-info" + text3 + text2;
+        return ObjectToJson(new HeaderData
+        {
+            infoStr = text3,
+            idStr = text4,
+            timeStr = text,
+            sigStr = MD5(str)
+        });
+    }
+
+    public static void SetTheHeader(StringContent formContent, WebClient client)
+    {
+        // Same timestamp and signature as GetTheHeader; the two must stay in step if the signing
+        // scheme changes.
+        string text = ((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000).ToString() ?? "";
+        string text2 = "YOUR_APP_SECRET";
+        string text3 = GetTheInfoStr();
+        string text4 = "YOUR_ACCESS_ID";
+        string str = text2 + "h-access-id" + text4 + "h-time" + text + "h-info" + text3 + text2;
+        if (formContent != null)
+        {
+            formContent.Headers.Add("h-info", text3);
+            formContent.Headers.Add("h-access-id", text4);
+            formContent.Headers.Add("h-time", text);
+            formContent.Headers.Add("h-sign", MD5(str));
+            // StringContent defaults to text/plain, so the media type is replaced here after the
+            // headers are set.
+            formContent.Headers.ContentType.MediaType = "application/json";
+        }
+        if (client != null)
+        {
+            client.Headers.Add("h-info", text3);
+            client.Headers.Add("h-access-id", text4);
+            client.Headers.Add("h-time", text);
+            client.Headers.Add("h-sign", MD5(str));
+        }
+    }
+
+    public static async Task<MessageArrrRes<T>> GetDataArrFrom<T>(string url, string paramss)
+    {
+        // Unlike GetDataFrom, building the content and headers happens outside the try, so an
+        // exception from GetTheInfoStr reaches the caller.
+        StringContent formContent = new StringContent(paramss);
+        SetTheHeader(formContent, null);
+        MessageArrrRes<T> dataMsg = null;
+        try
+        {
+            HttpResponseMessage response = await HttpClientWork.PostAsync(BaseAppUrl + url, formContent);
+            string jsonString = (await response.Content.ReadAsStringAsync()).ToString();
+            dataMsg = (MessageArrrRes<T>)JsonToObject(jsonString, new MessageArrrRes<T>());
+        }
+        catch (Exception ex)
+        {
+            Files.Log("网络请求数据异常=====>" + ex.Message);
+        }
+        if (dataMsg == null)
+        {
+            dataMsg = new MessageArrrRes<T>
+            {
+                code = -100,
+                msg = "网络或服务器异常"
+            };
+        }
+        return dataMsg;
+    }
+
+    public static object JsonToObject(string jsonString, object obj)
+    {
+        try
+        {
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+            MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
+            return serializer.ReadObject(ms);
+        }
+        catch
+        {
+            // Any parse failure, including an empty or non-JSON body, yields null rather than an
+            // exception.
+            return null;
+        }
+    }
+
+    public static string ObjectToJson(object obj)
+    {
+        DataContractJsonSerializer serializer = new DataContractJsonSerializer(obj.GetType());
+        MemoryStream stream1 = new MemoryStream();
+        serializer.WriteObject(stream1, obj);
+        byte[] dataBytes = new byte[stream1.Length];
+        stream1.Position = 0L;
+        stream1.Read(dataBytes, 0, (int)stream1.Length);
+        return Encoding.UTF8.GetString(dataBytes);
+    }
+
+    public static string MD5(string str)
+    {
+        try
+        {
+            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
+            // Encoding.Default is the machine's ANSI code page, so a non-ASCII info string can
+            // hash differently on machines with different code pages.
+            byte[] bytes = Encoding.Default.GetBytes(str);
+            byte[] hashBytes = md5.ComputeHash(bytes);
+            md5.Clear();
+            string strb = "";
+            for (int i = 0; i < hashBytes.Length; i++)
+            {
+                // Each byte becomes two hex digits, giving 32 lowercase characters, e.g. 0x0A
+                // becomes "0a".
+                strb += hashBytes[i].ToString("X").PadLeft(2, '0');
+            }
+            return (str = strb.ToLower());
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine(ex.Message);
+            // On failure an empty signature is returned, never the unhashed input.
+            return "";
+        }
+    }
+}
+[DataContract]
+public class MessageRes<T>
+{
+    [DataMember(Name = "code")]
+    public int code;
+
+    [DataMember(Name = "data")]
+    public T data;
+
+    [DataMember(Name = "msg")]
+    public string msg;
+}
+[DataContract]
+public class MessageArrrRes<T>
+{
+    [DataMember(Name = "code")]
+    public int code;
+
+    [DataMember(Name = "data")]
+    public List<T> data;
+
+    [DataMember(Name = "msg")]
+    public string msg;
+}
+public class NormalReq
+{
+    public string token;
+}
+public class HeaderData
+{
+    [DataMember(Name = "infoStr")]
+    public string infoStr;
+
+    [DataMember(Name = "idStr")]
+    public string idStr;
+
+    [DataMember(Name = "timeStr")]
+    public string timeStr;
+
+    [DataMember(Name = "sigStr")]
+    public string sigStr;
+}
+[DataContract]
+public class NetInfo
+{
+    [DataMember(Name = "cdd")]
+    public string cdd;
+
+    [DataMember(Name = "sid")]
+    public int sid;
+
+    [DataMember(Name = "ct")]
+    public int ct;
+
+    [DataMember(Name = "md")]
+    public string md;
+
+    [DataMember(Name = "tk")]
+    public string tk;
+
+    [DataMember(Name = "cf")]
+    public int cf;
 }
