@@ -75,11 +75,10 @@ namespace MumuInstaller
             RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\BRIVERIA\Mumu");
             if (key != null)
             {
-                var value = key.GetValue("path");
                 // A non-string value counts as no recorded path.
-                if (value != null && value is string)
+                if (key.GetValue("path") is string path)
                 {
-                    return value as string;
+                    return path;
                 }
             }
             return null;
