@@ -141,7 +141,7 @@ namespace AppStore
 
             private void AddNormalApp(List<JSAppData> jsList, string appVersionNo, string appPackageName, int appType, bool armFirst)
             {
-                List<AppInfoIgno> len = AppInsUtils.TheAppInfoIgonList;
+                List<AppInfoIgno> ignoreList = AppInsUtils.TheAppInfoIgonList;
                 if (string.IsNullOrEmpty(appVersionNo))
                 {
                     appVersionNo = "9999.9999.999";
@@ -158,7 +158,7 @@ namespace AppStore
                 if (needadd)
                 {
                     string flagver = appVersionNo;
-                    foreach (AppInfoIgno one in len)
+                    foreach (AppInfoIgno one in ignoreList)
                     {
                         if (!string.IsNullOrEmpty(one.appName) && !string.IsNullOrEmpty(one.versionNo) && one.appName.Equals(appPackageName))
                         {
@@ -191,7 +191,6 @@ namespace AppStore
                 List<AppInfo> appInfos = MainWindow.DownloadCard.GetDownloadApps();
                 List<AppInfoRes> appInfosRes = AppInsUtils.GetTheAppsFromRes(false);
                 List<AppInfo> setInstallList = MainWindow.DownloadCard.GetInstallApps();
-                List<AppInfoIgno> igList = AppInsUtils.TheAppInfoIgonList;
                 List<AndroidAppData> androidAppDatas = Nemu.NemuPlug.GetAndroidAppDataList();
 
                 if (appInfos == null && appInfosRes == null && setInstallList == null)
@@ -264,27 +263,27 @@ namespace AppStore
                 MainWindow.OpenTheApp(theDownApp.appType, theDownApp.appName);
             }
 
-            public void JustTestStr(string dd)
+            public void JustTestStr(string message)
             {
-                if (string.IsNullOrEmpty(dd))
+                if (string.IsNullOrEmpty(message))
                 {
                     return;
                 }
-                Console.WriteLine("JustTestStr===>" + dd);
+                Console.WriteLine("JustTestStr===>" + message);
 
                 string prestr = "ASreal:";
-                if (dd.StartsWith(prestr) && ZoomNeed)
+                if (message.StartsWith(prestr) && ZoomNeed)
                 {
                     try
                     {
-                        float faa = float.Parse(dd.Substring(prestr.Length));
-                        if (faa == WEB_PAGE_WIDTH)
+                        float width = float.Parse(message.Substring(prestr.Length));
+                        if (width == WEB_PAGE_WIDTH)
                         {
                             ZoomNeed = false;
                             return;
                         }
-                        MainWindow.ReloadWebIf(faa);
-                        WEB_PAGE_WIDTH = faa;
+                        MainWindow.ReloadWebIf(width);
+                        WEB_PAGE_WIDTH = width;
                         ZoomNeed = false;
                     }
                     catch
