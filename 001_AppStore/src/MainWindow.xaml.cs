@@ -555,7 +555,7 @@ namespace AppStore
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == (long)ProMsg.msg)
+            if (msg == ProMsg.msg)
             {
                 Files.Log("==========WndProc=======================" + msg.ToString());
                 try
