@@ -93,7 +93,7 @@ namespace AppStore
         private JavaScriptBridge TheBridge = null;
         private bool WebView2IniFail = false;
         public bool HasUpdateWeb = false;
-        private bool JustDDDD = false;
+        private bool NavigatedOnce = false;
         private bool TimeErrorCheck = false;
         private object lockTimeError = new object();
         private HwndSourceHook TheHwndSourceHook;
@@ -429,12 +429,12 @@ namespace AppStore
             {
                 try
                 {
-                    string[] dddd = Directory.GetDirectories(Files.WEB_CACHE_PATH);
-                    if (dddd == null || dddd.Length == 0)
+                    string[] cacheDirs = Directory.GetDirectories(Files.WEB_CACHE_PATH);
+                    if (cacheDirs == null || cacheDirs.Length == 0)
                     {
                         return;
                     }
-                    foreach (string dir in dddd)
+                    foreach (string dir in cacheDirs)
                     {
                         if (!string.IsNullOrEmpty(dir) && !dir.Equals(Files.PATH_WEB))//not cur
                         {
@@ -665,14 +665,14 @@ namespace AppStore
 
         private bool CheckUpFile(string filePath, string version)
         {
-            FileCache No = AppStore.Utils.Files.GetTheFileCache(filePath, version);
+            FileCache current = AppStore.Utils.Files.GetTheFileCache(filePath, version);
             if (DownloadCard.DownloadFiles != null)
             {
                 foreach (FileCache one in DownloadCard.DownloadFiles)
                 {
                     if (one.Path.Equals(filePath))
                     {
-                        return one.Size == No.Size && one.Hash == No.Hash && one.Version != null && one.Version.Equals(version);
+                        return one.Size == current.Size && one.Hash == current.Hash && one.Version != null && one.Version.Equals(version);
                     }
                 }
             }
@@ -1252,7 +1252,7 @@ namespace AppStore
                 catch (System.SystemException e)
                 {
                     Console.WriteLine("OpenTheApp SystemException====" + e);
-                    if (e is System.ComponentModel.Win32Exception NEX && NEX.NativeErrorCode == 1223)
+                    if (e is System.ComponentModel.Win32Exception win32Ex && win32Ex.NativeErrorCode == 1223)
                     {
 
                     }
@@ -1466,14 +1466,14 @@ namespace AppStore
                     }
                 }
             }
-            JSAppData aa = new JSAppData
+            JSAppData appData = new JSAppData
             {
                 appId = appId,
                 state = info == null ? 0 : info.State,
                 precent = info == null ? 0 : info.upPercent,
                 versionNo = info == null ? "99999999" : info.versionNo
             };
-            GoInfoPage(aa);
+            GoInfoPage(appData);
         }
 
         public void GoInfoPageBy(int appId, int state)
@@ -1483,13 +1483,13 @@ namespace AppStore
                 return;
             }
             AppInfo info = DownloadCard.GetTheDownInfoIf(appId);
-            JSAppData aa = new JSAppData
+            JSAppData appData = new JSAppData
             {
                 appId = appId,
                 state = info == null ? state : info.State,
                 precent = info == null ? 0 : info.upPercent
             };
-            GoInfoPage(aa);
+            GoInfoPage(appData);
         }
 
         public void GoInfoPage(JSAppData appData)
@@ -2685,7 +2685,7 @@ namespace AppStore
                 new Thread(() =>
                 {
                     LastDateTime = DateTime.Now;
-                    if (JustDDDD)
+                    if (NavigatedOnce)
                     {
                         System.Threading.Thread.Sleep(200);
                     }
@@ -2693,11 +2693,11 @@ namespace AppStore
                     {
                         return;
                     }
-                    if (DateTime.Now < LastDateTime.AddMilliseconds(200) && JustDDDD)
+                    if (DateTime.Now < LastDateTime.AddMilliseconds(200) && NavigatedOnce)
                     {
                         return;
                     }
-                    JustDDDD = true;
+                    NavigatedOnce = true;
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                     {
                         Console.WriteLine("Browser_NavigationCompleted 3 NavigationId " + e.NavigationId);
