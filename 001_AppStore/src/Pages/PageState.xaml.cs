@@ -513,39 +513,39 @@ namespace AppStore.Pages
             try
             {
                 DiskInfoList.Clear();
-                DriveInfo[] dis = DriveInfo.GetDrives();
+                DriveInfo[] drives = DriveInfo.GetDrives();
                 using ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
                 using ManagementObjectCollection theCplist = theCp.GetInstances();
                 foreach (ManagementObject disk in theCplist)
                 {
                     double totalValue = Convert.ToDouble(disk["Size"]);
                     DiskInfo di = new DiskInfo() { size = (totalValue / (1024 * 1024 * 1024)).ToString("f2") + "G", model = disk["Model"].ToString() };
-                    double freeValue = 0;
-                    double useValue = 0;
+                    double usedValue = 0;
+                    double usedPercent = 0;
                     // This walks from the physical disk to its partitions, then from each partition to
                     // its lettered logical disks.
                     string wmiQuery = "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
                     using ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
-                    using ManagementObjectCollection devices = searcher.Get();
+                    using ManagementObjectCollection partitions = searcher.Get();
 
-                    foreach (ManagementObject device in devices)
+                    foreach (ManagementObject partition in partitions)
                     {
-                        string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + device["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
+                        string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
                         using ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
-                        using ManagementObjectCollection parts = search.Get();
-                        foreach (ManagementObject pp in parts)//pp对应的就是磁盘分区字母 
+                        using ManagementObjectCollection logicalDisks = search.Get();
+                        foreach (ManagementObject logicalDisk in logicalDisks)//logicalDisk对应的就是磁盘分区字母 
                         {
-                            string diskName = (string)pp["Name"];
-                            foreach (DriveInfo drive in dis)
+                            string diskName = (string)logicalDisk["Name"];
+                            foreach (DriveInfo drive in drives)
                             {
                                 // A logical disk name such as "C:" is matched against drive roots such
                                 // as "C:\" by prefix.
                                 if (drive.Name.StartsWith(diskName))
                                 {
-                                    // Despite the name, this adds up used bytes (total minus
-                                    // available) for every lettered volume on this physical disk. The
-                                    // free text below is the disk size minus this sum.
-                                    freeValue += drive.TotalSize - drive.AvailableFreeSpace;
+                                    // Adds up used bytes (total minus available) for every lettered
+                                    // volume on this physical disk. The free text below is the disk
+                                    // size minus this sum.
+                                    usedValue += drive.TotalSize - drive.AvailableFreeSpace;
                                     break;
                                 }
                             }
@@ -554,12 +554,12 @@ namespace AppStore.Pages
                     }
                     // Percent of the physical disk in use. Example: 200 GiB used on a 500 GiB disk
                     // gives 40.
-                    useValue = freeValue * 100 / totalValue;
+                    usedPercent = usedValue * 100 / totalValue;
                     // A disk that reports size 0 shows 0G free and a full bar.
                     if (Convert.ToDouble(disk["Size"]) != 0)
                     {
-                        di.free = ((totalValue - freeValue) / (1024 * 1024 * 1024)).ToString("f2") + "G";
-                        di.pecent = (int)useValue;
+                        di.free = ((totalValue - usedValue) / (1024 * 1024 * 1024)).ToString("f2") + "G";
+                        di.pecent = (int)usedPercent;
                     }
                     else
                     {
