@@ -385,7 +385,7 @@ namespace AppStore.Pages
                 total += double.Parse(mo.Properties["TotalPhysicalMemory"].Value.ToString());
             }
             RamTotalValue = total;
-            RamTotal = ((double)(total / (1024 * 1024 * 1024))).ToString("f2") + "G";
+            RamTotal = (total / (1024 * 1024 * 1024)).ToString("f2") + "G";
 
             Application.Current.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
@@ -781,15 +781,15 @@ namespace AppStore.Pages
                     {
                         while (GetRamThread == Thread.CurrentThread)
                         {
-                            var avMemPc = double.Parse(ramFreeCounter.NextValue().ToString());
+                            var availableMb = double.Parse(ramFreeCounter.NextValue().ToString());
                             // This is memory in use, in GiB: total bytes converted to GiB minus
                             // available MB divided by 1024. Example: 17,179,869,184 bytes total
                             // and 4096 MB available gives 16 − 4 = 12.00G used, and 12 / 16 gives
                             // a ring value of 75.
-                            double freeValue = (RamTotalValue / (1024 * 1024 * 1024)) - (avMemPc / 1024);
-                            string ramUsed = ((double)freeValue).ToString("f2") + "G";
-                            double totalValueG = ((double)(RamTotalValue / (1024 * 1024 * 1024)));
-                            int ramUse = (int)Math.Round(freeValue / (totalValueG) * 100);
+                            double usedValue = (RamTotalValue / (1024 * 1024 * 1024)) - (availableMb / 1024);
+                            string ramUsed = usedValue.ToString("f2") + "G";
+                            double totalValueG = RamTotalValue / (1024 * 1024 * 1024);
+                            int ramUse = (int)Math.Round(usedValue / totalValueG * 100);
                             Application.Current?.Dispatcher.BeginInvoke(
                                DispatcherPriority.Normal,
                                new ThreadStart(() =>
