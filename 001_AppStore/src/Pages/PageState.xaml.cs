@@ -26,7 +26,7 @@ namespace AppStore.Pages
         private List<DiskInfo> DiskInfoList = new List<DiskInfo>();
         private int GupInfoIndex = 0;
         private List<string> GpuInfoList = new List<string>();
-        private bool HAS_Get = false;
+        private bool BaseInfoGot = false;
         private int NetInfoIndex = 0;
         private List<NetInterInfo> NetCounterList = new List<NetInterInfo>();
         private string CompterName = "NONE";
@@ -429,8 +429,8 @@ namespace AppStore.Pages
                             {
                                 return;
                             }
-                            string fullCharged = instance.Properties["DesignedCapacity"].Value.ToString();
-                            DesignCapacity = "出厂设计容量：" + (fullCharged == null ? "4400mAh" : (fullCharged.ToString() + "mAh"));
+                            string capacity = instance.Properties["DesignedCapacity"].Value.ToString();
+                            DesignCapacity = "出厂设计容量：" + (capacity == null ? "4400mAh" : (capacity + "mAh"));
                             break;
                         }
                         catch { }
@@ -604,7 +604,7 @@ namespace AppStore.Pages
             // Static hardware details are gathered only once for the life of the control. The flag
             // is set after all twelve worker threads start, and those workers write their labels
             // in whatever order they finish.
-            if (HAS_Get)
+            if (BaseInfoGot)
             {
                 return;
             }
@@ -632,7 +632,7 @@ namespace AppStore.Pages
             co.Start();
             Thread ni = new Thread(new ThreadStart(() => { GetTheNetInterface(); })) { IsBackground = true };
             ni.Start();
-            HAS_Get = true;
+            BaseInfoGot = true;
         }
 
 
@@ -687,7 +687,7 @@ namespace AppStore.Pages
             {
                 info.onlinePc.Close();
                 info.onlinePc.Dispose();
-                info.onlinePc = null; ;
+                info.onlinePc = null;
 
                 info.receivePc.Close();
                 info.receivePc.Dispose();
