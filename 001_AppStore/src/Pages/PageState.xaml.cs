@@ -608,30 +608,18 @@ namespace AppStore.Pages
             {
                 return;
             }
-            Thread ca = new Thread(new ThreadStart(() => { GetTheBatteryCapacity(); })) { IsBackground = true };
-            ca.Start();
-            Thread thread = new Thread(new ThreadStart(() => { GetTheCpuInfo(); })) { IsBackground = true };
-            thread.Start();
-            Thread d = new Thread(new ThreadStart(() => { GetTheDiskInfo(); })) { IsBackground = true };
-            d.Start();
-            Thread m = new Thread(new ThreadStart(() => { GetTheMemory(); })) { IsBackground = true };
-            m.Start();
-            Thread ba = new Thread(new ThreadStart(() => { GetTheBattery(); })) { IsBackground = true };
-            ba.Start();
-            Thread s = new Thread(new ThreadStart(() => { GetTheScreen(); })) { IsBackground = true };
-            s.Start();
-            Thread bb = new Thread(new ThreadStart(() => { GetTheBaseBoard(); })) { IsBackground = true };
-            bb.Start();
-            Thread gp = new Thread(new ThreadStart(() => { GetTheGpu(); })) { IsBackground = true };
-            gp.Start();
-            Thread se = new Thread(new ThreadStart(() => { GetTheSoundCard(); })) { IsBackground = true };
-            se.Start();
-            Thread sn = new Thread(new ThreadStart(() => { GetTheSn(); })) { IsBackground = true };
-            sn.Start();
-            Thread co = new Thread(new ThreadStart(() => { GetTheCompter(); })) { IsBackground = true };
-            co.Start();
-            Thread ni = new Thread(new ThreadStart(() => { GetTheNetInterface(); })) { IsBackground = true };
-            ni.Start();
+            new Thread(new ThreadStart(() => { GetTheBatteryCapacity(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheCpuInfo(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheDiskInfo(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheMemory(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheBattery(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheScreen(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheBaseBoard(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheGpu(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheSoundCard(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheSn(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheCompter(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheNetInterface(); })) { IsBackground = true }.Start();
             BaseInfoGot = true;
         }
 
