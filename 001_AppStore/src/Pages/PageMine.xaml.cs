@@ -267,9 +267,9 @@ namespace AppStore.Pages {
                                     // locally installed app be matched to its store record, which
                                     // then supplies the app id and icon.
                                     if (AppInsUtils.TheAppInfoMaps != null && AppInsUtils.TheAppInfoMaps.Count > 0) {
-                                        foreach (var AppInfoMap in AppInsUtils.TheAppInfoMaps) {
-                                            if (AppInfoMap.localName.Equals(onApp.packageName)
-                                                && AppInfoMap.packageName.Equals(app.appName)) {
+                                        foreach (var map in AppInsUtils.TheAppInfoMaps) {
+                                            if (map.localName.Equals(onApp.packageName)
+                                                && map.packageName.Equals(app.appName)) {
                                                 if (onApp.HasGetMenu || !string.IsNullOrEmpty(onApp.StartUp)) {
                                                     app.appType = 0;
                                                     AddIfHasNot(androidList, app, true);
@@ -486,8 +486,8 @@ namespace AppStore.Pages {
                         while (newProcess != null) {
                             // Ticks divided by 10000 gives milliseconds, so the limit is
                             // 15*60*1000 = 900000 ms, which is 15 minutes.
-                            var seconds = (DateTime.Now.Ticks - time) / 10000;
-                            if (seconds > 15 * 60 * 1000) {
+                            var elapsedMs = (DateTime.Now.Ticks - time) / 10000;
+                            if (elapsedMs > 15 * 60 * 1000) {
                                 if (CheckAppNotUnistall(appInfo)) break;
                                 RemoveTheUnAppAndCheck();
                                 break;
@@ -796,7 +796,7 @@ namespace AppStore.Pages {
             // The lock serialises changes to the shared ignore list between clicks.
             lock (lockTaskList) {
                 e.Handled = true;
-                var name = ((Grid)sender).Tag is string ? (string)((Grid)sender).Tag : null;
+                var name = ((Grid)sender).Tag as string;
                 foreach (var myApp in TheAppHasData.myApps) {
                     if (string.IsNullOrEmpty(myApp.appName) == false
                     && string.IsNullOrEmpty(name) == false
