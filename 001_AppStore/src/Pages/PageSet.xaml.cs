@@ -91,13 +91,13 @@ namespace AppStore.Pages
                 // Only the first character of the saved path is used, so the drive is right only
                 // when the path starts with a drive letter; a UNC or relative path, or an empty
                 // string, does not give a drive here.
-                var s = new System.IO.DriveInfo(SettingUtils.TheSettings.DownloadPath.Substring(0, 1));
-                long shengyuGb = s.AvailableFreeSpace;
+                var drive = new System.IO.DriveInfo(SettingUtils.TheSettings.DownloadPath.Substring(0, 1));
+                long freeBytes = drive.AvailableFreeSpace;
                 var text = "当前目录所在磁盘分区可用空间：";
                 // Whole gibibytes, then two truncated hundredths with no rounding: 5,905,580,032
                 // bytes gives 5 and 536,870,912*100/1073741824 = 50, so "5.50G"; a remainder under
                 // 1% of a GiB prints ".00".
-                text += (shengyuGb / 1073741824L).ToString() + "." + (shengyuGb % 1073741824L * 100L / 1073741824L).ToString("D2") + "G";
+                text += (freeBytes / 1073741824L).ToString() + "." + (freeBytes % 1073741824L * 100L / 1073741824L).ToString("D2") + "G";
                 SizeReseLabel.Text = text;
             }
             ));
