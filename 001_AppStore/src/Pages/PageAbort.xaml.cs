@@ -40,37 +40,37 @@ namespace AppStore.Pages
 
         private void QsLine_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            QsWindow delUser = new QsWindow();
+            QsWindow qsWindow = new QsWindow();
             Window win = Application.Current.MainWindow;
             if (win != null)
             {
-                delUser.Owner = win;
+                qsWindow.Owner = win;
             }
-            delUser.Show();
+            qsWindow.Show();
 
         }
 
         private void ConLine_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            WebConWindow delUser = new WebConWindow();
+            WebConWindow conWindow = new WebConWindow();
             Window win = Application.Current.MainWindow;
             if (win != null)
             {
-                delUser.Owner = win;
+                conWindow.Owner = win;
             }
-            delUser.Show();
+            conWindow.Show();
 
         }
 
         private void FqaLine_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            WebFAQWindow delUser = new WebFAQWindow();
+            WebFAQWindow faqWindow = new WebFAQWindow();
             Window win = Application.Current.MainWindow;
             if (win != null)
             {
-                delUser.Owner = win;
+                faqWindow.Owner = win;
             }
-            delUser.Show();
+            faqWindow.Show();
         }
 
         private void VersionLine_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
