@@ -78,9 +78,9 @@ namespace AppStore.Pages
 
         private void GetTheCompter()
         {
-            ManagementClass theCp = new ManagementClass("Win32_OperatingSystem");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_OperatingSystem");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
 
                 // The first instance with a non-null value wins. If none has one, the default
@@ -104,9 +104,9 @@ namespace AppStore.Pages
         }
         private void GetTheSn()
         {
-            ManagementClass theCp = new ManagementClass("Win32_BIOS");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_BIOS");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
 
                 if (mo.Properties["SerialNumber"].Value != null)
@@ -127,9 +127,9 @@ namespace AppStore.Pages
         }
         private void GetTheSoundCard()
         {
-            ManagementClass theCp = new ManagementClass("Win32_SoundDevice");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_SoundDevice");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
 
                 if (mo.Properties["Caption"].Value != null)
@@ -469,9 +469,9 @@ namespace AppStore.Pages
         }
         private void GetTheCpuInfo()
         {
-            ManagementClass theCp = new ManagementClass("Win32_Processor");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_Processor");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
                 // There is no break, so with several processors the last one listed wins.
                 CpuName = mo.Properties["Name"].Value.ToString();
@@ -488,9 +488,9 @@ namespace AppStore.Pages
 
         private void GetTheCpuHz()
         {
-            using ManagementClass theCp = new ManagementClass("Win32_Processor");
-            using ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            using ManagementClass mc = new ManagementClass("Win32_Processor");
+            using ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
                 float f = float.Parse(mo.Properties["CurrentClockSpeed"].Value.ToString());
                 int mh = new Random().Next() % 500;
@@ -514,9 +514,9 @@ namespace AppStore.Pages
             {
                 DiskInfoList.Clear();
                 DriveInfo[] drives = DriveInfo.GetDrives();
-                using ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
-                using ManagementObjectCollection theCplist = theCp.GetInstances();
-                foreach (ManagementObject disk in theCplist)
+                using ManagementClass mc = new ManagementClass("Win32_DiskDrive");
+                using ManagementObjectCollection moc = mc.GetInstances();
+                foreach (ManagementObject disk in moc)
                 {
                     double totalValue = Convert.ToDouble(disk["Size"]);
                     DiskInfo di = new DiskInfo() { size = (totalValue / (1024 * 1024 * 1024)).ToString("f2") + "G", model = disk["Model"].ToString() };
