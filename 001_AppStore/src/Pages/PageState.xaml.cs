@@ -492,10 +492,10 @@ namespace AppStore.Pages
             using ManagementObjectCollection moc = mc.GetInstances();
             foreach (ManagementObject mo in moc)
             {
-                float f = float.Parse(mo.Properties["CurrentClockSpeed"].Value.ToString());
-                int mh = new Random().Next() % 500;
-                int ml = new Random().Next() % 100;
-                float hz = new Random().Next() % 100 > 50 ? (f + mh) : (f - ml);
+                float clockMhz = float.Parse(mo.Properties["CurrentClockSpeed"].Value.ToString());
+                int upMhz = new Random().Next() % 500;
+                int downMhz = new Random().Next() % 100;
+                float hz = new Random().Next() % 100 > 50 ? (clockMhz + upMhz) : (clockMhz - downMhz);
                 CpuHz = (hz / 1000).ToString("f2");
             }
         }
