@@ -93,7 +93,7 @@ namespace AppStore
         private JavaScriptBridge TheBridge = null;
         private bool WebView2IniFail = false;
         public bool HasUpdateWeb = false;
-        private bool JustDDDD = false;
+        private bool NavigatedOnce = false;
         private bool TimeErrorCheck = false;
         private object lockTimeError = new object();
         private HwndSourceHook TheHwndSourceHook;
@@ -141,7 +141,7 @@ namespace AppStore
 
             private void AddNormalApp(List<JSAppData> jsList, string appVersionNo, string appPackageName, int appType, bool armFirst)
             {
-                List<AppInfoIgno> len = AppInsUtils.TheAppInfoIgonList;
+                List<AppInfoIgno> ignoreList = AppInsUtils.TheAppInfoIgonList;
                 if (string.IsNullOrEmpty(appVersionNo))
                 {
                     appVersionNo = "9999.9999.999";
@@ -158,7 +158,7 @@ namespace AppStore
                 if (needadd)
                 {
                     string flagver = appVersionNo;
-                    foreach (AppInfoIgno one in len)
+                    foreach (AppInfoIgno one in ignoreList)
                     {
                         if (!string.IsNullOrEmpty(one.appName) && !string.IsNullOrEmpty(one.versionNo) && one.appName.Equals(appPackageName))
                         {
@@ -191,7 +191,6 @@ namespace AppStore
                 List<AppInfo> appInfos = MainWindow.DownloadCard.GetDownloadApps();
                 List<AppInfoRes> appInfosRes = AppInsUtils.GetTheAppsFromRes(false);
                 List<AppInfo> setInstallList = MainWindow.DownloadCard.GetInstallApps();
-                List<AppInfoIgno> igList = AppInsUtils.TheAppInfoIgonList;
                 List<AndroidAppData> androidAppDatas = Nemu.NemuPlug.GetAndroidAppDataList();
 
                 if (appInfos == null && appInfosRes == null && setInstallList == null)
@@ -264,27 +263,27 @@ namespace AppStore
                 MainWindow.OpenTheApp(theDownApp.appType, theDownApp.appName);
             }
 
-            public void JustTestStr(string dd)
+            public void JustTestStr(string message)
             {
-                if (string.IsNullOrEmpty(dd))
+                if (string.IsNullOrEmpty(message))
                 {
                     return;
                 }
-                Console.WriteLine("JustTestStr===>" + dd);
+                Console.WriteLine("JustTestStr===>" + message);
 
                 string prestr = "ASreal:";
-                if (dd.StartsWith(prestr) && ZoomNeed)
+                if (message.StartsWith(prestr) && ZoomNeed)
                 {
                     try
                     {
-                        float faa = float.Parse(dd.Substring(prestr.Length));
-                        if (faa == WEB_PAGE_WIDTH)
+                        float width = float.Parse(message.Substring(prestr.Length));
+                        if (width == WEB_PAGE_WIDTH)
                         {
                             ZoomNeed = false;
                             return;
                         }
-                        MainWindow.ReloadWebIf(faa);
-                        WEB_PAGE_WIDTH = faa;
+                        MainWindow.ReloadWebIf(width);
+                        WEB_PAGE_WIDTH = width;
                         ZoomNeed = false;
                     }
                     catch
@@ -430,12 +429,12 @@ namespace AppStore
             {
                 try
                 {
-                    string[] dddd = Directory.GetDirectories(Files.WEB_CACHE_PATH);
-                    if (dddd == null || dddd.Length == 0)
+                    string[] cacheDirs = Directory.GetDirectories(Files.WEB_CACHE_PATH);
+                    if (cacheDirs == null || cacheDirs.Length == 0)
                     {
                         return;
                     }
-                    foreach (string dir in dddd)
+                    foreach (string dir in cacheDirs)
                     {
                         if (!string.IsNullOrEmpty(dir) && !dir.Equals(Files.PATH_WEB))//not cur
                         {
@@ -556,7 +555,7 @@ namespace AppStore
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            if (msg == (long)ProMsg.msg)
+            if (msg == ProMsg.msg)
             {
                 Files.Log("==========WndProc=======================" + msg.ToString());
                 try
@@ -666,14 +665,14 @@ namespace AppStore
 
         private bool CheckUpFile(string filePath, string version)
         {
-            FileCache No = AppStore.Utils.Files.GetTheFileCache(filePath, version);
+            FileCache current = AppStore.Utils.Files.GetTheFileCache(filePath, version);
             if (DownloadCard.DownloadFiles != null)
             {
                 foreach (FileCache one in DownloadCard.DownloadFiles)
                 {
                     if (one.Path.Equals(filePath))
                     {
-                        return one.Size == No.Size && one.Hash == No.Hash && one.Version != null && one.Version.Equals(version);
+                        return one.Size == current.Size && one.Hash == current.Hash && one.Version != null && one.Version.Equals(version);
                     }
                 }
             }
@@ -1253,7 +1252,7 @@ namespace AppStore
                 catch (System.SystemException e)
                 {
                     Console.WriteLine("OpenTheApp SystemException====" + e);
-                    if (e is System.ComponentModel.Win32Exception NEX && NEX.NativeErrorCode == 1223)
+                    if (e is System.ComponentModel.Win32Exception win32Ex && win32Ex.NativeErrorCode == 1223)
                     {
 
                     }
@@ -1467,14 +1466,14 @@ namespace AppStore
                     }
                 }
             }
-            JSAppData aa = new JSAppData
+            JSAppData appData = new JSAppData
             {
                 appId = appId,
                 state = info == null ? 0 : info.State,
                 precent = info == null ? 0 : info.upPercent,
                 versionNo = info == null ? "99999999" : info.versionNo
             };
-            GoInfoPage(aa);
+            GoInfoPage(appData);
         }
 
         public void GoInfoPageBy(int appId, int state)
@@ -1484,13 +1483,13 @@ namespace AppStore
                 return;
             }
             AppInfo info = DownloadCard.GetTheDownInfoIf(appId);
-            JSAppData aa = new JSAppData
+            JSAppData appData = new JSAppData
             {
                 appId = appId,
                 state = info == null ? state : info.State,
                 precent = info == null ? 0 : info.upPercent
             };
-            GoInfoPage(aa);
+            GoInfoPage(appData);
         }
 
         public void GoInfoPage(JSAppData appData)
@@ -2686,7 +2685,7 @@ namespace AppStore
                 new Thread(() =>
                 {
                     LastDateTime = DateTime.Now;
-                    if (JustDDDD)
+                    if (NavigatedOnce)
                     {
                         System.Threading.Thread.Sleep(200);
                     }
@@ -2694,11 +2693,11 @@ namespace AppStore
                     {
                         return;
                     }
-                    if (DateTime.Now < LastDateTime.AddMilliseconds(200) && JustDDDD)
+                    if (DateTime.Now < LastDateTime.AddMilliseconds(200) && NavigatedOnce)
                     {
                         return;
                     }
-                    JustDDDD = true;
+                    NavigatedOnce = true;
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
                     {
                         Console.WriteLine("Browser_NavigationCompleted 3 NavigationId " + e.NavigationId);

@@ -26,7 +26,7 @@ namespace AppStore.Pages
         private List<DiskInfo> DiskInfoList = new List<DiskInfo>();
         private int GupInfoIndex = 0;
         private List<string> GpuInfoList = new List<string>();
-        private bool HAS_Get = false;
+        private bool BaseInfoGot = false;
         private int NetInfoIndex = 0;
         private List<NetInterInfo> NetCounterList = new List<NetInterInfo>();
         private string CompterName = "NONE";
@@ -78,9 +78,9 @@ namespace AppStore.Pages
 
         private void GetTheCompter()
         {
-            ManagementClass theCp = new ManagementClass("Win32_OperatingSystem");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_OperatingSystem");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
 
                 // The first instance with a non-null value wins. If none has one, the default
@@ -104,9 +104,9 @@ namespace AppStore.Pages
         }
         private void GetTheSn()
         {
-            ManagementClass theCp = new ManagementClass("Win32_BIOS");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_BIOS");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
 
                 if (mo.Properties["SerialNumber"].Value != null)
@@ -127,9 +127,9 @@ namespace AppStore.Pages
         }
         private void GetTheSoundCard()
         {
-            ManagementClass theCp = new ManagementClass("Win32_SoundDevice");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_SoundDevice");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
 
                 if (mo.Properties["Caption"].Value != null)
@@ -385,7 +385,7 @@ namespace AppStore.Pages
                 total += double.Parse(mo.Properties["TotalPhysicalMemory"].Value.ToString());
             }
             RamTotalValue = total;
-            RamTotal = ((double)(total / (1024 * 1024 * 1024))).ToString("f2") + "G";
+            RamTotal = (total / (1024 * 1024 * 1024)).ToString("f2") + "G";
 
             Application.Current.Dispatcher.BeginInvoke(
                 DispatcherPriority.Normal,
@@ -429,8 +429,8 @@ namespace AppStore.Pages
                             {
                                 return;
                             }
-                            string fullCharged = instance.Properties["DesignedCapacity"].Value.ToString();
-                            DesignCapacity = "出厂设计容量：" + (fullCharged == null ? "4400mAh" : (fullCharged.ToString() + "mAh"));
+                            string capacity = instance.Properties["DesignedCapacity"].Value.ToString();
+                            DesignCapacity = "出厂设计容量：" + (capacity == null ? "4400mAh" : (capacity + "mAh"));
                             break;
                         }
                         catch { }
@@ -469,9 +469,9 @@ namespace AppStore.Pages
         }
         private void GetTheCpuInfo()
         {
-            ManagementClass theCp = new ManagementClass("Win32_Processor");
-            ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            ManagementClass mc = new ManagementClass("Win32_Processor");
+            ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
                 // There is no break, so with several processors the last one listed wins.
                 CpuName = mo.Properties["Name"].Value.ToString();
@@ -488,14 +488,14 @@ namespace AppStore.Pages
 
         private void GetTheCpuHz()
         {
-            using ManagementClass theCp = new ManagementClass("Win32_Processor");
-            using ManagementObjectCollection theCplist = theCp.GetInstances();
-            foreach (ManagementObject mo in theCplist)
+            using ManagementClass mc = new ManagementClass("Win32_Processor");
+            using ManagementObjectCollection moc = mc.GetInstances();
+            foreach (ManagementObject mo in moc)
             {
-                float f = float.Parse(mo.Properties["CurrentClockSpeed"].Value.ToString());
-                int mh = new Random().Next() % 500;
-                int ml = new Random().Next() % 100;
-                float hz = new Random().Next() % 100 > 50 ? (f + mh) : (f - ml);
+                float clockMhz = float.Parse(mo.Properties["CurrentClockSpeed"].Value.ToString());
+                int upMhz = new Random().Next() % 500;
+                int downMhz = new Random().Next() % 100;
+                float hz = new Random().Next() % 100 > 50 ? (clockMhz + upMhz) : (clockMhz - downMhz);
                 CpuHz = (hz / 1000).ToString("f2");
             }
         }
@@ -513,39 +513,39 @@ namespace AppStore.Pages
             try
             {
                 DiskInfoList.Clear();
-                DriveInfo[] dis = DriveInfo.GetDrives();
-                using ManagementClass theCp = new ManagementClass("Win32_DiskDrive");
-                using ManagementObjectCollection theCplist = theCp.GetInstances();
-                foreach (ManagementObject disk in theCplist)
+                DriveInfo[] drives = DriveInfo.GetDrives();
+                using ManagementClass mc = new ManagementClass("Win32_DiskDrive");
+                using ManagementObjectCollection moc = mc.GetInstances();
+                foreach (ManagementObject disk in moc)
                 {
                     double totalValue = Convert.ToDouble(disk["Size"]);
                     DiskInfo di = new DiskInfo() { size = (totalValue / (1024 * 1024 * 1024)).ToString("f2") + "G", model = disk["Model"].ToString() };
-                    double freeValue = 0;
-                    double useValue = 0;
+                    double usedValue = 0;
+                    double usedPercent = 0;
                     // This walks from the physical disk to its partitions, then from each partition to
                     // its lettered logical disks.
                     string wmiQuery = "ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + disk["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
                     using ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
-                    using ManagementObjectCollection devices = searcher.Get();
+                    using ManagementObjectCollection partitions = searcher.Get();
 
-                    foreach (ManagementObject device in devices)
+                    foreach (ManagementObject partition in partitions)
                     {
-                        string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + device["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
+                        string wmi = "ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"]?.ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
                         using ManagementObjectSearcher search = new ManagementObjectSearcher(wmi);
-                        using ManagementObjectCollection parts = search.Get();
-                        foreach (ManagementObject pp in parts)//pp对应的就是磁盘分区字母 
+                        using ManagementObjectCollection logicalDisks = search.Get();
+                        foreach (ManagementObject logicalDisk in logicalDisks)//logicalDisk对应的就是磁盘分区字母 
                         {
-                            string diskName = (string)pp["Name"];
-                            foreach (DriveInfo drive in dis)
+                            string diskName = (string)logicalDisk["Name"];
+                            foreach (DriveInfo drive in drives)
                             {
                                 // A logical disk name such as "C:" is matched against drive roots such
                                 // as "C:\" by prefix.
                                 if (drive.Name.StartsWith(diskName))
                                 {
-                                    // Despite the name, this adds up used bytes (total minus
-                                    // available) for every lettered volume on this physical disk. The
-                                    // free text below is the disk size minus this sum.
-                                    freeValue += drive.TotalSize - drive.AvailableFreeSpace;
+                                    // Adds up used bytes (total minus available) for every lettered
+                                    // volume on this physical disk. The free text below is the disk
+                                    // size minus this sum.
+                                    usedValue += drive.TotalSize - drive.AvailableFreeSpace;
                                     break;
                                 }
                             }
@@ -554,12 +554,12 @@ namespace AppStore.Pages
                     }
                     // Percent of the physical disk in use. Example: 200 GiB used on a 500 GiB disk
                     // gives 40.
-                    useValue = freeValue * 100 / totalValue;
+                    usedPercent = usedValue * 100 / totalValue;
                     // A disk that reports size 0 shows 0G free and a full bar.
                     if (Convert.ToDouble(disk["Size"]) != 0)
                     {
-                        di.free = ((totalValue - freeValue) / (1024 * 1024 * 1024)).ToString("f2") + "G";
-                        di.pecent = (int)useValue;
+                        di.free = ((totalValue - usedValue) / (1024 * 1024 * 1024)).ToString("f2") + "G";
+                        di.pecent = (int)usedPercent;
                     }
                     else
                     {
@@ -604,35 +604,23 @@ namespace AppStore.Pages
             // Static hardware details are gathered only once for the life of the control. The flag
             // is set after all twelve worker threads start, and those workers write their labels
             // in whatever order they finish.
-            if (HAS_Get)
+            if (BaseInfoGot)
             {
                 return;
             }
-            Thread ca = new Thread(new ThreadStart(() => { GetTheBatteryCapacity(); })) { IsBackground = true };
-            ca.Start();
-            Thread thread = new Thread(new ThreadStart(() => { GetTheCpuInfo(); })) { IsBackground = true };
-            thread.Start();
-            Thread d = new Thread(new ThreadStart(() => { GetTheDiskInfo(); })) { IsBackground = true };
-            d.Start();
-            Thread m = new Thread(new ThreadStart(() => { GetTheMemory(); })) { IsBackground = true };
-            m.Start();
-            Thread ba = new Thread(new ThreadStart(() => { GetTheBattery(); })) { IsBackground = true };
-            ba.Start();
-            Thread s = new Thread(new ThreadStart(() => { GetTheScreen(); })) { IsBackground = true };
-            s.Start();
-            Thread bb = new Thread(new ThreadStart(() => { GetTheBaseBoard(); })) { IsBackground = true };
-            bb.Start();
-            Thread gp = new Thread(new ThreadStart(() => { GetTheGpu(); })) { IsBackground = true };
-            gp.Start();
-            Thread se = new Thread(new ThreadStart(() => { GetTheSoundCard(); })) { IsBackground = true };
-            se.Start();
-            Thread sn = new Thread(new ThreadStart(() => { GetTheSn(); })) { IsBackground = true };
-            sn.Start();
-            Thread co = new Thread(new ThreadStart(() => { GetTheCompter(); })) { IsBackground = true };
-            co.Start();
-            Thread ni = new Thread(new ThreadStart(() => { GetTheNetInterface(); })) { IsBackground = true };
-            ni.Start();
-            HAS_Get = true;
+            new Thread(new ThreadStart(() => { GetTheBatteryCapacity(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheCpuInfo(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheDiskInfo(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheMemory(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheBattery(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheScreen(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheBaseBoard(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheGpu(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheSoundCard(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheSn(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheCompter(); })) { IsBackground = true }.Start();
+            new Thread(new ThreadStart(() => { GetTheNetInterface(); })) { IsBackground = true }.Start();
+            BaseInfoGot = true;
         }
 
 
@@ -687,7 +675,7 @@ namespace AppStore.Pages
             {
                 info.onlinePc.Close();
                 info.onlinePc.Dispose();
-                info.onlinePc = null; ;
+                info.onlinePc = null;
 
                 info.receivePc.Close();
                 info.receivePc.Dispose();
@@ -781,15 +769,15 @@ namespace AppStore.Pages
                     {
                         while (GetRamThread == Thread.CurrentThread)
                         {
-                            var avMemPc = double.Parse(ramFreeCounter.NextValue().ToString());
+                            var availableMb = double.Parse(ramFreeCounter.NextValue().ToString());
                             // This is memory in use, in GiB: total bytes converted to GiB minus
                             // available MB divided by 1024. Example: 17,179,869,184 bytes total
                             // and 4096 MB available gives 16 − 4 = 12.00G used, and 12 / 16 gives
                             // a ring value of 75.
-                            double freeValue = (RamTotalValue / (1024 * 1024 * 1024)) - (avMemPc / 1024);
-                            string ramUsed = ((double)freeValue).ToString("f2") + "G";
-                            double totalValueG = ((double)(RamTotalValue / (1024 * 1024 * 1024)));
-                            int ramUse = (int)Math.Round(freeValue / (totalValueG) * 100);
+                            double usedValue = (RamTotalValue / (1024 * 1024 * 1024)) - (availableMb / 1024);
+                            string ramUsed = usedValue.ToString("f2") + "G";
+                            double totalValueG = RamTotalValue / (1024 * 1024 * 1024);
+                            int ramUse = (int)Math.Round(usedValue / totalValueG * 100);
                             Application.Current?.Dispatcher.BeginInvoke(
                                DispatcherPriority.Normal,
                                new ThreadStart(() =>
