@@ -59,9 +59,9 @@ namespace AppStore.WinPage
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            bool flag = AiPcPlugs.CheckAiPcShow();
-            BooksNormal.Visibility = !flag ? Visibility.Visible : Visibility.Collapsed;
-            BooksAi.Visibility = flag ? Visibility.Visible : Visibility.Collapsed;
+            bool aiShow = AiPcPlugs.CheckAiPcShow();
+            BooksNormal.Visibility = !aiShow ? Visibility.Visible : Visibility.Collapsed;
+            BooksAi.Visibility = aiShow ? Visibility.Visible : Visibility.Collapsed;
             Topmost = Topmost || LoginByOut;
             if (LoginByOut)
             {

@@ -100,14 +100,14 @@ namespace AppStore.WinPage
 		{
 			RegisterBtn.IsEnabled = true;
 			SetBtn.IsEnabled = true;
-			string text = MobileInput.Text;
-			if (text == null || text.Length == 0)
+			string mobile = MobileInput.Text;
+			if (mobile == null || mobile.Length == 0)
 			{
 				RegisterBtn.IsEnabled = false;
 				SetBtn.IsEnabled = false;
 			}
-			string text2 = CodeInput.Text;
-			if (text2 == null || text2.Length == 0)
+			string code = CodeInput.Text;
+			if (code == null || code.Length == 0)
 			{
 				RegisterBtn.IsEnabled = false;
 				SetBtn.IsEnabled = false;
@@ -120,11 +120,11 @@ namespace AppStore.WinPage
 			{
 				return;
 			}
-			string text3 = "";
+			string password = "";
 			if (PasswordInput.Visibility == Visibility.Visible)
 			{
-				text3 = PasswordInput.Text;
-				if (text3 == null || text3.Length == 0 || text3.Length < 6 || text3.Length > 16)
+				password = PasswordInput.Text;
+				if (password == null || password.Length == 0 || password.Length < 6 || password.Length > 16)
 				{
 					RegisterBtn.IsEnabled = false;
 					SetBtn.IsEnabled = false;
@@ -137,8 +137,8 @@ namespace AppStore.WinPage
 			}
 			if (PasswordSecInput.Visibility == Visibility.Visible)
 			{
-				text3 = PasswordSecInput.Password;
-				if (text3 == null || text3.Length == 0 || text3.Length < 6 || text3.Length > 16)
+				password = PasswordSecInput.Password;
+				if (password == null || password.Length == 0 || password.Length < 6 || password.Length > 16)
 				{
 					RegisterBtn.IsEnabled = false;
 					SetBtn.IsEnabled = false;
@@ -149,11 +149,11 @@ namespace AppStore.WinPage
 					PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(153, 153, 153));
 				}
 			}
-			string text4 = "";
+			string rePassword = "";
 			if (RePasswordInput.Visibility == Visibility.Visible)
 			{
-				text4 = RePasswordInput.Text;
-				if (text4 == null || text4.Length == 0 || text4.Length < 6 || text4.Length > 16 || !text4.Equals(text3))
+				rePassword = RePasswordInput.Text;
+				if (rePassword == null || rePassword.Length == 0 || rePassword.Length < 6 || rePassword.Length > 16 || !rePassword.Equals(password))
 				{
 					RegisterBtn.IsEnabled = false;
 					SetBtn.IsEnabled = false;
@@ -166,8 +166,8 @@ namespace AppStore.WinPage
 			}
 			if (RePasswordSecInput.Visibility == Visibility.Visible)
 			{
-				text4 = RePasswordSecInput.Password;
-				if (text4 == null || text4.Length == 0 || text4.Length < 6 || text4.Length > 16 || !text4.Equals(text3))
+				rePassword = RePasswordSecInput.Password;
+				if (rePassword == null || rePassword.Length == 0 || rePassword.Length < 6 || rePassword.Length > 16 || !rePassword.Equals(password))
 				{
 					RegisterBtn.IsEnabled = false;
 					SetBtn.IsEnabled = false;
@@ -218,45 +218,45 @@ namespace AppStore.WinPage
 
 		private string CheckInputPreBtn()
 		{
-			string text = "";
+			string password = "";
 			if (PasswordInput.Visibility == Visibility.Visible)
 			{
-				text = PasswordInput.Text;
+				password = PasswordInput.Text;
 			}
 			if (PasswordSecInput.Visibility == Visibility.Visible)
 			{
-				text = PasswordSecInput.Password;
+				password = PasswordSecInput.Password;
 			}
-			if (text.Length < 6 || text.Length > 16)
+			if (password.Length < 6 || password.Length > 16)
 			{
 				PasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
 				return null;
 			}
-			string text2 = "";
+			string rePassword = "";
 			if (RePasswordInput.Visibility == Visibility.Visible)
 			{
-				text2 = RePasswordInput.Text;
+				rePassword = RePasswordInput.Text;
 			}
 			if (RePasswordSecInput.Visibility == Visibility.Visible)
 			{
-				text2 = RePasswordSecInput.Password;
+				rePassword = RePasswordSecInput.Password;
 			}
-			if (!text2.Equals(text))
+			if (!rePassword.Equals(password))
 			{
 				RePasswordInputTip.Foreground = new SolidColorBrush(Color.FromRgb(byte.MaxValue, 0, 0));
 				return null;
 			}
-			return text;
+			return password;
 		}
 
 		private void RegisterBtn_Click(object sender, RoutedEventArgs e)
 		{
-			string text = CheckInputPreBtn();
-			if (text == null)
+			string password = CheckInputPreBtn();
+			if (password == null)
 			{
 				return;
 			}
-			UserInfo userInfo = UserNet.Register(MobileInput.Text, CodeInput.Text, text);
+			UserInfo userInfo = UserNet.Register(MobileInput.Text, CodeInput.Text, password);
 			if (userInfo != null)
 			{
 				if (LoginByOut)
@@ -274,7 +274,7 @@ namespace AppStore.WinPage
 				UserUtils.SaveLogginInfoByCache(new LogginInfo
 				{
 					mobile = MobileInput.Text,
-					password = text,
+					password = password,
 					LoginSet = 0
 				});
 				UserSetWindow userSetWindow = new UserSetWindow();
@@ -292,8 +292,8 @@ namespace AppStore.WinPage
 
 		private void SetBtn_Click(object sender, RoutedEventArgs e)
 		{
-			string text = CheckInputPreBtn();
-			if (text != null && UserNet.ForgetPwd(MobileInput.Text, CodeInput.Text, text) != null)
+			string password = CheckInputPreBtn();
+			if (password != null && UserNet.ForgetPwd(MobileInput.Text, CodeInput.Text, password) != null)
 			{
 				foreach (Window window in System.Windows.Application.Current.Windows)
 				{
@@ -308,11 +308,11 @@ namespace AppStore.WinPage
 
 		private void PassShowBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
-			string text = ((PubDef.CORLOR_SET == 0) ? "App" : "Lian");
+			string colorDir = ((PubDef.CORLOR_SET == 0) ? "App" : "Lian");
 			PasswordShow = !PasswordShow;
 			if (PasswordShow)
 			{
-				PassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/" + text + "/icon_eye_open.png"));
+				PassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/" + colorDir + "/icon_eye_open.png"));
 				PasswordInput.Visibility = Visibility.Visible;
 				PasswordSecInput.Visibility = Visibility.Hidden;
 				PasswordInput.Focus();
@@ -336,11 +336,11 @@ namespace AppStore.WinPage
 
 		private void RePassShowBtn_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
 		{
-			string text = ((PubDef.CORLOR_SET == 0) ? "App" : "Lian");
+			string colorDir = ((PubDef.CORLOR_SET == 0) ? "App" : "Lian");
 			RePasswordShow = !RePasswordShow;
 			if (RePasswordShow)
 			{
-				RePassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/" + text + "/icon_eye_open.png"));
+				RePassShowBtn.Source = new BitmapImage(new Uri("pack://application:,,,/Resource/" + colorDir + "/icon_eye_open.png"));
 				RePasswordInput.Visibility = Visibility.Visible;
 				RePasswordSecInput.Visibility = Visibility.Hidden;
 				RePasswordInput.Focus();
@@ -390,9 +390,9 @@ namespace AppStore.WinPage
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-			bool flag = AiPcPlugs.CheckAiPcShow();
-			BooksNormal.Visibility = ((!flag) ? Visibility.Visible : Visibility.Collapsed);
-			BooksAi.Visibility = (flag ? Visibility.Visible : Visibility.Collapsed);
+			bool aiShow = AiPcPlugs.CheckAiPcShow();
+			BooksNormal.Visibility = ((!aiShow) ? Visibility.Visible : Visibility.Collapsed);
+			BooksAi.Visibility = (aiShow ? Visibility.Visible : Visibility.Collapsed);
 			base.Topmost = LoginByOut;
 			if (LoginByOut)
 			{
@@ -417,10 +417,10 @@ namespace AppStore.WinPage
 
 		private void CodeSendBtn_Click(object sender, RoutedEventArgs e)
 		{
-			string text = MobileInput.Text;
-			if (text != null && text.Length != 0)
+			string mobile = MobileInput.Text;
+			if (mobile != null && mobile.Length != 0)
 			{
-				SendSmsBtn(text);
+				SendSmsBtn(mobile);
 			}
 		}
 
