@@ -103,10 +103,10 @@ namespace AppStore.WinPage
             // An empty nickname box falls back to those digits.
             string nicknameSend = NickNameInput.Text.Length == 0 ? mobileSend : NickNameInput.Text;
 
-            var thheadurl = UserNet.UpdateInfo(TheHeadUrl, nicknameSend);
+            var info = UserNet.UpdateInfo(TheHeadUrl, nicknameSend);
             // A null result means the update failed; local user info is then left unchanged and
             // the window stays open.
-            if (thheadurl != null)
+            if (info != null)
             {
 
                 UserUtils.UserInfo.nickName = nicknameSend;
@@ -126,11 +126,11 @@ namespace AppStore.WinPage
 
 
                 // The window closes only if a MainWindow exists to refresh.
-                foreach (Window wlam in Application.Current.Windows)
+                foreach (Window window in Application.Current.Windows)
                 {
-                    if (wlam is MainWindow)
+                    if (window is MainWindow)
                     {
-                        ((MainWindow)wlam).UpdateUserInfo();
+                        ((MainWindow)window).UpdateUserInfo();
                         this.Close();
                     }
                 }
@@ -139,7 +139,6 @@ namespace AppStore.WinPage
 
         private void NickNameInput_KeyDown(object sender, KeyEventArgs e)
         {
-            Key key = e.Key;
         }
 
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -152,9 +151,7 @@ namespace AppStore.WinPage
                 // Tab, Up and Down all fall through to be swallowed, so focus never moves by
                 // keyboard.
                 case Key.Tab:
-                    goto case Key.Up;
                 case Key.Up:
-                    goto case Key.Down;
                 case Key.Down:
                     e.Handled = true;
                     break;
