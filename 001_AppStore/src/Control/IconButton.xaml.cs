@@ -59,7 +59,7 @@ namespace AppStore.Control
                 && null != arg.NewValue && arg.NewValue is string
                 && ((string)arg.NewValue).Length > 0)
             {
-                ((sender as IconButton)).OverBmp =
+                (sender as IconButton).OverBmp =
                     new BitmapImage(new Uri("pack://application:,,,/Resource/" +
                     (string)arg.NewValue + ".png"));
             }
@@ -77,16 +77,16 @@ namespace AppStore.Control
                 && null != arg.NewValue && arg.NewValue is string
                 && ((string)arg.NewValue).Length > 0)
             {
-                IconButton tmpBtn = (sender as IconButton);
+                IconButton button = sender as IconButton;
 
-                tmpBtn.NormalBmp =
+                button.NormalBmp =
                             new BitmapImage(new Uri("pack://application:,,,/Resource/" +
                             (string)arg.NewValue + ".png"));
 
 
                 // Unlike OverName, the normal image is shown immediately rather than waiting for a
                 // mouse event.
-                tmpBtn.Image.Source = tmpBtn.NormalBmp;
+                button.Image.Source = button.NormalBmp;
             }
         }
 
@@ -108,9 +108,9 @@ namespace AppStore.Control
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             // Throws when EnterColor is not a recognised colour such as "#FF3366" or "Red".
-            object colorBrush = System.Windows.Media.ColorConverter.ConvertFromString(this.EnterColor);
+            object color = System.Windows.Media.ColorConverter.ConvertFromString(this.EnterColor);
 
-            this.OverColorBrush = new SolidColorBrush((System.Windows.Media.Color)colorBrush);
+            this.OverColorBrush = new SolidColorBrush((System.Windows.Media.Color)color);
         }
 
         private void UserControl_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
