@@ -35,13 +35,13 @@ namespace AppStore.Dialog
         {
             // OkBtnIsCancel swaps the results, so the confirm button returns false and the cancel
             // button returns true.
-            DialogResult = OkBtnIsCancel ? false : true;
+            DialogResult = !OkBtnIsCancel;
             Close();
         }
 
         private void CancelBtn_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = OkBtnIsCancel ? true : false;
+            DialogResult = OkBtnIsCancel;
             Close();
         }
 
