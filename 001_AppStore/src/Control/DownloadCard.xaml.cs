@@ -98,7 +98,7 @@ namespace AppStore.Control
         }
         private void UpdateAppsShow(bool process)
         {
-            if (process == true)
+            if (process)
             {
                 if (DateTime.Now.Ticks - LastUpDateTicks < 15000000L || this.Visibility != Visibility.Visible)
                     return;
@@ -135,9 +135,9 @@ namespace AppStore.Control
             Console.WriteLine("CheckAndDoTask===>");
             if (LastDealApp == appId)
             {
-                long btTask = (DateTime.Now.Ticks - LastDealTick) / 10000000;
-                Console.WriteLine("CheckAndDoTask===>" + btTask.ToString());
-                if (btTask == 0)
+                long seconds = (DateTime.Now.Ticks - LastDealTick) / 10000000;
+                Console.WriteLine("CheckAndDoTask===>" + seconds.ToString());
+                if (seconds == 0)
                 {
                     return true;
                 }
@@ -184,8 +184,8 @@ namespace AppStore.Control
             {
                 ext = Utils.FileDownTask.GetTheTargetRealType(app.downloadUrl);
             }
-            string ver1 = app.versionNo.Replace(":", "");
-            return Utils.SettingUtils.TheSettings.DownloadPath + "/" + app.appName + ver1 + "." + ext;
+            string version = app.versionNo.Replace(":", "");
+            return Utils.SettingUtils.TheSettings.DownloadPath + "/" + app.appName + version + "." + ext;
         }
         public static string GetFileNameFromUrl(string url, int count, bool apkIs = false)
         {
@@ -266,16 +266,16 @@ namespace AppStore.Control
 
         private int CheckFileCache(string path, string version)
         {
-            FileCache fileCache0 = Utils.Files.GetTheFileCache(path, version);
-            if (fileCache0 == null)
+            FileCache fileCache = Utils.Files.GetTheFileCache(path, version);
+            if (fileCache == null)
                 return 2;
             foreach (var fileOld in DownloadFiles)
             {
                 if (string.IsNullOrEmpty(fileOld.Path) == false
-                    && fileOld.Path.Equals(fileCache0.Path))
+                    && fileOld.Path.Equals(fileCache.Path))
                 {
-                    if (fileOld.Size == fileCache0.Size
-                        && fileOld.Hash == fileCache0.Hash
+                    if (fileOld.Size == fileCache.Size
+                        && fileOld.Hash == fileCache.Hash
                         && fileOld.Version != null
                         && fileOld.Version.Equals(version))
                         return 0;
@@ -324,7 +324,7 @@ namespace AppStore.Control
                 string realPath = app.DownLoadPath;
                 if (string.IsNullOrEmpty(realPath) == true)
                 {
-                    realPath = realPath = GetDownloadFilePath(app, res, useArm);
+                    realPath = GetDownloadFilePath(app, res, useArm);
                     if (realPath == null)
                     {
                         if (System.Windows.Application.Current != null)
@@ -469,15 +469,15 @@ namespace AppStore.Control
         }
         private void DealDownloadComplete(NetWork.AppInfo app, string filePath)
         {
-            var cb = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            var thread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
                 DealDownloadCompleteThread(app, filePath);
             }));
-            cb.IsBackground = true;
-            cb.Name = app.appName;
-            InstallThreadList.Add(cb);
+            thread.IsBackground = true;
+            thread.Name = app.appName;
+            InstallThreadList.Add(thread);
             InstallingAppList.Add(app);
-            cb.Start();
+            thread.Start();
         }
         //处理普通应用安装
         private void InstallNormalApp(NetWork.AppInfo app, string filePath)
@@ -518,34 +518,34 @@ namespace AppStore.Control
                 if (CheckAppReal(app, filePath) == false)
                 {
                     var sTime = DateTime.Now.Ticks;
-                    var process1 = Utils.ProcessUrl.CheckProcessRe(processPre);
-                    if (process1 == null)
+                    var newProcess = Utils.ProcessUrl.CheckProcessRe(processPre);
+                    if (newProcess == null)
                     {
                         UpdateCallback(app.appName, 100, 0, true);
                     }
                     else
                     {
                         bool suc = false;
-                        while (process1 != null)
+                        while (newProcess != null)
                         {
                             if ((DateTime.Now.Ticks - sTime) / 10000 > 15 * 60 * 1000 || !InstallThreadList.Contains(System.Threading.Thread.CurrentThread))
                             { break; }
-                            var processPre11 = Process.GetProcesses().ToList();
-                            Console.WriteLine("CheckAppNotUnistall processPre11 1Count==>" + processPre11.Count.ToString());
+                            var processesBeforeWait = Process.GetProcesses().ToList();
+                            Console.WriteLine("CheckAppNotUnistall processesBeforeWait 1Count==>" + processesBeforeWait.Count.ToString());
                             try
                             {
-                                process1.WaitForExit();
+                                newProcess.WaitForExit();
                             }
                             catch { }
-                            Console.WriteLine("CheckAppNotUnistall processPre11 2Count==>" + processPre11.Count.ToString());
+                            Console.WriteLine("CheckAppNotUnistall processesBeforeWait 2Count==>" + processesBeforeWait.Count.ToString());
                             if (CheckAppReal(app, filePath))
                             {
                                 suc = true;
                                 break;
                             }
 
-                            process1 = Utils.ProcessUrl.CheckProcessRe(processPre11);
-                            Console.WriteLine("CheckAppNotUnistall processPre11 3Count==>" + processPre11.Count.ToString());
+                            newProcess = Utils.ProcessUrl.CheckProcessRe(processesBeforeWait);
+                            Console.WriteLine("CheckAppNotUnistall processesBeforeWait 3Count==>" + processesBeforeWait.Count.ToString());
                         }
                         if (suc == false)
                         {
@@ -838,7 +838,7 @@ namespace AppStore.Control
         {
             new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
-                bool isExit = true; ;
+                bool isExit = true;
                 while (isExit && Application.Current != null)
                 {
                     try
@@ -869,7 +869,7 @@ namespace AppStore.Control
         }
         private void StartCheckThread(NetWork.AppInfo app, string filePath)
         {
-            var cb = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            var thread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
                 var sTime = DateTime.Now.Ticks;
                 while ((DateTime.Now.Ticks - sTime) / 10000 < 5000 && Application.Current != null)
@@ -886,10 +886,10 @@ namespace AppStore.Control
                 }
                 UpdateCallback(app.appName, 100, 0, true);
             }));
-            cb.Name = app.appName;
-            cb.IsBackground = true;
-            CheckInsThreads.Add(cb);
-            cb.Start();
+            thread.Name = app.appName;
+            thread.IsBackground = true;
+            CheckInsThreads.Add(thread);
+            thread.Start();
         }
 
 
@@ -985,7 +985,7 @@ namespace AppStore.Control
                     state = 6;
                 else if (size == -77)
                     state = 2;
-                UpdateCallback(tag, per, state % 10, peace == -100 ? true : false);
+                UpdateCallback(tag, per, state % 10, peace == -100);
             }
             if (AppClosing == false)
                 UpdateSaves(per == 100 || size == -100);
@@ -1035,8 +1035,7 @@ namespace AppStore.Control
                         if (precent >= 100)
                             precent = 100;
                         app.upPercent = precent;
-                        string s = string.Format("{0:F2}", peace / 1024.0);
-                        app.PeaceStr = s + "M/s";
+                        app.PeaceStr = string.Format("{0:F2}", peace / 1024.0) + "M/s";
                     }
                     return app.upPercent;
                 }
