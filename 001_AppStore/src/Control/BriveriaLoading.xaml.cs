@@ -20,16 +20,16 @@ namespace AppStore.Control
 
         public void Play()
         {
-            var animator2 = AnimationBehavior.GetAnimator(LoadingIcon);
-            if (animator2 != null)
+            var animator = AnimationBehavior.GetAnimator(LoadingIcon);
+            if (animator != null)
             {
                 // The animation restarts only when it is paused or complete, so calling Play while
                 // it is already running changes nothing.
-                if (animator2.IsPaused || animator2.IsComplete)
+                if (animator.IsPaused || animator.IsComplete)
                 {
-                    Console.WriteLine("animator.Play() animator.IsComplete====" + animator2.IsComplete);
+                    Console.WriteLine("animator.Play() animator.IsComplete====" + animator.IsComplete);
                     AnimationBehavior.SetRepeatBehavior(LoadingIcon, RepeatBehavior.Forever);
-                    animator2.Play();
+                    animator.Play();
 
                 }
             }
@@ -37,8 +37,8 @@ namespace AppStore.Control
 
         public void Pause()
         {
-            var animator2 = AnimationBehavior.GetAnimator(LoadingIcon);
-            if (animator2 != null && !animator2.IsPaused)
+            var animator = AnimationBehavior.GetAnimator(LoadingIcon);
+            if (animator != null && !animator.IsPaused)
             {
                 // Pausing only sets a zero repeat duration and never calls Pause on the animator.
                 AnimationBehavior.SetRepeatBehavior(LoadingIcon, new RepeatBehavior(TimeSpan.Zero));

@@ -36,11 +36,11 @@ namespace AppStore.Control
 
             // Each image has its own animator, and either one may be null, so each is checked
             // separately.
-            var animator2 = AnimationBehavior.GetAnimator(LoadingDot);
-            if (animator2 != null)
+            var dotAnimator = AnimationBehavior.GetAnimator(LoadingDot);
+            if (dotAnimator != null)
             {
                 AnimationBehavior.SetRepeatBehavior(LoadingDot, RepeatBehavior.Forever);
-                animator2.Play();
+                dotAnimator.Play();
             }
         }
 
@@ -56,8 +56,8 @@ namespace AppStore.Control
             {
                 AnimationBehavior.SetRepeatBehavior(LoadingIcon, new RepeatBehavior(TimeSpan.Zero));
             }
-            var animator2 = AnimationBehavior.GetAnimator(LoadingDot);
-            if (animator2 != null && !animator2.IsPaused)
+            var dotAnimator = AnimationBehavior.GetAnimator(LoadingDot);
+            if (dotAnimator != null && !dotAnimator.IsPaused)
             {
                 AnimationBehavior.SetRepeatBehavior(LoadingDot, new RepeatBehavior(TimeSpan.Zero));
             }
