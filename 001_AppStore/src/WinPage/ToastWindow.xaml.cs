@@ -9,7 +9,7 @@ namespace AppStore.WinPage
     {
         //提示框倒计时
         DispatcherTimer ToastTimer;
-        int CodeInterval;
+        int TicksLeft;
         int TimeTicks = 500;
 
         public ToastWindow()
@@ -54,15 +54,15 @@ namespace AppStore.WinPage
                 }
                 this.ToastTimer = new DispatcherTimer();
                 this.ToastTimer.Interval = new TimeSpan(0, 0, 0, 0, TimeTicks);
-                this.ToastTimer.Tick += this.CodeTimerHander;
+                this.ToastTimer.Tick += this.ToastTimer_Tick;
                 this.ToastTimer.Start();
-                this.CodeInterval = 1;
+                this.TicksLeft = 1;
             }));
         }
 
-        public void CodeTimerHander(object sender, EventArgs e)
+        public void ToastTimer_Tick(object sender, EventArgs e)
         {
-            if (this.CodeInterval == 0)
+            if (this.TicksLeft == 0)
             {
                 this.ToastTimer.Stop();
                 this.ToastTimer = null;
@@ -70,7 +70,7 @@ namespace AppStore.WinPage
             }
             else
             {
-                this.CodeInterval--;
+                this.TicksLeft--;
             }
 
             if (Application.Current == null || Application.Current.MainWindow == null || Application.Current.MainWindow.WindowState == WindowState.Minimized)
