@@ -120,10 +120,10 @@ namespace AppStore.WinPage
 				{
 					return false;
 				}
-				string[] array = availableBrowserVersionString.Split('.');
-				if (array.Length != 0)
+				string[] versionParts = availableBrowserVersionString.Split('.');
+				if (versionParts.Length != 0)
 				{
-					return int.Parse(array[0]) >= 100;
+					return int.Parse(versionParts[0]) >= 100;
 				}
 			}
 			catch (Exception ex)
@@ -147,10 +147,10 @@ namespace AppStore.WinPage
 
 		private static void InstallWebView()
 		{
-			string text = AppDomain.CurrentDomain.BaseDirectory + "check";
+			string checkDir = AppDomain.CurrentDomain.BaseDirectory + "check";
 			using Process process = new Process();
 			process.StartInfo.UseShellExecute = false;
-			process.StartInfo.FileName = text + "\\MicrosoftEdgeWebview2Setup.exe";
+			process.StartInfo.FileName = checkDir + "\\MicrosoftEdgeWebview2Setup.exe";
 			try
 			{
 				process.Start();
