@@ -135,7 +135,7 @@ namespace AppStore.Control
             Console.WriteLine("CheckAndDoTask===>");
             if (LastDealApp == appId)
             {
-                long seconds = (DateTime.Now.Ticks - LastDealTick) / 10000000;
+                long seconds = (DateTime.Now.Ticks - LastDealTick) / TimeSpan.TicksPerSecond;
                 Console.WriteLine("CheckAndDoTask===>" + seconds.ToString());
                 if (seconds == 0)
                 {
@@ -528,7 +528,7 @@ namespace AppStore.Control
                         bool suc = false;
                         while (newProcess != null)
                         {
-                            if ((DateTime.Now.Ticks - sTime) / 10000 > 15 * 60 * 1000 || !InstallThreadList.Contains(System.Threading.Thread.CurrentThread))
+                            if ((DateTime.Now.Ticks - sTime) / TimeSpan.TicksPerMillisecond > 15 * 60 * 1000 || !InstallThreadList.Contains(System.Threading.Thread.CurrentThread))
                             { break; }
                             var processesBeforeWait = Process.GetProcesses().ToList();
                             Console.WriteLine("CheckAppNotUnistall processesBeforeWait 1Count==>" + processesBeforeWait.Count.ToString());
@@ -872,7 +872,7 @@ namespace AppStore.Control
             var thread = new System.Threading.Thread(new System.Threading.ThreadStart(() =>
             {
                 var sTime = DateTime.Now.Ticks;
-                while ((DateTime.Now.Ticks - sTime) / 10000 < 5000 && Application.Current != null)
+                while ((DateTime.Now.Ticks - sTime) / TimeSpan.TicksPerMillisecond < 5000 && Application.Current != null)
                 {
                     if (Application.Current == null || !CheckInsThreads.Contains(System.Threading.Thread.CurrentThread))
                         return;
@@ -1050,7 +1050,7 @@ namespace AppStore.Control
         //下载程序的回调
         private bool CheckNotShowTime(string tag, int process, int state, bool force, bool canceled)
         {
-            if (process != 100 && (DateTime.Now.Ticks - LastTalkDateTicks) / 10000000 < 1)
+            if (process != 100 && (DateTime.Now.Ticks - LastTalkDateTicks) / TimeSpan.TicksPerSecond < 1)
             {
                 if (force == false)
                     return true;

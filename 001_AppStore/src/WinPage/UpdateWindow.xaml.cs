@@ -153,7 +153,7 @@ namespace AppStore.WinPage
             if (precent != 100)
             {
 
-                if ((DateTime.Now.Ticks - LastUpDateTicks) < 10000000)
+                if ((DateTime.Now.Ticks - LastUpDateTicks) < TimeSpan.TicksPerSecond)
                 {
                     return;
                 }
