@@ -197,21 +197,21 @@ namespace AppStore.Control
             {
                 fileName = parts[parts.Length - 1].Split('?')[0];
             }
-            string[] parts1 = fileName.Split('.');
-            if (parts1.Length <= 1 || parts1[parts1.Length - 1].Length >= 4)
+            string[] nameParts = fileName.Split('.');
+            if (nameParts.Length <= 1 || nameParts[nameParts.Length - 1].Length >= 4)
             {
                 if (apkIs)
-                    return parts1[parts1.Length - 1] + ".apk";
+                    return nameParts[nameParts.Length - 1] + ".apk";
                 fileName = "";
             }
 
             if (fileName.Length <= 5)
             {
-                string rUrl = Utils.FileDownTask.GetTheTargetRealName(url);
+                string realUrl = Utils.FileDownTask.GetTheTargetRealName(url);
                 if (count >= 5)
                     return null;
                 count++;
-                return GetFileNameFromUrl(rUrl, count);
+                return GetFileNameFromUrl(realUrl, count);
             }
             return fileName;
         }
@@ -1057,10 +1057,10 @@ namespace AppStore.Control
             }
             if (state == 1)
             {
-                int lp = 0;
+                int lastProcess = 0;
                 try
                 {
-                    lp = ProcessDic[tag];
+                    lastProcess = ProcessDic[tag];
                 }
                 catch
                 {
@@ -1069,9 +1069,9 @@ namespace AppStore.Control
                         ProcessDic.Add(tag, process);
                     }
                     catch { }
-                    lp = -100;
+                    lastProcess = -100;
                 }
-                if (process != 100 && (process - lp) < 1)
+                if (process != 100 && (process - lastProcess) < 1)
                 {
                     if (force == false)
                         return true;
