@@ -131,15 +131,15 @@ namespace AppStore.WinPage
             if (info != null)
             {
                 UserUtils.UserInfo = null;
-                LogginInfo tempInfo = UserUtils.LogginInfoSet?.info;
-                if (tempInfo != null && tempInfo.LoginSet == 2)
+                LogginInfo loginInfo = UserUtils.LogginInfoSet?.info;
+                if (loginInfo != null && loginInfo.LoginSet == 2)
                 {
                     if (this.CancelAuto.IsChecked.Value)
                     {
-                        tempInfo.LoginSet = 1;
+                        loginInfo.LoginSet = 1;
                     }
                 }
-                UserUtils.SaveLogginInfoByCache(tempInfo);
+                UserUtils.SaveLogginInfoByCache(loginInfo);
                 (this.Owner as MainWindow).UpdateUserInfo();
                 this.Close();
             }
