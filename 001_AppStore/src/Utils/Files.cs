@@ -131,20 +131,17 @@ namespace AppStore.Utils
                     }
                 }
             }
-            bool flag = Directory.Exists(Files.FILE_NEMU_DIR_PATH) && !Directory.Exists(Files.FILE_NEMU_APP_DIR_PATH);
-            if (flag)
+            if (Directory.Exists(Files.FILE_NEMU_DIR_PATH) && !Directory.Exists(Files.FILE_NEMU_APP_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_APP_DIR_PATH);
             }
             // The data and log folders hang off FILE_DIR_PATH in the user profile, not off the
             // emulator folder, so they do not move with prePath.
-            bool flag2 = !Directory.Exists(Files.FILE_NEMU_DATA_DIR_PATH);
-            if (flag2)
+            if (!Directory.Exists(Files.FILE_NEMU_DATA_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_DATA_DIR_PATH);
             }
-            bool flag3 = !Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH);
-            if (flag3)
+            if (!Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_LOG_DIR_PATH);
             }
@@ -173,64 +170,53 @@ namespace AppStore.Utils
             // Runs first, so the temp folder is deleted and rebuilt empty on every call; a locked
             // temp file leaves the folder as it is.
             Files.ClearTempAndLogs();
-            bool flag = !Directory.Exists(Files.FILE_TEMP_PATH);
-            if (flag)
+            if (!Directory.Exists(Files.FILE_TEMP_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_TEMP_PATH);
             }
-            bool flag2 = !Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag2)
+            if (!Directory.Exists(Files.FILE_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DIR_PATH);
             }
-            bool flag3 = !Directory.Exists(Files.FILE_LOG_DIR_PATH);
-            if (flag3)
+            if (!Directory.Exists(Files.FILE_LOG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_LOG_DIR_PATH);
             }
-            bool flag4 = !Directory.Exists(Files.FILE_DOWNLOAD_DIR_PATH);
-            if (flag4)
+            if (!Directory.Exists(Files.FILE_DOWNLOAD_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DOWNLOAD_DIR_PATH);
             }
-            bool flag5 = !Directory.Exists(Files.FILE_IMG_DIR_PATH);
-            if (flag5)
+            if (!Directory.Exists(Files.FILE_IMG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_IMG_DIR_PATH);
             }
             // One-time move: a download path still equal to the old default folder is switched to
             // the root-drive folder, and HasChangeDir = 1 keeps this from running again.
-            bool flag6 = SettingUtils.TheSettings.DownloadPath.Equals(Files.FILE_DOWNLOAD_DIR_PATH) && SettingUtils.TheSettings.HasChangeDir == 0;
-            if (flag6)
+            if (SettingUtils.TheSettings.DownloadPath.Equals(Files.FILE_DOWNLOAD_DIR_PATH) && SettingUtils.TheSettings.HasChangeDir == 0)
             {
                 SettingUtils.TheSettings.HasChangeDir = 1;
                 // FILE_NEW_OWNLOAD_PATH must already be set by CreateDefaultPath, otherwise a null
                 // path is stored here.
                 SettingUtils.TheSettings.DownloadPath = Files.FILE_NEW_OWNLOAD_PATH;
             }
-            bool flag7 = !Directory.Exists(Files.WEB_CACHE_PATH);
-            if (flag7)
+            if (!Directory.Exists(Files.WEB_CACHE_PATH))
             {
                 Directory.CreateDirectory(Files.WEB_CACHE_PATH);
             }
-            bool flag8 = !Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH);
-            if (flag8)
+            if (!Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_LOG_DIR_PATH);
             }
             // An existing folder is probed for write access; a missing folder is created, and if
             // that fails the default root-drive folder is used instead.
-            bool flag9 = Directory.Exists(SettingUtils.TheSettings.DownloadPath);
-            if (flag9)
+            if (Directory.Exists(SettingUtils.TheSettings.DownloadPath))
             {
-                bool flag10 = !string.IsNullOrEmpty(Files.CheckDownloadPath(SettingUtils.TheSettings.DownloadPath));
-                if (flag10)
+                if (!string.IsNullOrEmpty(Files.CheckDownloadPath(SettingUtils.TheSettings.DownloadPath)))
                 {
                     try
                     {
                         SettingUtils.TheSettings.DownloadPath = Files.FILE_NEW_OWNLOAD_PATH;
-                        bool flag11 = !Directory.Exists(Files.FILE_NEW_OWNLOAD_PATH);
-                        if (flag11)
+                        if (!Directory.Exists(Files.FILE_NEW_OWNLOAD_PATH))
                         {
                             Directory.CreateDirectory(Files.FILE_NEW_OWNLOAD_PATH);
                         }
