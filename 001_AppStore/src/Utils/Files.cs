@@ -249,9 +249,8 @@ namespace AppStore.Utils
         {
             // A drive root such as "D:\\" equals its own path root and is refused. The returned
             // strings are user-facing messages; null means the path is usable.
-            bool flag = Path.GetPathRoot(path).Equals(path);
             string result;
-            if (flag)
+            if (Path.GetPathRoot(path).Equals(path))
             {
                 result = "不能将下载路径设置成根目录";
             }
@@ -280,8 +279,7 @@ namespace AppStore.Utils
             // Without a WPF Application (early startup, shutdown or non-UI use) the write happens
             // at once on the calling thread; otherwise it is queued to the dispatcher so appends
             // happen one at a time on the UI thread.
-            bool flag = Application.Current == null;
-            if (flag)
+            if (Application.Current == null)
             {
                 try
                 {
@@ -326,8 +324,7 @@ namespace AppStore.Utils
 
         public static void Log(string cotents)
         {
-            bool flag = string.IsNullOrEmpty(cotents);
-            if (!flag)
+            if (!string.IsNullOrEmpty(cotents))
             {
                 try
                 {
@@ -355,16 +352,14 @@ namespace AppStore.Utils
         {
             string[] files = Directory.GetFiles(Files.FILE_LOG_DIR_PATH);
             // GetFiles returns an empty array rather than null; the check only skips the loop.
-            bool flag = files != null && files.Length != 0;
-            if (flag)
+            if (files != null && files.Length != 0)
             {
                 for (int i = 0; i < files.Length; i++)
                 {
                     DateTime creationTime = File.GetCreationTime(files[i]);
                     // 864000 seconds is 10 days; a log whose creation time is more than 10 days
                     // old is deleted. GetCreationTime is local time, matching DateTime.Now.
-                    bool flag2 = (DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 864000L;
-                    if (flag2)
+                    if ((DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 864000L)
                     {
                         File.Delete(files[i]);
                     }
@@ -374,8 +369,7 @@ namespace AppStore.Utils
 
         public static void ClearTheAppDirs()
         {
-            bool flag = Directory.Exists(Files.FILE_TEMP_PATH);
-            if (flag)
+            if (Directory.Exists(Files.FILE_TEMP_PATH))
             {
                 try
                 {
@@ -386,8 +380,7 @@ namespace AppStore.Utils
                     Console.WriteLine(ex.Message);
                 }
             }
-            bool flag2 = Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag2)
+            if (Directory.Exists(Files.FILE_DIR_PATH))
             {
                 try
                 {
@@ -402,8 +395,7 @@ namespace AppStore.Utils
 
         public static void ClearTempAndLogs()
         {
-            bool flag = Directory.Exists(Files.FILE_TEMP_PATH);
-            if (flag)
+            if (Directory.Exists(Files.FILE_TEMP_PATH))
             {
                 try
                 {
@@ -414,8 +406,7 @@ namespace AppStore.Utils
                     Console.WriteLine(ex.Message);
                 }
             }
-            bool flag2 = Directory.Exists(Files.FILE_LOG_DIR_PATH);
-            if (flag2)
+            if (Directory.Exists(Files.FILE_LOG_DIR_PATH))
             {
                 try
                 {
@@ -425,8 +416,7 @@ namespace AppStore.Utils
                         // 2592000 seconds is 30 days, so this pass only removes logs older than 30
                         // days. ClearLogsIf later in CreateAppDir applies the stricter 10-day
                         // limit.
-                        bool flag3 = (DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 2592000L;
-                        if (flag3)
+                        if ((DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 2592000L)
                         {
                             File.Delete(text);
                         }
@@ -446,16 +436,14 @@ namespace AppStore.Utils
             {
                 try
                 {
-                    bool flag = string.IsNullOrEmpty(fileCache.Path);
-                    if (flag)
+                    if (string.IsNullOrEmpty(fileCache.Path))
                     {
                         continue;
                     }
                     // Files last written more than 7 days ago are deleted and dropped from the
                     // list; entries with no path are dropped too. If a check or delete fails the
                     // entry is dropped silently, leaving the file on disk.
-                    bool flag2 = File.GetLastWriteTime(fileCache.Path).AddDays(7.0) < DateTime.Now;
-                    if (flag2)
+                    if (File.GetLastWriteTime(fileCache.Path).AddDays(7.0) < DateTime.Now)
                     {
                         File.Delete(fileCache.Path);
                     }
