@@ -461,9 +461,8 @@ namespace AppStore.Utils
 
         public static string GetFileName(string path)
         {
-            bool flag = path == null;
             string result;
-            if (flag)
+            if (path == null)
             {
                 result = string.Empty;
             }
@@ -518,16 +517,14 @@ namespace AppStore.Utils
             {
                 try
                 {
-                    bool flag = encoder != null;
-                    if (flag)
+                    if (encoder != null)
                     {
                         // Saving happens in finally so the stream is closed even when encoding
                         // fails. If FileMode.Create succeeded but rendering failed, an empty file
                         // is left at path.
                         encoder.Save(fileStream);
                     }
-                    bool flag2 = fileStream != null;
-                    if (flag2)
+                    if (fileStream != null)
                     {
                         fileStream.Close();
                         fileStream.Dispose();
@@ -547,8 +544,7 @@ namespace AppStore.Utils
             // RenameFile takes only a new name within the same folder and fails if the target
             // exists.
             Computer computer = new Computer();
-            bool flag = File.Exists(filePath);
-            if (flag)
+            if (File.Exists(filePath))
             {
                 try
                 {
@@ -607,8 +603,7 @@ namespace AppStore.Utils
         {
             string path = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
             string path2 = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
-            bool flag = File.Exists(path2);
-            if (flag)
+            if (File.Exists(path2))
             {
                 try
                 {
@@ -618,8 +613,7 @@ namespace AppStore.Utils
                 {
                 }
             }
-            bool flag2 = File.Exists(path);
-            if (flag2)
+            if (File.Exists(path))
             {
                 try
                 {
@@ -639,9 +633,8 @@ namespace AppStore.Utils
         {
             string path = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
             string path2 = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
-            bool flag = File.Exists(path2);
             int result;
-            if (flag)
+            if (File.Exists(path2))
             {
                 try
                 {
@@ -650,8 +643,7 @@ namespace AppStore.Utils
                 catch
                 {
                 }
-                bool flag2 = File.Exists(path);
-                if (flag2)
+                if (File.Exists(path))
                 {
                     try
                     {
@@ -665,8 +657,7 @@ namespace AppStore.Utils
             }
             else
             {
-                bool flag3 = File.Exists(path);
-                if (flag3)
+                if (File.Exists(path))
                 {
                     try
                     {
@@ -687,13 +678,11 @@ namespace AppStore.Utils
 
         public static void SaveTheTabInfo(List<PageInfo> list)
         {
-            bool flag = !Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag)
+            if (!Directory.Exists(Files.FILE_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DIR_PATH);
             }
-            bool flag2 = !Directory.Exists(Files.FILE_TAB_SAVE_PATH);
-            if (flag2)
+            if (!Directory.Exists(Files.FILE_TAB_SAVE_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_TAB_SAVE_PATH);
             }
