@@ -695,8 +695,7 @@ namespace AppStore.Utils
             List<FileCache> result = new List<FileCache>();
             try
             {
-                bool flag = !File.Exists(Files.FILE_DOWNLOAD_SAVE_PATH);
-                if (flag)
+                if (!File.Exists(Files.FILE_DOWNLOAD_SAVE_PATH))
                 {
                     return result;
                 }
@@ -708,8 +707,7 @@ namespace AppStore.Utils
             catch
             {
             }
-            bool flag2 = result == null;
-            if (flag2)
+            if (result == null)
             {
                 result = new List<FileCache>();
             }
@@ -718,11 +716,9 @@ namespace AppStore.Utils
 
         public static void SaveTheDownloadFiles(List<FileCache> list)
         {
-            bool flag = list == null;
-            if (!flag)
+            if (list != null)
             {
-                bool flag2 = !Directory.Exists(Files.FILE_DIR_PATH);
-                if (flag2)
+                if (!Directory.Exists(Files.FILE_DIR_PATH))
                 {
                     Directory.CreateDirectory(Files.FILE_DIR_PATH);
                 }
@@ -762,8 +758,7 @@ namespace AppStore.Utils
             List<PageInfo> result = new List<PageInfo>();
             try
             {
-                bool flag = !File.Exists(Files.FILE_TAB_SAVE_PATH_INFO);
-                if (flag)
+                if (!File.Exists(Files.FILE_TAB_SAVE_PATH_INFO))
                 {
                     return result;
                 }
@@ -772,8 +767,7 @@ namespace AppStore.Utils
             catch
             {
             }
-            bool flag2 = result == null;
-            if (flag2)
+            if (result == null)
             {
                 result = new List<PageInfo>();
             }
@@ -785,8 +779,7 @@ namespace AppStore.Utils
             string result;
             try
             {
-                bool flag = !Directory.Exists(path);
-                if (flag)
+                if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
@@ -801,8 +794,7 @@ namespace AppStore.Utils
 
         public static void SaveTheIgnoreAppList(List<AppInfoIgno> list)
         {
-            bool flag = !Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag)
+            if (!Directory.Exists(Files.FILE_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DIR_PATH);
             }
@@ -815,8 +807,7 @@ namespace AppStore.Utils
             List<AppInfoIgno> result = new List<AppInfoIgno>();
             try
             {
-                bool flag = !File.Exists(Files.FILE_IGNOAPP_SAVE_PATH_INFO);
-                if (flag)
+                if (!File.Exists(Files.FILE_IGNOAPP_SAVE_PATH_INFO))
                 {
                     return result;
                 }
@@ -825,8 +816,7 @@ namespace AppStore.Utils
             catch
             {
             }
-            bool flag2 = result == null;
-            if (flag2)
+            if (result == null)
             {
                 result = new List<AppInfoIgno>();
             }
@@ -841,8 +831,7 @@ namespace AppStore.Utils
         {
             // An empty prePath means use the default root-drive folder; otherwise prePath becomes
             // the nemu folder itself, not its parent.
-            bool flag = string.IsNullOrEmpty(prePath);
-            if (flag)
+            if (string.IsNullOrEmpty(prePath))
             {
                 Files.GetMumuPath(1);
             }
@@ -866,8 +855,7 @@ namespace AppStore.Utils
 
         public static void CopyFolder(string sourceFolderPath, string destinationFolderPath)
         {
-            bool flag = !Directory.Exists(destinationFolderPath);
-            if (flag)
+            if (!Directory.Exists(destinationFolderPath))
             {
                 Directory.CreateDirectory(destinationFolderPath);
             }
@@ -890,8 +878,7 @@ namespace AppStore.Utils
             try
             {
                 string path = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, "installs");
-                bool flag = !File.Exists(path);
-                if (flag)
+                if (!File.Exists(path))
                 {
                     mumuAppData.list = new List<AndroidAppData>();
                     return mumuAppData;
@@ -910,9 +897,8 @@ namespace AppStore.Utils
         public static string CheckIconExit(string name)
         {
             string path = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, name + ".png");
-            bool flag = File.Exists(path);
             string result;
-            if (flag)
+            if (File.Exists(path))
             {
                 result = path;
             }
@@ -929,13 +915,11 @@ namespace AppStore.Utils
         /// </summary>
         public static StartCardData GetStartSave()
         {
-            bool flag = File.Exists(Files.FILE_TAB_SAVE_START_INFO);
             StartCardData result;
-            if (flag)
+            if (File.Exists(Files.FILE_TAB_SAVE_START_INFO))
             {
                 string text = File.ReadAllText(Files.FILE_TAB_SAVE_START_INFO);
-                bool flag2 = string.IsNullOrEmpty(text);
-                if (flag2)
+                if (string.IsNullOrEmpty(text))
                 {
                     result = null;
                     return result;
@@ -964,9 +948,8 @@ namespace AppStore.Utils
 
         public static string DetectExeArchitecture(string filePath)
         {
-            bool flag = !File.Exists(filePath);
             string result;
-            if (flag)
+            if (!File.Exists(filePath))
             {
                 result = "";
             }
