@@ -221,19 +221,19 @@ internal class NetWorks
     {
         // Milliseconds since the Unix epoch in UTC, for example 1,700,000,000,000 ticks / 10000
         // style values; Ticks are 100 ns, hence the division by 10000.
-        string text = ((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000).ToString() ?? "";
-        string text2 = "YOUR_APP_SECRET";
-        string text3 = GetTheInfoStr();
-        string text4 = "YOUR_ACCESS_ID";
+        string time = ((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000).ToString();
+        string secret = "YOUR_APP_SECRET";
+        string info = GetTheInfoStr();
+        string accessId = "YOUR_ACCESS_ID";
         // The signature covers secret + each header name and value in a fixed order + secret;
         // changing the order or any header value without changing this string breaks the server
         // check.
-        string str = text2 + "h-access-id" + text4 + "h-time" + text + "h-info" + text3 + text2;
+        string str = secret + "h-access-id" + accessId + "h-time" + time + "h-info" + info + secret;
         return ObjectToJson(new HeaderData
         {
-            infoStr = text3,
-            idStr = text4,
-            timeStr = text,
+            infoStr = info,
+            idStr = accessId,
+            timeStr = time,
             sigStr = MD5(str)
         });
     }
@@ -242,16 +242,16 @@ internal class NetWorks
     {
         // Same timestamp and signature as GetTheHeader; the two must stay in step if the signing
         // scheme changes.
-        string text = ((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000).ToString() ?? "";
-        string text2 = "YOUR_APP_SECRET";
-        string text3 = GetTheInfoStr();
-        string text4 = "YOUR_ACCESS_ID";
-        string str = text2 + "h-access-id" + text4 + "h-time" + text + "h-info" + text3 + text2;
+        string time = ((DateTime.UtcNow.Ticks - new DateTime(1970, 1, 1, 0, 0, 0, 0).Ticks) / 10000).ToString();
+        string secret = "YOUR_APP_SECRET";
+        string info = GetTheInfoStr();
+        string accessId = "YOUR_ACCESS_ID";
+        string str = secret + "h-access-id" + accessId + "h-time" + time + "h-info" + info + secret;
         if (formContent != null)
         {
-            formContent.Headers.Add("h-info", text3);
-            formContent.Headers.Add("h-access-id", text4);
-            formContent.Headers.Add("h-time", text);
+            formContent.Headers.Add("h-info", info);
+            formContent.Headers.Add("h-access-id", accessId);
+            formContent.Headers.Add("h-time", time);
             formContent.Headers.Add("h-sign", MD5(str));
             // StringContent defaults to text/plain, so the media type is replaced here after the
             // headers are set.
@@ -259,9 +259,9 @@ internal class NetWorks
         }
         if (client != null)
         {
-            client.Headers.Add("h-info", text3);
-            client.Headers.Add("h-access-id", text4);
-            client.Headers.Add("h-time", text);
+            client.Headers.Add("h-info", info);
+            client.Headers.Add("h-access-id", accessId);
+            client.Headers.Add("h-time", time);
             client.Headers.Add("h-sign", MD5(str));
         }
     }
@@ -338,7 +338,7 @@ internal class NetWorks
                 // becomes "0a".
                 strb += hashBytes[i].ToString("X").PadLeft(2, '0');
             }
-            return (str = strb.ToLower());
+            return strb.ToLower();
         }
         catch (Exception ex)
         {
