@@ -207,19 +207,17 @@ namespace AppStore.Utils
             });
 
 
-            string eee = Strings.DES_Encode(reqstr, key);
+            string encoded = Strings.DES_Encode(reqstr, key);
 
-            string md5 = NetWorks.MD5(eee + key);
+            string md5 = NetWorks.MD5(encoded + key);
 
-
-            string strInfo = eee;
 
             Process process = null;
             try
             {
                 // 启动目标程序并传递命令行参数
                 process = Process.Start(AppPath,
-                    "--start --params " + strInfo + " --sign " + md5);
+                    "--start --params " + encoded + " --sign " + md5);
             }
             catch
             {
