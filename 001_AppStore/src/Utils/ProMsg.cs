@@ -86,7 +86,7 @@ namespace AppStore.Utils
 			
 			// SendMessage blocks until the target window has handled WM_COPYDATA, so the marshaled
 			// string stays valid for the whole call.
-			SendMessage(hWnd, 74, IntPtr.Zero, ref cdms);
+			SendMessage(hWnd, WM_COPYDATA, IntPtr.Zero, ref cdms);
 		}
 		
 		public static void SetTheFlag(Process pro,int msgId,string msgData,string appName) {
