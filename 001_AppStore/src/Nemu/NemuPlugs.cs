@@ -321,8 +321,8 @@ namespace AppStore.Nemu
             NemuApi.registerCallback(TheNemuCallback);
             // Instance index 0 is hard-coded for both connect and launch. The result codes are
             // only written to the console.
-            int resultSa1su = NemuApi.connectPlayer(0);
-            Console.WriteLine("resultSa1su===="+resultSa1su);
+            int connectPlayer = NemuApi.connectPlayer(0);
+            Console.WriteLine("connectPlayer===="+connectPlayer);
 
             int launchPlayer = NemuApi.launchPlayer(0);
             Console.WriteLine("===launchPlayer==" + launchPlayer);
