@@ -74,7 +74,7 @@ namespace AppStore.Utils
             return new DriveInfo(Directory.GetDirectoryRoot(Files.FILE_TEMP_PATH)).AvailableFreeSpace / 1024L / 1024L <= size;
         }
 
-        public static void GetMumuPath(int next = 1)
+        public static void SetMumuPath(int next = 1)
         {
             // Uses the next-th logical drive as reported by the system (the first is usually C:\\),
             // so each retry of CreateMumuPath tries the following drive.
@@ -109,7 +109,7 @@ namespace AppStore.Utils
                     // log folders in the user profile are still made below.
                     if (next < Directory.GetLogicalDrives().Length)
                     {
-                        Files.GetMumuPath(next + 1);
+                        Files.SetMumuPath(next + 1);
                         Files.CreateMumuPath(next + 1);
                         return;
                     }
@@ -125,7 +125,7 @@ namespace AppStore.Utils
                 {
                     if (next < Directory.GetLogicalDrives().Length)
                     {
-                        Files.GetMumuPath(next + 1);
+                        Files.SetMumuPath(next + 1);
                         Files.CreateMumuPath(next + 1);
                         return;
                     }
@@ -833,7 +833,7 @@ namespace AppStore.Utils
             // the nemu folder itself, not its parent.
             if (string.IsNullOrEmpty(prePath))
             {
-                Files.GetMumuPath(1);
+                Files.SetMumuPath(1);
             }
             else
             {
