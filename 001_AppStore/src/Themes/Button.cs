@@ -73,9 +73,8 @@ namespace AppStore.Themes
             }
             else
             {
-                if (value is double)
+                if (value is double doubleValue)
                 {
-                    double doubleValue = (double)value;
                     return doubleValue / 2;
                 }
             }

@@ -169,9 +169,9 @@ namespace AppStore.Utils
                 // Only the first baseboard instance is used. A null Product throws inside the try
                 // and gives "".
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Product FROM Win32_BaseBoard");
-                foreach (var obj in searcher.Get())
+                foreach (ManagementObject obj in searcher.Get())
                 {
-                    return ((ManagementObject)obj)["Product"].ToString();
+                    return obj["Product"].ToString();
                 }
             }
             catch (Exception ex)

@@ -15,7 +15,7 @@ internal class MessageUtils
             return;
         }
         // Marshals to the UI thread, since callers may be on a thread pool thread after an await.
-        global::System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate)(Action)delegate
+        global::System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
         {
             if (global::System.Windows.Application.Current != null && global::System.Windows.Application.Current.MainWindow is MainWindow mainWindow)
             {
@@ -30,7 +30,7 @@ internal class MessageUtils
         {
             return;
         }
-        global::System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Delegate)(Action)delegate
+        global::System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate
         {
             if (global::System.Windows.Application.Current != null)
             {

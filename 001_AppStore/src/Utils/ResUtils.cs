@@ -53,9 +53,9 @@ internal class ResUtils
         object value = theAppKey.GetValue(key);
         theAppKey.Close();
         // Values of any non-string registry kind are reported as absent.
-        if (value != null && value is string)
+        if (value is string text)
         {
-            return (string)value;
+            return text;
         }
         return null;
     }
