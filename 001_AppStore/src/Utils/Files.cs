@@ -260,9 +260,9 @@ namespace AppStore.Utils
                 {
                     // A Ticks-suffixed name makes a clash with an existing file unlikely; the file
                     // is created and deleted at once only to prove write access.
-                    string path2 = path + "\\t" + DateTime.Now.Ticks.ToString();
-                    File.Create(path2).Close();
-                    File.Delete(path2);
+                    string probePath = path + "\\t" + DateTime.Now.Ticks.ToString();
+                    File.Create(probePath).Close();
+                    File.Delete(probePath);
                 }
                 catch (UnauthorizedAccessException)
                 {
@@ -338,13 +338,13 @@ namespace AppStore.Utils
 
         public static void LogTitle()
         {
-            string text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // The first banner line is written synchronously while the rest are queued, so with a
             // dispatcher present other queued log lines may come before the remaining banner
             // lines.
             Files.SavelogsR("===============================================\r\n");
             Files.Savelogs("==                                            " + ResUtils.GetVersion() + (NetWorks.IS_REAL ? "REAL" : "DBUG") + "                                             ==\r\n");
-            Files.Savelogs("==                                     " + text + "                                     ==\r\n");
+            Files.Savelogs("==                                     " + time + "                                     ==\r\n");
             Files.Savelogs("===============================================\r\n");
         }
 
@@ -410,21 +410,21 @@ namespace AppStore.Utils
             {
                 try
                 {
-                    foreach (string text in Directory.GetFiles(Files.FILE_LOG_DIR_PATH))
+                    foreach (string logFile in Directory.GetFiles(Files.FILE_LOG_DIR_PATH))
                     {
-                        DateTime creationTime = File.GetCreationTime(text);
+                        DateTime creationTime = File.GetCreationTime(logFile);
                         // 2592000 seconds is 30 days, so this pass only removes logs older than 30
                         // days. ClearLogsIf later in CreateAppDir applies the stricter 10-day
                         // limit.
                         if ((DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 2592000L)
                         {
-                            File.Delete(text);
+                            File.Delete(logFile);
                         }
                     }
                 }
-                catch (Exception arg)
+                catch (Exception ex)
                 {
-                    Console.WriteLine(arg);
+                    Console.WriteLine(ex);
                 }
             }
         }
@@ -848,9 +848,9 @@ namespace AppStore.Utils
             // Ensures the folders exist and may repoint the emulator folders to data.path before
             // saving.
             Files.CreateMumuDirIf(data.path);
-            string text = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, "installs");
+            string path = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, "installs");
             string contents = Strings.Encode(NetWorks.ObjectToJson(data));
-            File.WriteAllText(text, contents);
+            File.WriteAllText(path, contents);
         }
 
         public static void CopyFolder(string sourceFolderPath, string destinationFolderPath)
@@ -865,10 +865,10 @@ namespace AppStore.Utils
                 string destFileName = Path.Combine(destinationFolderPath, fileInfo.Name);
                 fileInfo.CopyTo(destFileName, true);
             }
-            foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+            foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories())
             {
-                string destinationFolderPath2 = Path.Combine(destinationFolderPath, directoryInfo2.Name);
-                Files.CopyFolder(directoryInfo2.FullName, destinationFolderPath2);
+                string destinationSubFolderPath = Path.Combine(destinationFolderPath, subDirectory.Name);
+                Files.CopyFolder(subDirectory.FullName, destinationSubFolderPath);
             }
         }
 
@@ -918,13 +918,13 @@ namespace AppStore.Utils
             StartCardData result;
             if (File.Exists(Files.FILE_TAB_SAVE_START_INFO))
             {
-                string text = File.ReadAllText(Files.FILE_TAB_SAVE_START_INFO);
-                if (string.IsNullOrEmpty(text))
+                string json = File.ReadAllText(Files.FILE_TAB_SAVE_START_INFO);
+                if (string.IsNullOrEmpty(json))
                 {
                     result = null;
                     return result;
                 }
-                result = (StartCardData)NetWorks.JsonToObject(text, new StartCardData());
+                result = (StartCardData)NetWorks.JsonToObject(json, new StartCardData());
             }
             else
             {

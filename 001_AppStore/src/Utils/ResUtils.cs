@@ -22,8 +22,7 @@ internal class ResUtils
         string[] subKeyNames = registryKey.GetSubKeyNames();
         if (subKeyNames != null)
         {
-            string[] array = subKeyNames;
-            foreach (string text in array)
+            foreach (string text in subKeyNames)
             {
                 // Name matching here is case sensitive while registry names are not, so a
                 // differently cased key is not found and CreateSubKey opens it anyway.
