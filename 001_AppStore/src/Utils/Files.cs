@@ -601,23 +601,23 @@ namespace AppStore.Utils
 
         public static void ClearFlags()
         {
-            string path = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
-            string path2 = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
-            if (File.Exists(path2))
+            string maxFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
+            string clearFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
+            if (File.Exists(clearFlag))
             {
                 try
                 {
-                    File.Delete(path2);
+                    File.Delete(clearFlag);
                 }
                 catch
                 {
                 }
             }
-            if (File.Exists(path))
+            if (File.Exists(maxFlag))
             {
                 try
                 {
-                    File.Delete(path);
+                    File.Delete(maxFlag);
                 }
                 catch
                 {
@@ -631,23 +631,23 @@ namespace AppStore.Utils
         /// </summary>
         public static int GetTheFlagAndClear()
         {
-            string path = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
-            string path2 = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
+            string maxFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
+            string clearFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
             int result;
-            if (File.Exists(path2))
+            if (File.Exists(clearFlag))
             {
                 try
                 {
-                    File.Delete(path2);
+                    File.Delete(clearFlag);
                 }
                 catch
                 {
                 }
-                if (File.Exists(path))
+                if (File.Exists(maxFlag))
                 {
                     try
                     {
-                        File.Delete(path);
+                        File.Delete(maxFlag);
                     }
                     catch
                     {
@@ -657,11 +657,11 @@ namespace AppStore.Utils
             }
             else
             {
-                if (File.Exists(path))
+                if (File.Exists(maxFlag))
                 {
                     try
                     {
-                        File.Delete(path);
+                        File.Delete(maxFlag);
                     }
                     catch
                     {
