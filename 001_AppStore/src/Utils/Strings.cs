@@ -261,9 +261,9 @@ namespace AppStore.Utils
                     while (true)
                     {
                         //计算出剩余长度
-                        int teat = PlainTextBArray.Length-eachCount;
+                        int rest = PlainTextBArray.Length-eachCount;
                         //分段RSA加密,每段长度不超过373
-                        int length = teat <= 373 ? teat : 373;
+                        int length = rest <= 373 ? rest : 373;
                         byte[] temp = new byte[length];
                         for (int x = 0; x < length; x++)
                         {
