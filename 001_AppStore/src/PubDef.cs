@@ -24,7 +24,7 @@ namespace AppStore
 
         /// <summary>
         /// The store server; the environment variable APPSTORE_BASE_URL replaces it (e.g. a local
-        /// stand-in server on 127.0.0.1).
+        /// test server on 127.0.0.1).
         /// </summary>
         public static string BaseRealUrl = Environment.GetEnvironmentVariable("APPSTORE_BASE_URL") ?? "https://store.example";
 

@@ -75,7 +75,7 @@ namespace AppStore.Nemu
 
         /// <summary>
         /// True only when the manager executable exists under the "real\shell" subfolder of the
-        /// configured emulator directory. The member name is used as it stands.
+        /// configured emulator directory.
         /// </summary>
         public static bool IsIntalled()
         {
