@@ -74,7 +74,7 @@ namespace AppStore.Utils
             return new DriveInfo(Directory.GetDirectoryRoot(Files.FILE_TEMP_PATH)).AvailableFreeSpace / 1024L / 1024L <= size;
         }
 
-        public static void GetMumuPath(int next = 1)
+        public static void SetMumuPath(int next = 1)
         {
             // Uses the next-th logical drive as reported by the system (the first is usually C:\\),
             // so each retry of CreateMumuPath tries the following drive.
@@ -109,7 +109,7 @@ namespace AppStore.Utils
                     // log folders in the user profile are still made below.
                     if (next < Directory.GetLogicalDrives().Length)
                     {
-                        Files.GetMumuPath(next + 1);
+                        Files.SetMumuPath(next + 1);
                         Files.CreateMumuPath(next + 1);
                         return;
                     }
@@ -125,26 +125,23 @@ namespace AppStore.Utils
                 {
                     if (next < Directory.GetLogicalDrives().Length)
                     {
-                        Files.GetMumuPath(next + 1);
+                        Files.SetMumuPath(next + 1);
                         Files.CreateMumuPath(next + 1);
                         return;
                     }
                 }
             }
-            bool flag = Directory.Exists(Files.FILE_NEMU_DIR_PATH) && !Directory.Exists(Files.FILE_NEMU_APP_DIR_PATH);
-            if (flag)
+            if (Directory.Exists(Files.FILE_NEMU_DIR_PATH) && !Directory.Exists(Files.FILE_NEMU_APP_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_APP_DIR_PATH);
             }
             // The data and log folders hang off FILE_DIR_PATH in the user profile, not off the
             // emulator folder, so they do not move with prePath.
-            bool flag2 = !Directory.Exists(Files.FILE_NEMU_DATA_DIR_PATH);
-            if (flag2)
+            if (!Directory.Exists(Files.FILE_NEMU_DATA_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_DATA_DIR_PATH);
             }
-            bool flag3 = !Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH);
-            if (flag3)
+            if (!Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_LOG_DIR_PATH);
             }
@@ -173,64 +170,53 @@ namespace AppStore.Utils
             // Runs first, so the temp folder is deleted and rebuilt empty on every call; a locked
             // temp file leaves the folder as it is.
             Files.ClearTempAndLogs();
-            bool flag = !Directory.Exists(Files.FILE_TEMP_PATH);
-            if (flag)
+            if (!Directory.Exists(Files.FILE_TEMP_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_TEMP_PATH);
             }
-            bool flag2 = !Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag2)
+            if (!Directory.Exists(Files.FILE_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DIR_PATH);
             }
-            bool flag3 = !Directory.Exists(Files.FILE_LOG_DIR_PATH);
-            if (flag3)
+            if (!Directory.Exists(Files.FILE_LOG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_LOG_DIR_PATH);
             }
-            bool flag4 = !Directory.Exists(Files.FILE_DOWNLOAD_DIR_PATH);
-            if (flag4)
+            if (!Directory.Exists(Files.FILE_DOWNLOAD_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DOWNLOAD_DIR_PATH);
             }
-            bool flag5 = !Directory.Exists(Files.FILE_IMG_DIR_PATH);
-            if (flag5)
+            if (!Directory.Exists(Files.FILE_IMG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_IMG_DIR_PATH);
             }
             // One-time move: a download path still equal to the old default folder is switched to
             // the root-drive folder, and HasChangeDir = 1 keeps this from running again.
-            bool flag6 = SettingUtils.TheSettings.DownloadPath.Equals(Files.FILE_DOWNLOAD_DIR_PATH) && SettingUtils.TheSettings.HasChangeDir == 0;
-            if (flag6)
+            if (SettingUtils.TheSettings.DownloadPath.Equals(Files.FILE_DOWNLOAD_DIR_PATH) && SettingUtils.TheSettings.HasChangeDir == 0)
             {
                 SettingUtils.TheSettings.HasChangeDir = 1;
                 // FILE_NEW_OWNLOAD_PATH must already be set by CreateDefaultPath, otherwise a null
                 // path is stored here.
                 SettingUtils.TheSettings.DownloadPath = Files.FILE_NEW_OWNLOAD_PATH;
             }
-            bool flag7 = !Directory.Exists(Files.WEB_CACHE_PATH);
-            if (flag7)
+            if (!Directory.Exists(Files.WEB_CACHE_PATH))
             {
                 Directory.CreateDirectory(Files.WEB_CACHE_PATH);
             }
-            bool flag8 = !Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH);
-            if (flag8)
+            if (!Directory.Exists(Files.FILE_NEMU_LOG_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_NEMU_LOG_DIR_PATH);
             }
             // An existing folder is probed for write access; a missing folder is created, and if
             // that fails the default root-drive folder is used instead.
-            bool flag9 = Directory.Exists(SettingUtils.TheSettings.DownloadPath);
-            if (flag9)
+            if (Directory.Exists(SettingUtils.TheSettings.DownloadPath))
             {
-                bool flag10 = !string.IsNullOrEmpty(Files.CheckDownloadPath(SettingUtils.TheSettings.DownloadPath));
-                if (flag10)
+                if (!string.IsNullOrEmpty(Files.CheckDownloadPath(SettingUtils.TheSettings.DownloadPath)))
                 {
                     try
                     {
                         SettingUtils.TheSettings.DownloadPath = Files.FILE_NEW_OWNLOAD_PATH;
-                        bool flag11 = !Directory.Exists(Files.FILE_NEW_OWNLOAD_PATH);
-                        if (flag11)
+                        if (!Directory.Exists(Files.FILE_NEW_OWNLOAD_PATH))
                         {
                             Directory.CreateDirectory(Files.FILE_NEW_OWNLOAD_PATH);
                         }
@@ -263,9 +249,8 @@ namespace AppStore.Utils
         {
             // A drive root such as "D:\\" equals its own path root and is refused. The returned
             // strings are user-facing messages; null means the path is usable.
-            bool flag = Path.GetPathRoot(path).Equals(path);
             string result;
-            if (flag)
+            if (Path.GetPathRoot(path).Equals(path))
             {
                 result = "不能将下载路径设置成根目录";
             }
@@ -275,9 +260,9 @@ namespace AppStore.Utils
                 {
                     // A Ticks-suffixed name makes a clash with an existing file unlikely; the file
                     // is created and deleted at once only to prove write access.
-                    string path2 = path + "\\t" + DateTime.Now.Ticks.ToString();
-                    File.Create(path2).Close();
-                    File.Delete(path2);
+                    string probePath = path + "\\t" + DateTime.Now.Ticks.ToString();
+                    File.Create(probePath).Close();
+                    File.Delete(probePath);
                 }
                 catch (UnauthorizedAccessException)
                 {
@@ -294,8 +279,7 @@ namespace AppStore.Utils
             // Without a WPF Application (early startup, shutdown or non-UI use) the write happens
             // at once on the calling thread; otherwise it is queued to the dispatcher so appends
             // happen one at a time on the UI thread.
-            bool flag = Application.Current == null;
-            if (flag)
+            if (Application.Current == null)
             {
                 try
                 {
@@ -340,8 +324,7 @@ namespace AppStore.Utils
 
         public static void Log(string cotents)
         {
-            bool flag = string.IsNullOrEmpty(cotents);
-            if (!flag)
+            if (!string.IsNullOrEmpty(cotents))
             {
                 try
                 {
@@ -355,13 +338,13 @@ namespace AppStore.Utils
 
         public static void LogTitle()
         {
-            string text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string time = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // The first banner line is written synchronously while the rest are queued, so with a
             // dispatcher present other queued log lines may come before the remaining banner
             // lines.
             Files.SavelogsR("===============================================\r\n");
             Files.Savelogs("==                                            " + ResUtils.GetVersion() + (NetWorks.IS_REAL ? "REAL" : "DBUG") + "                                             ==\r\n");
-            Files.Savelogs("==                                     " + text + "                                     ==\r\n");
+            Files.Savelogs("==                                     " + time + "                                     ==\r\n");
             Files.Savelogs("===============================================\r\n");
         }
 
@@ -369,16 +352,14 @@ namespace AppStore.Utils
         {
             string[] files = Directory.GetFiles(Files.FILE_LOG_DIR_PATH);
             // GetFiles returns an empty array rather than null; the check only skips the loop.
-            bool flag = files != null && files.Length != 0;
-            if (flag)
+            if (files != null && files.Length != 0)
             {
                 for (int i = 0; i < files.Length; i++)
                 {
                     DateTime creationTime = File.GetCreationTime(files[i]);
                     // 864000 seconds is 10 days; a log whose creation time is more than 10 days
                     // old is deleted. GetCreationTime is local time, matching DateTime.Now.
-                    bool flag2 = (DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 864000L;
-                    if (flag2)
+                    if ((DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 864000L)
                     {
                         File.Delete(files[i]);
                     }
@@ -388,8 +369,7 @@ namespace AppStore.Utils
 
         public static void ClearTheAppDirs()
         {
-            bool flag = Directory.Exists(Files.FILE_TEMP_PATH);
-            if (flag)
+            if (Directory.Exists(Files.FILE_TEMP_PATH))
             {
                 try
                 {
@@ -400,8 +380,7 @@ namespace AppStore.Utils
                     Console.WriteLine(ex.Message);
                 }
             }
-            bool flag2 = Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag2)
+            if (Directory.Exists(Files.FILE_DIR_PATH))
             {
                 try
                 {
@@ -416,8 +395,7 @@ namespace AppStore.Utils
 
         public static void ClearTempAndLogs()
         {
-            bool flag = Directory.Exists(Files.FILE_TEMP_PATH);
-            if (flag)
+            if (Directory.Exists(Files.FILE_TEMP_PATH))
             {
                 try
                 {
@@ -428,27 +406,25 @@ namespace AppStore.Utils
                     Console.WriteLine(ex.Message);
                 }
             }
-            bool flag2 = Directory.Exists(Files.FILE_LOG_DIR_PATH);
-            if (flag2)
+            if (Directory.Exists(Files.FILE_LOG_DIR_PATH))
             {
                 try
                 {
-                    foreach (string text in Directory.GetFiles(Files.FILE_LOG_DIR_PATH))
+                    foreach (string logFile in Directory.GetFiles(Files.FILE_LOG_DIR_PATH))
                     {
-                        DateTime creationTime = File.GetCreationTime(text);
+                        DateTime creationTime = File.GetCreationTime(logFile);
                         // 2592000 seconds is 30 days, so this pass only removes logs older than 30
                         // days. ClearLogsIf later in CreateAppDir applies the stricter 10-day
                         // limit.
-                        bool flag3 = (DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 2592000L;
-                        if (flag3)
+                        if ((DateTime.Now.Ticks - creationTime.Ticks) / 10000000L > 2592000L)
                         {
-                            File.Delete(text);
+                            File.Delete(logFile);
                         }
                     }
                 }
-                catch (Exception arg)
+                catch (Exception ex)
                 {
-                    Console.WriteLine(arg);
+                    Console.WriteLine(ex);
                 }
             }
         }
@@ -460,16 +436,14 @@ namespace AppStore.Utils
             {
                 try
                 {
-                    bool flag = string.IsNullOrEmpty(fileCache.Path);
-                    if (flag)
+                    if (string.IsNullOrEmpty(fileCache.Path))
                     {
                         continue;
                     }
                     // Files last written more than 7 days ago are deleted and dropped from the
                     // list; entries with no path are dropped too. If a check or delete fails the
                     // entry is dropped silently, leaving the file on disk.
-                    bool flag2 = File.GetLastWriteTime(fileCache.Path).AddDays(7.0) < DateTime.Now;
-                    if (flag2)
+                    if (File.GetLastWriteTime(fileCache.Path).AddDays(7.0) < DateTime.Now)
                     {
                         File.Delete(fileCache.Path);
                     }
@@ -487,9 +461,8 @@ namespace AppStore.Utils
 
         public static string GetFileName(string path)
         {
-            bool flag = path == null;
             string result;
-            if (flag)
+            if (path == null)
             {
                 result = string.Empty;
             }
@@ -544,16 +517,14 @@ namespace AppStore.Utils
             {
                 try
                 {
-                    bool flag = encoder != null;
-                    if (flag)
+                    if (encoder != null)
                     {
                         // Saving happens in finally so the stream is closed even when encoding
                         // fails. If FileMode.Create succeeded but rendering failed, an empty file
                         // is left at path.
                         encoder.Save(fileStream);
                     }
-                    bool flag2 = fileStream != null;
-                    if (flag2)
+                    if (fileStream != null)
                     {
                         fileStream.Close();
                         fileStream.Dispose();
@@ -573,8 +544,7 @@ namespace AppStore.Utils
             // RenameFile takes only a new name within the same folder and fails if the target
             // exists.
             Computer computer = new Computer();
-            bool flag = File.Exists(filePath);
-            if (flag)
+            if (File.Exists(filePath))
             {
                 try
                 {
@@ -631,25 +601,23 @@ namespace AppStore.Utils
 
         public static void ClearFlags()
         {
-            string path = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
-            string path2 = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
-            bool flag = File.Exists(path2);
-            if (flag)
+            string maxFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
+            string clearFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
+            if (File.Exists(clearFlag))
             {
                 try
                 {
-                    File.Delete(path2);
+                    File.Delete(clearFlag);
                 }
                 catch
                 {
                 }
             }
-            bool flag2 = File.Exists(path);
-            if (flag2)
+            if (File.Exists(maxFlag))
             {
                 try
                 {
-                    File.Delete(path);
+                    File.Delete(maxFlag);
                 }
                 catch
                 {
@@ -663,25 +631,23 @@ namespace AppStore.Utils
         /// </summary>
         public static int GetTheFlagAndClear()
         {
-            string path = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
-            string path2 = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
-            bool flag = File.Exists(path2);
+            string maxFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "max";
+            string clearFlag = Files.FILE_LOG_DIR_PATH + "/" + PubDef.FLAG + "clas";
             int result;
-            if (flag)
+            if (File.Exists(clearFlag))
             {
                 try
                 {
-                    File.Delete(path2);
+                    File.Delete(clearFlag);
                 }
                 catch
                 {
                 }
-                bool flag2 = File.Exists(path);
-                if (flag2)
+                if (File.Exists(maxFlag))
                 {
                     try
                     {
-                        File.Delete(path);
+                        File.Delete(maxFlag);
                     }
                     catch
                     {
@@ -691,12 +657,11 @@ namespace AppStore.Utils
             }
             else
             {
-                bool flag3 = File.Exists(path);
-                if (flag3)
+                if (File.Exists(maxFlag))
                 {
                     try
                     {
-                        File.Delete(path);
+                        File.Delete(maxFlag);
                     }
                     catch
                     {
@@ -713,13 +678,11 @@ namespace AppStore.Utils
 
         public static void SaveTheTabInfo(List<PageInfo> list)
         {
-            bool flag = !Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag)
+            if (!Directory.Exists(Files.FILE_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DIR_PATH);
             }
-            bool flag2 = !Directory.Exists(Files.FILE_TAB_SAVE_PATH);
-            if (flag2)
+            if (!Directory.Exists(Files.FILE_TAB_SAVE_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_TAB_SAVE_PATH);
             }
@@ -732,8 +695,7 @@ namespace AppStore.Utils
             List<FileCache> result = new List<FileCache>();
             try
             {
-                bool flag = !File.Exists(Files.FILE_DOWNLOAD_SAVE_PATH);
-                if (flag)
+                if (!File.Exists(Files.FILE_DOWNLOAD_SAVE_PATH))
                 {
                     return result;
                 }
@@ -745,8 +707,7 @@ namespace AppStore.Utils
             catch
             {
             }
-            bool flag2 = result == null;
-            if (flag2)
+            if (result == null)
             {
                 result = new List<FileCache>();
             }
@@ -755,11 +716,9 @@ namespace AppStore.Utils
 
         public static void SaveTheDownloadFiles(List<FileCache> list)
         {
-            bool flag = list == null;
-            if (!flag)
+            if (list != null)
             {
-                bool flag2 = !Directory.Exists(Files.FILE_DIR_PATH);
-                if (flag2)
+                if (!Directory.Exists(Files.FILE_DIR_PATH))
                 {
                     Directory.CreateDirectory(Files.FILE_DIR_PATH);
                 }
@@ -799,8 +758,7 @@ namespace AppStore.Utils
             List<PageInfo> result = new List<PageInfo>();
             try
             {
-                bool flag = !File.Exists(Files.FILE_TAB_SAVE_PATH_INFO);
-                if (flag)
+                if (!File.Exists(Files.FILE_TAB_SAVE_PATH_INFO))
                 {
                     return result;
                 }
@@ -809,8 +767,7 @@ namespace AppStore.Utils
             catch
             {
             }
-            bool flag2 = result == null;
-            if (flag2)
+            if (result == null)
             {
                 result = new List<PageInfo>();
             }
@@ -822,8 +779,7 @@ namespace AppStore.Utils
             string result;
             try
             {
-                bool flag = !Directory.Exists(path);
-                if (flag)
+                if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
@@ -838,8 +794,7 @@ namespace AppStore.Utils
 
         public static void SaveTheIgnoreAppList(List<AppInfoIgno> list)
         {
-            bool flag = !Directory.Exists(Files.FILE_DIR_PATH);
-            if (flag)
+            if (!Directory.Exists(Files.FILE_DIR_PATH))
             {
                 Directory.CreateDirectory(Files.FILE_DIR_PATH);
             }
@@ -852,8 +807,7 @@ namespace AppStore.Utils
             List<AppInfoIgno> result = new List<AppInfoIgno>();
             try
             {
-                bool flag = !File.Exists(Files.FILE_IGNOAPP_SAVE_PATH_INFO);
-                if (flag)
+                if (!File.Exists(Files.FILE_IGNOAPP_SAVE_PATH_INFO))
                 {
                     return result;
                 }
@@ -862,8 +816,7 @@ namespace AppStore.Utils
             catch
             {
             }
-            bool flag2 = result == null;
-            if (flag2)
+            if (result == null)
             {
                 result = new List<AppInfoIgno>();
             }
@@ -878,10 +831,9 @@ namespace AppStore.Utils
         {
             // An empty prePath means use the default root-drive folder; otherwise prePath becomes
             // the nemu folder itself, not its parent.
-            bool flag = string.IsNullOrEmpty(prePath);
-            if (flag)
+            if (string.IsNullOrEmpty(prePath))
             {
-                Files.GetMumuPath(1);
+                Files.SetMumuPath(1);
             }
             else
             {
@@ -896,15 +848,14 @@ namespace AppStore.Utils
             // Ensures the folders exist and may repoint the emulator folders to data.path before
             // saving.
             Files.CreateMumuDirIf(data.path);
-            string text = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, "installs");
+            string path = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, "installs");
             string contents = Strings.Encode(NetWorks.ObjectToJson(data));
-            File.WriteAllText(text, contents);
+            File.WriteAllText(path, contents);
         }
 
         public static void CopyFolder(string sourceFolderPath, string destinationFolderPath)
         {
-            bool flag = !Directory.Exists(destinationFolderPath);
-            if (flag)
+            if (!Directory.Exists(destinationFolderPath))
             {
                 Directory.CreateDirectory(destinationFolderPath);
             }
@@ -914,10 +865,10 @@ namespace AppStore.Utils
                 string destFileName = Path.Combine(destinationFolderPath, fileInfo.Name);
                 fileInfo.CopyTo(destFileName, true);
             }
-            foreach (DirectoryInfo directoryInfo2 in directoryInfo.GetDirectories())
+            foreach (DirectoryInfo subDirectory in directoryInfo.GetDirectories())
             {
-                string destinationFolderPath2 = Path.Combine(destinationFolderPath, directoryInfo2.Name);
-                Files.CopyFolder(directoryInfo2.FullName, destinationFolderPath2);
+                string destinationSubFolderPath = Path.Combine(destinationFolderPath, subDirectory.Name);
+                Files.CopyFolder(subDirectory.FullName, destinationSubFolderPath);
             }
         }
 
@@ -927,8 +878,7 @@ namespace AppStore.Utils
             try
             {
                 string path = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, "installs");
-                bool flag = !File.Exists(path);
-                if (flag)
+                if (!File.Exists(path))
                 {
                     mumuAppData.list = new List<AndroidAppData>();
                     return mumuAppData;
@@ -947,9 +897,8 @@ namespace AppStore.Utils
         public static string CheckIconExit(string name)
         {
             string path = Path.Combine(Files.FILE_NEMU_DATA_DIR_PATH, name + ".png");
-            bool flag = File.Exists(path);
             string result;
-            if (flag)
+            if (File.Exists(path))
             {
                 result = path;
             }
@@ -966,18 +915,16 @@ namespace AppStore.Utils
         /// </summary>
         public static StartCardData GetStartSave()
         {
-            bool flag = File.Exists(Files.FILE_TAB_SAVE_START_INFO);
             StartCardData result;
-            if (flag)
+            if (File.Exists(Files.FILE_TAB_SAVE_START_INFO))
             {
-                string text = File.ReadAllText(Files.FILE_TAB_SAVE_START_INFO);
-                bool flag2 = string.IsNullOrEmpty(text);
-                if (flag2)
+                string json = File.ReadAllText(Files.FILE_TAB_SAVE_START_INFO);
+                if (string.IsNullOrEmpty(json))
                 {
                     result = null;
                     return result;
                 }
-                result = (StartCardData)NetWorks.JsonToObject(text, new StartCardData());
+                result = (StartCardData)NetWorks.JsonToObject(json, new StartCardData());
             }
             else
             {
@@ -1001,9 +948,8 @@ namespace AppStore.Utils
 
         public static string DetectExeArchitecture(string filePath)
         {
-            bool flag = !File.Exists(filePath);
             string result;
-            if (flag)
+            if (!File.Exists(filePath))
             {
                 result = "";
             }

@@ -22,8 +22,7 @@ internal class ResUtils
         string[] subKeyNames = registryKey.GetSubKeyNames();
         if (subKeyNames != null)
         {
-            string[] array = subKeyNames;
-            foreach (string text in array)
+            foreach (string text in subKeyNames)
             {
                 // Name matching here is case sensitive while registry names are not, so a
                 // differently cased key is not found and CreateSubKey opens it anyway.
@@ -53,9 +52,9 @@ internal class ResUtils
         object value = theAppKey.GetValue(key);
         theAppKey.Close();
         // Values of any non-string registry kind are reported as absent.
-        if (value != null && value is string)
+        if (value is string text)
         {
-            return (string)value;
+            return text;
         }
         return null;
     }
