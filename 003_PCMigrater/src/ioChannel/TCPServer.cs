@@ -61,19 +61,14 @@ namespace ioChannel
 
         private Byte[] Long2Byte(Int64 i)
         {
-            Int64 hport = IPAddress.HostToNetworkOrder(i);
-            Byte[] a2 = BitConverter.GetBytes(hport);
-            return a2;
+            return BitConverter.GetBytes(IPAddress.HostToNetworkOrder(i));
         }
 
         private void TCPServerWaitConnectEntry()
         {
             Console.WriteLine("server start!");
 
-            string        serverAddr = m_serverAddr;
-            int           serverPort = m_serverPort;
-            IPAddress     ipAddress  = IPAddress.Parse(serverAddr);
-            IPEndPoint    ipEndpoint = new IPEndPoint(ipAddress, serverPort);
+            IPEndPoint    ipEndpoint = new IPEndPoint(IPAddress.Parse(m_serverAddr), m_serverPort);
             Socket        remote     = null;
             bool          success    = false;
             while (!m_bStopServer)
@@ -118,7 +113,6 @@ namespace ioChannel
 
                     if (remote != null)
                     {
-                        FileStream fs = null;
                         try
                         {
                             Console.WriteLine("Client Connected! Wait");
@@ -197,8 +191,6 @@ namespace ioChannel
         {
             Console.WriteLine("server start!");
 
-            IPAddress  ipAddress  = IPAddress.Parse(m_serverAddr);
-            IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, m_serverPort);
             Socket     remote     = m_remote;
 
             if (remote != null)
