@@ -224,17 +224,17 @@ namespace ioChannel
 
                             do
                             {
-                                int recLength = fs.Read(contents, 0, contents.Length);
-                                int  waitLength = 0;
+                                int readLength = fs.Read(contents, 0, contents.Length);
+                                int  sentLength = 0;
 
                                 do
                                 {
-                                    int sendLength = remote.Send(contents, waitLength, recLength - waitLength, SocketFlags.None);
-                                    waitLength += sendLength;
+                                    int sendLength = remote.Send(contents, sentLength, readLength - sentLength, SocketFlags.None);
+                                    sentLength += sendLength;
                                     MigrationExecHelper.sendFileLength += sendLength;
-                                } while (waitLength < recLength);
+                                } while (sentLength < readLength);
 
-                                pos += recLength;
+                                pos += readLength;
                             } while (pos < fs.Length);
 
                             fs.Close();
