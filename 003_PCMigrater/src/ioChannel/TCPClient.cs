@@ -84,12 +84,10 @@ public     class TcpClient
 
         public bool Connect()
         {
-            bool task_over = false;
+            bool connected = false;
             finishTestNum = 0;
             m_clientSocket = null;
-            PCMigrater.TCPScaner scanner = new PCMigrater.TCPScaner();
-            string hostIp     = "";
-            hostIp = PCMigrater.UdpScaner.udpScan(m_matchCode);
+            string hostIp = PCMigrater.UdpScaner.udpScan(m_matchCode);
             if ("" != hostIp)
             {
                 Socket socket = null;
@@ -112,7 +110,7 @@ public     class TcpClient
                     if (buff[0] == 0)
                     {
                         m_serverAddr   = serverAddr;
-                        task_over        = true;
+                        connected        = true;
                         m_clientSocket = socket;
                         Console.WriteLine("try to connect  connected");
                         try
@@ -127,7 +125,7 @@ public     class TcpClient
                     else
                     {
                         socket.Close();
-                        task_over = false;
+                        connected = false;
                     }
                 }
                 catch (Exception e)
@@ -136,11 +134,8 @@ public     class TcpClient
                     socket?.Close();
                 }
             }
-            else
-            {
-            }
 
-            return task_over;
+            return connected;
         }
 
         public void Start()
@@ -197,7 +192,6 @@ public     class TcpClient
             }
             else
             {
-                bool result = false;
                 MainWindow.displayInfo.migrateBytes  = dataSize;
                 MainWindow.displayInfo.MigrateSize = MigrateDisplayInfo.Bytes2String(MainWindow.displayInfo.migrateBytes);
                 if (m_StartTransferFiles != null)
@@ -205,7 +199,7 @@ public     class TcpClient
                     m_StartTransferFiles();
                 }
 
-                result = MigrationExecHelper.DoReceiveFiles(this, m_path);
+                bool result = MigrationExecHelper.DoReceiveFiles(this, m_path);
                 if (!result)
                 {
                     if (m_ConnectFail != null)
