@@ -233,8 +233,8 @@ public     class TcpClient
 
         public byte[] Read()
         {
-            byte[] sendBuf = Encoding.UTF8.GetBytes("");
-            m_clientSocket.Receive(sendBuf, sendBuf.Length, SocketFlags.None);
+            byte[] emptyBuf = Encoding.UTF8.GetBytes("");
+            m_clientSocket.Receive(emptyBuf, emptyBuf.Length, SocketFlags.None);
 
             //读file名长度
             byte[] fileNameLenBuf = new byte[8];
@@ -313,14 +313,14 @@ public     class TcpClient
 
             Console.WriteLine(String.Format("read file {0}", fileSize));
             long pos     = 0;
-            long fileLen = fileSize - pos;
+            long remaining = fileSize - pos;
 
             do
             {
                 //接收文件
                 byte[] fsBuf = new byte[2 * 1024 * 1024];
-                recvByte = m_clientSocket.Receive(fsBuf, fileLen>2*1024*1024 ?2 * 1024 * 1024:(int)fileLen, SocketFlags.None);
-                if (recvByte == 0 && fileLen > 0)
+                recvByte = m_clientSocket.Receive(fsBuf, remaining>2*1024*1024 ?2 * 1024 * 1024:(int)remaining, SocketFlags.None);
+                if (recvByte == 0 && remaining > 0)
                 {
                     throw new IOException("Connection closed while receiving data.");
                 }
@@ -328,8 +328,8 @@ public     class TcpClient
 
                 fs.Write(fsBuf, 0, recvByte);
                 pos     += recvByte;
-                fileLen =  fileSize - pos;
-            } while (fileLen != 0);
+                remaining =  fileSize - pos;
+            } while (remaining != 0);
         }
 
         public bool IsConnected()
