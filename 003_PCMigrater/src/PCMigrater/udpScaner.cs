@@ -118,9 +118,9 @@ namespace PCMigrater
             serverAddr = "";
             Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             Client.Bind(new IPEndPoint(IPAddress.Any, 9002));
-            Thread threadRecv = new Thread(ClientRecvMsg);
-            threadRecv.IsBackground = true;
-            threadRecv.Start();
+            Thread recvThread = new Thread(ClientRecvMsg);
+            recvThread.IsBackground = true;
+            recvThread.Start();
             try
             {
                 foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces()
@@ -163,7 +163,7 @@ namespace PCMigrater
 
             Thread.Sleep(3000);
             Client.Close();
-            threadRecv.Join();
+            recvThread.Join();
             return serverAddr;
         }
 
