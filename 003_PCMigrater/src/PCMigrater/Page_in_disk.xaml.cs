@@ -24,7 +24,7 @@ namespace PCMigrater
             // Counts removable drives, not backup folders: a removable drive with no matching
             // folder still counts, so the no-device page is shown only when there are no removable
             // drives at all.
-            int number = 0;
+            int removableDrives = 0;
             // DataContext is set before InitializeComponent so the StoreLink binding in the markup
             // has a source when the page loads.
             this.DataContext = MainWindow.displayInfo;
@@ -34,41 +34,41 @@ namespace PCMigrater
             {
                 if (rootInfo.DriveType == DriveType.Removable)
                 {
-                    number++;
+                    removableDrives++;
                     // A drive that is not ready (an empty card reader) has no label or folders to list.
                     if (!rootInfo.IsReady)
                         continue;
-                    Expander list = new Expander();
-                    list.Header = rootInfo.VolumeLabel + "(" + rootInfo.Name + ")";
-                    list.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#E6EFFE"));
-                    ListBox i = new ListBox();
-                    i.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
-                    list.Content = i;
+                    Expander driveExpander = new Expander();
+                    driveExpander.Header = rootInfo.VolumeLabel + "(" + rootInfo.Name + ")";
+                    driveExpander.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#E6EFFE"));
+                    ListBox folderList = new ListBox();
+                    folderList.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FFFFFF"));
+                    driveExpander.Content = folderList;
 
                     DirectoryInfo root = new DirectoryInfo(rootInfo.Name);
-                    foreach (DirectoryInfo route in root.GetDirectories())
+                    foreach (DirectoryInfo folder in root.GetDirectories())
                     {
                         // Only top-level folders of each drive are checked, and the match is a
                         // case-sensitive substring, so any folder whose name merely contains this
                         // text is listed.
-                        if (route.Name.Contains("dorsalin_switch"))
+                        if (folder.Name.Contains("dorsalin_switch"))
                         {
                             ListBoxItem item = new ListBoxItem();
-                            item.Content = route.FullName;
+                            item.Content = folder.FullName;
                             item.IsEnabled = true;
                             // Each item carries its full folder path; selecting an item in any
                             // drive's list overwrites MigrateDataPath, so the last selection wins.
                             item.Selected += new RoutedEventHandler(Click_Select_Disk);
-                            i.Items.Add(item);
+                            folderList.Items.Add(item);
                         }
                     }
 
-                    DiskList.Children.Add(list);
+                    DiskList.Children.Add(driveExpander);
                 }
             }
 
             // 如果搜索不到可移动磁盘，跳转到无设备页面
-            if (number == 0)
+            if (removableDrives == 0)
             {
                 Page_in_disk_no_device sub = new Page_in_disk_no_device(info);
                 // The disk list has already been built by this point; replacing Content hides it

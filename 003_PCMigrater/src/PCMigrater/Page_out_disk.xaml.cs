@@ -21,12 +21,12 @@ namespace PCMigrater
             this.DataContext = MainWindow.displayInfo;
             InitializeComponent();
 
-            int number = 0;
+            int removableDrives = 0;
             foreach (DriveInfo rootInfo in DriveInfo.GetDrives())
             {
                 if (rootInfo.DriveType == DriveType.Removable)
                 {
-                    number++;
+                    removableDrives++;
                     // A drive that is not ready (an empty card reader) is counted but not offered.
                     if (!rootInfo.IsReady)
                         continue;
@@ -38,7 +38,7 @@ namespace PCMigrater
             }
 
             // 如果搜索不到可移动磁盘，跳转到无设备页面
-            if (number == 0)
+            if (removableDrives == 0)
             {
                 Page_out_disk_no_device sub = new Page_out_disk_no_device(info);
                 Content = new Frame { Content = sub };
