@@ -290,8 +290,7 @@ namespace PCMigrater
             // import has finished.
             return System.Threading.Tasks.Task.Run(() =>
             {
-                int appNum = 0;
-                appNum = ApplicationsHelper.doInstallableApplicationsAction(storeLocation);
+                int appNum = ApplicationsHelper.doInstallableApplicationsAction(storeLocation);
                 // Bound display fields are updated through the Dispatcher because this code runs
                 // off the UI thread.
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, (ThreadStart)delegate

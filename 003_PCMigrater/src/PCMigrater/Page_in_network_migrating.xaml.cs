@@ -170,13 +170,12 @@ namespace PCMigrater
         {
             try
             {
-                Int32 appInstallNum = 0;
                 // Marked finished and the keepalive stopped first, because the sender may
                 // disconnect once the transfer is done and that must not trigger the fail page.
                 transportFinish = true;
                 keepAliveTimer.Stop();
                 Set_Page_Transport_Finish();
-                appInstallNum = Helpers.ApplicationsHelper.doInstallableApplicationsAction(Page_in_network_connected.defaultInputStorePath);
+                Int32 appInstallNum = Helpers.ApplicationsHelper.doInstallableApplicationsAction(Page_in_network_connected.defaultInputStorePath);
                 Set_Page_AppInstall_Finish(appInstallNum);
                 Helpers.MigrationExecHelper.DoImport(null, Page_in_network_connected.defaultInputStorePath);
                 Set_Page_Migrate_Finish();
