@@ -48,7 +48,7 @@ namespace PCMigrater
                 {
                     // The registration is disposed when the block exits, so cancelling after Start
                     // has returned no longer closes the socket.
-                    using (CancellationTokenRegistration token = cts.Token.Register(() => MainWindow.tcpClient.Close()))
+                    using (cts.Token.Register(() => MainWindow.tcpClient.Close()))
                     {
                         // 建立连接
                         MainWindow.tcpClient.setPath(defaultInputStorePath);

@@ -160,10 +160,9 @@ namespace PCMigrater
                     string ip = "0.0.0.0";
                     int port = 8888;
                     
-                    string phaseStr = code;
                     // The six-digit code is passed to the client as its pairing phrase; the result
                     // is stored in the shared static so later pages can use the same connection.
-                    MainWindow.tcpClient = new ioChannel.TcpClient(ip, port, phaseStr);
+                    MainWindow.tcpClient = new ioChannel.TcpClient(ip, port, code);
                     bool connectResult = MainWindow.tcpClient.Connect();
                     if (connectResult)
                     {

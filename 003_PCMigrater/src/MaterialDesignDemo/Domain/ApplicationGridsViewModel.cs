@@ -137,9 +137,9 @@ namespace MaterialDesignDemo.Domain
         private static ObservableCollection<SelectApplicationViewModel> CreateData(MigrateAppInfo info)
         {
             var models = new ObservableCollection<SelectApplicationViewModel>();
-            List<ApplicationsHelper.StoreApplicationInfo> dirlist = ApplicationsHelper.getAllApplications();
+            List<ApplicationsHelper.StoreApplicationInfo> applications = ApplicationsHelper.getAllApplications();
 
-            foreach (var item in dirlist)
+            foreach (var item in applications)
             {
                 // Programs not matched by the switch below keep a null Icon.
                 var model = new SelectApplicationViewModel { Name = item.name, Description = item.description, IsSelected = info.ApplicationList.Contains(item.name) };
@@ -190,7 +190,7 @@ namespace MaterialDesignDemo.Domain
             };
 
             //show the dialog
-            var result = await DialogHost.Show(view, "RootDialog", ClosingEventHandler);
+            await DialogHost.Show(view, "RootDialog", ClosingEventHandler);
         }
     }
 }
