@@ -253,9 +253,9 @@ namespace PCMigrater
         /// box; the sixth box has no handler and keeps focus.
         /// </summary>
         private void textInput(object sender, RoutedEventArgs e) {
-            TextBox next = e.Source as TextBox;
-            if (next != null) {
-                next.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+            TextBox box = e.Source as TextBox;
+            if (box != null) {
+                box.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
             }
             e.Handled = true;
         }
