@@ -94,7 +94,7 @@ namespace PCMigrater
             if (MainWindow.displayInfo.MigrateTimeSeconds > 1)
             {
                 MainWindow.displayInfo.MigrateTimeSeconds = MainWindow.displayInfo.MigrateTimeSeconds - 1;
-                bar_progress.Value = (100.0 - ((double)MainWindow.displayInfo.MigrateTimeSeconds) / (double)totalSeconds * 100.0);
+                bar_progress.Value = 100.0 - (double)MainWindow.displayInfo.MigrateTimeSeconds / totalSeconds * 100.0;
 
             }
             long folderSize = MaterialDesignDemo.Domain.DirecotryGridsViewModel.GetDirectoryLength(info.MigrateDataPath);
