@@ -15,7 +15,7 @@ namespace MaterialDesignDemo.Domain
     /// </summary>
     public class DirecotryGridsViewModel : ViewModelBase
     {
-        private MigrateDirInfo DirectoryInfo;
+        private MigrateDirInfo dirInfo;
 
         public string MigrateSize
         {
@@ -39,10 +39,10 @@ namespace MaterialDesignDemo.Domain
 
         public DirecotryGridsViewModel(MigrateDirInfo dirInfo, Page_out_diretory page)
         {
-            DirectoryInfo = dirInfo;
+            this.dirInfo = dirInfo;
             // Starting ticks are set before handlers are attached, so preselected folders are not
             // added to migrateBytes here.
-            Items = CreateData(DirectoryInfo);
+            Items = CreateData(dirInfo);
 
             foreach (var model in Items)
             {
@@ -108,7 +108,7 @@ namespace MaterialDesignDemo.Domain
             switch (name)
             {
                 case "My Documents":
-                   DirectoryInfo.MyDocuments = isSelected;
+                   dirInfo.MyDocuments = isSelected;
                     dirSize = GetDirectoryLength(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
                     if (isSelected)
                     {
@@ -125,7 +125,7 @@ namespace MaterialDesignDemo.Domain
                     MigrateTime = MainWindow.displayInfo.MigrateTime;
                     break;
                 case "My Video":
-                   DirectoryInfo.MyVideo = isSelected;
+                   dirInfo.MyVideo = isSelected;
                     dirSize = GetDirectoryLength(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos));
                     if (isSelected)
                     {
@@ -139,7 +139,7 @@ namespace MaterialDesignDemo.Domain
                     MigrateTime = MainWindow.displayInfo.MigrateTime;
                     break;
                 case "My Music":
-                   DirectoryInfo.MyMusic = isSelected;
+                   dirInfo.MyMusic = isSelected;
                     dirSize = GetDirectoryLength(Environment.GetFolderPath(Environment.SpecialFolder.MyMusic));
                     if (isSelected)
                     {
@@ -153,7 +153,7 @@ namespace MaterialDesignDemo.Domain
                     MigrateTime = MainWindow.displayInfo.MigrateTime;
                     break;
                 case "My Pictures":
-                   DirectoryInfo.MyPictures = isSelected;
+                   dirInfo.MyPictures = isSelected;
                     dirSize = GetDirectoryLength(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures));
                     if (isSelected)
                     {
@@ -167,7 +167,7 @@ namespace MaterialDesignDemo.Domain
                     MigrateTime = MainWindow.displayInfo.MigrateTime;
                     break;
                 case "Download":
-                    DirectoryInfo.Download = isSelected;
+                    dirInfo.Download = isSelected;
                     // Environment.SpecialFolder has no Downloads member, so this path comes from
                     // the Code Pack's KnownFolders.
                     dirSize = GetDirectoryLength(KnownFolders.Downloads.Path);
@@ -183,7 +183,7 @@ namespace MaterialDesignDemo.Domain
                     MigrateTime = MainWindow.displayInfo.MigrateTime;
                     break;
                 case "Desktop":
-                   DirectoryInfo.Desktop = isSelected;
+                   dirInfo.Desktop = isSelected;
                     dirSize = GetDirectoryLength(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
                     if (isSelected)
                     {
@@ -197,7 +197,7 @@ namespace MaterialDesignDemo.Domain
                     MigrateTime = MainWindow.displayInfo.MigrateTime;
                     break;
                 case "App Data":
-                   DirectoryInfo.AppData = isSelected;
+                   dirInfo.AppData = isSelected;
                     dirSize = GetDirectoryLength(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
                     if (isSelected)
                     {
@@ -217,15 +217,15 @@ namespace MaterialDesignDemo.Domain
                     {
                         // ExtDirs is kept free of duplicates, and removing an absent path does
                         // nothing.
-                        if (!this.DirectoryInfo.ExtDirs.Contains(name))
-                            this.DirectoryInfo.ExtDirs.Add(name);
+                        if (!this.dirInfo.ExtDirs.Contains(name))
+                            this.dirInfo.ExtDirs.Add(name);
                         dirSize = GetDirectoryLength(name);
                         MainWindow.displayInfo.migrateBytes += dirSize;
                     }
                     else
                     {
-                        if (this.DirectoryInfo.ExtDirs.Contains(name))
-                            this.DirectoryInfo.ExtDirs.Remove(name);
+                        if (this.dirInfo.ExtDirs.Contains(name))
+                            this.dirInfo.ExtDirs.Remove(name);
                         dirSize = GetDirectoryLength(name);
                         MainWindow.displayInfo.migrateBytes -= dirSize;
                     }
@@ -240,7 +240,7 @@ namespace MaterialDesignDemo.Domain
             get 
             {
                 //界面UI和模型同步
-                return DirectoryInfo.AllSelected;
+                return dirInfo.AllSelected;
             }
             set
             {
@@ -248,11 +248,11 @@ namespace MaterialDesignDemo.Domain
                 if (value.HasValue)
                 {
                     SelectAll(value.Value, Items);
-                    DirectoryInfo.AllSelected = value.Value;
+                    dirInfo.AllSelected = value.Value;
                     OnPropertyChanged("IsAllItems1Selected");
                     // Must come after SelectAll, since each row change sets SelectSpecificItem to
                     // true.
-                    DirectoryInfo.SelectSpecificItem = false;
+                    dirInfo.SelectSpecificItem = false;
 
                 } 
             }
@@ -266,25 +266,25 @@ namespace MaterialDesignDemo.Domain
             }
         }
 
-        private static ObservableCollection<SelectDirectoryViewModel> CreateData(MigrateDirInfo DirectoryInfo)
+        private static ObservableCollection<SelectDirectoryViewModel> CreateData(MigrateDirInfo dirInfo)
         {
             // These Name strings must match the case labels in UpdateMigrateinfo exactly, or a
             // tick falls to the default branch and is treated as a path.
             var models = new ObservableCollection<SelectDirectoryViewModel>
             {
-                new SelectDirectoryViewModel { Name = "My Documents", Description = "Documents", IsSelected = DirectoryInfo.MyDocuments },
-                new SelectDirectoryViewModel { Name = "My Video", Description = "Video", IsSelected = DirectoryInfo.MyVideo },
-                new SelectDirectoryViewModel { Name = "My Music", Description = "Music", IsSelected = DirectoryInfo.MyMusic },
-                new SelectDirectoryViewModel { Name = "My Pictures", Description = "Pictures", IsSelected = DirectoryInfo.MyPictures },
-                new SelectDirectoryViewModel { Name = "Download", Description = "Download", IsSelected = DirectoryInfo.Download },
-                new SelectDirectoryViewModel { Name = "Desktop", Description = "", IsSelected = DirectoryInfo.Desktop },
-                new SelectDirectoryViewModel { Name = "App Data", Description = "", IsSelected = DirectoryInfo.AppData },
+                new SelectDirectoryViewModel { Name = "My Documents", Description = "Documents", IsSelected = dirInfo.MyDocuments },
+                new SelectDirectoryViewModel { Name = "My Video", Description = "Video", IsSelected = dirInfo.MyVideo },
+                new SelectDirectoryViewModel { Name = "My Music", Description = "Music", IsSelected = dirInfo.MyMusic },
+                new SelectDirectoryViewModel { Name = "My Pictures", Description = "Pictures", IsSelected = dirInfo.MyPictures },
+                new SelectDirectoryViewModel { Name = "Download", Description = "Download", IsSelected = dirInfo.Download },
+                new SelectDirectoryViewModel { Name = "Desktop", Description = "", IsSelected = dirInfo.Desktop },
+                new SelectDirectoryViewModel { Name = "App Data", Description = "", IsSelected = dirInfo.AppData },
             };
             // Extra folders follow the standard ones, ticked when already present in ExtDirs.
-            foreach (var item in DirectoryInfo.ExtCandidateDirs)
+            foreach (var item in dirInfo.ExtCandidateDirs)
             {
                 SelectDirectoryViewModel model = new SelectDirectoryViewModel { Name = item, Description = "" };
-                if (DirectoryInfo.ExtDirs.Contains(item))
+                if (dirInfo.ExtDirs.Contains(item))
                     model.IsSelected = true;
                 models.Add(model);
             }
