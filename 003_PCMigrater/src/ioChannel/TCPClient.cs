@@ -93,11 +93,8 @@ public     class TcpClient
                 Socket socket = null;
                 try
                 {
-                    string serverAddr = hostIp;
-                    int    serverPort = m_serverPort;
-
-                    IPAddress  ipAddress  = IPAddress.Parse(serverAddr);
-                    IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, serverPort);
+                    IPAddress  ipAddress  = IPAddress.Parse(hostIp);
+                    IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, m_serverPort);
                     socket                = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     socket.Connect(ipEndpoint);
 
@@ -109,7 +106,7 @@ public     class TcpClient
                     socket.Receive(buff, buff.Length, SocketFlags.None);
                     if (buff[0] == 0)
                     {
-                        m_serverAddr   = serverAddr;
+                        m_serverAddr   = hostIp;
                         connected        = true;
                         m_clientSocket = socket;
                         Console.WriteLine("try to connect  connected");
