@@ -104,11 +104,11 @@ namespace PCMigrater
         /// Starts the import-progress timer set up in Set_Page_Transport_Finish; calling this
         /// before that would restart the old transport timer.
         /// </summary>
-        private void Set_Page_AppInstall_Finish(int num)
+        private void Set_Page_AppInstall_Finish(int appInstallNum)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate 
             {
-                MainWindow.displayInfo.FinishedAppNum = num.ToString();
+                MainWindow.displayInfo.FinishedAppNum = appInstallNum.ToString();
                 bar_progress.Value = 66;
                 scanTimer.Start();
             }));
