@@ -104,11 +104,11 @@ namespace PCMigrater
         /// Starts the import-progress timer set up in Set_Page_Transport_Finish; calling this
         /// before that would restart the old transport timer.
         /// </summary>
-        private void Set_Page_AppInstall_Finish(int num)
+        private void Set_Page_AppInstall_Finish(int appInstallNum)
         {
             this.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate 
             {
-                MainWindow.displayInfo.FinishedAppNum = num.ToString();
+                MainWindow.displayInfo.FinishedAppNum = appInstallNum.ToString();
                 bar_progress.Value = 66;
                 scanTimer.Start();
             }));
@@ -170,13 +170,12 @@ namespace PCMigrater
         {
             try
             {
-                Int32 appInstallNum = 0;
                 // Marked finished and the keepalive stopped first, because the sender may
                 // disconnect once the transfer is done and that must not trigger the fail page.
                 transportFinish = true;
                 keepAliveTimer.Stop();
                 Set_Page_Transport_Finish();
-                appInstallNum = Helpers.ApplicationsHelper.doInstallableApplicationsAction(Page_in_network_connected.defaultInputStorePath);
+                Int32 appInstallNum = Helpers.ApplicationsHelper.doInstallableApplicationsAction(Page_in_network_connected.defaultInputStorePath);
                 Set_Page_AppInstall_Finish(appInstallNum);
                 Helpers.MigrationExecHelper.DoImport(null, Page_in_network_connected.defaultInputStorePath);
                 Set_Page_Migrate_Finish();

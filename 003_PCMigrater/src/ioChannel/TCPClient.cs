@@ -84,22 +84,17 @@ public     class TcpClient
 
         public bool Connect()
         {
-            bool task_over = false;
+            bool connected = false;
             finishTestNum = 0;
             m_clientSocket = null;
-            PCMigrater.TCPScaner scanner = new PCMigrater.TCPScaner();
-            string hostIp     = "";
-            hostIp = PCMigrater.UdpScaner.udpScan(m_matchCode);
+            string hostIp = PCMigrater.UdpScaner.udpScan(m_matchCode);
             if ("" != hostIp)
             {
                 Socket socket = null;
                 try
                 {
-                    string serverAddr = hostIp;
-                    int    serverPort = m_serverPort;
-
-                    IPAddress  ipAddress  = IPAddress.Parse(serverAddr);
-                    IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, serverPort);
+                    IPAddress  ipAddress  = IPAddress.Parse(hostIp);
+                    IPEndPoint ipEndpoint = new IPEndPoint(ipAddress, m_serverPort);
                     socket                = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     socket.Connect(ipEndpoint);
 
@@ -111,8 +106,8 @@ public     class TcpClient
                     socket.Receive(buff, buff.Length, SocketFlags.None);
                     if (buff[0] == 0)
                     {
-                        m_serverAddr   = serverAddr;
-                        task_over        = true;
+                        m_serverAddr   = hostIp;
+                        connected        = true;
                         m_clientSocket = socket;
                         Console.WriteLine("try to connect  connected");
                         try
@@ -127,7 +122,7 @@ public     class TcpClient
                     else
                     {
                         socket.Close();
-                        task_over = false;
+                        connected = false;
                     }
                 }
                 catch (Exception e)
@@ -136,11 +131,8 @@ public     class TcpClient
                     socket?.Close();
                 }
             }
-            else
-            {
-            }
 
-            return task_over;
+            return connected;
         }
 
         public void Start()
@@ -197,7 +189,6 @@ public     class TcpClient
             }
             else
             {
-                bool result = false;
                 MainWindow.displayInfo.migrateBytes  = dataSize;
                 MainWindow.displayInfo.MigrateSize = MigrateDisplayInfo.Bytes2String(MainWindow.displayInfo.migrateBytes);
                 if (m_StartTransferFiles != null)
@@ -205,7 +196,7 @@ public     class TcpClient
                     m_StartTransferFiles();
                 }
 
-                result = MigrationExecHelper.DoReceiveFiles(this, m_path);
+                bool result = MigrationExecHelper.DoReceiveFiles(this, m_path);
                 if (!result)
                 {
                     if (m_ConnectFail != null)
@@ -239,8 +230,8 @@ public     class TcpClient
 
         public byte[] Read()
         {
-            byte[] sendBuf = Encoding.UTF8.GetBytes("");
-            m_clientSocket.Receive(sendBuf, sendBuf.Length, SocketFlags.None);
+            byte[] emptyBuf = Encoding.UTF8.GetBytes("");
+            m_clientSocket.Receive(emptyBuf, emptyBuf.Length, SocketFlags.None);
 
             //读file名长度
             byte[] fileNameLenBuf = new byte[8];
@@ -319,14 +310,14 @@ public     class TcpClient
 
             Console.WriteLine(String.Format("read file {0}", fileSize));
             long pos     = 0;
-            long fileLen = fileSize - pos;
+            long remaining = fileSize - pos;
 
             do
             {
                 //接收文件
                 byte[] fsBuf = new byte[2 * 1024 * 1024];
-                recvByte = m_clientSocket.Receive(fsBuf, fileLen>2*1024*1024 ?2 * 1024 * 1024:(int)fileLen, SocketFlags.None);
-                if (recvByte == 0 && fileLen > 0)
+                recvByte = m_clientSocket.Receive(fsBuf, remaining>2*1024*1024 ?2 * 1024 * 1024:(int)remaining, SocketFlags.None);
+                if (recvByte == 0 && remaining > 0)
                 {
                     throw new IOException("Connection closed while receiving data.");
                 }
@@ -334,8 +325,8 @@ public     class TcpClient
 
                 fs.Write(fsBuf, 0, recvByte);
                 pos     += recvByte;
-                fileLen =  fileSize - pos;
-            } while (fileLen != 0);
+                remaining =  fileSize - pos;
+            } while (remaining != 0);
         }
 
         public bool IsConnected()
